@@ -1,0 +1,18 @@
+namespace AlreVik.Data
+{
+    /// <summary>
+    /// Implicit values from 0; ALL is the default when unset.
+    /// </summary>
+    public enum CCTalkStatus
+    {
+        ALL,
+
+        WAITING,
+
+        TALKING,
+
+        FREE,
+
+        END
+    }
+}
