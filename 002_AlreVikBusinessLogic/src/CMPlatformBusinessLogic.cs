@@ -51,7 +51,7 @@ namespace AlreVik.BusinessLogic
             }
         }
 
-        private readonly string FILE_UPLOAD_URL = "https://upload.example/media/uploadFiles.htm";
+        private string FILE_UPLOAD_URL { get { return FileService.Myfileservice.CCSysConfig.FileStoreURL; } }
         /// <summary>
         /// Shared by all worker threads; empty means no login yet, so the next upload logs in first
         /// and later uploads reuse the id.

@@ -177,20 +177,19 @@ namespace AlreVik.BusinessLogic
             // Registration happens here, so results for these option types reach this class only
             // after Instance has been read at least once.
             _packageBusinessLogic = PackageBusinessLogic.Instance;
-            _packageBusinessLogic.AddObserver(this, CCOptionType.LoadOfferReq);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.OfferListenerReq);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.AcceptOfferReq);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.RejectOfferReq);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.LoadOfferByCallIdReq);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.AcceptAddKFReq);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.PushMessage);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.PushSwitchCall);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.PushChangeHandsCall);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.PushInviteJoinCall);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.PushDepart);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.StaffLoadHuddleReq);
-            // SendMessageReq and PushRoomMessage are sent by this class but are not in this list.
-            _packageBusinessLogic.AddObserver(this, CCOptionType.PushReceiptMessage);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.RecvOffer);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.OfferRevoke);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.AcceptOffer);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.RejectOffer);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.RecvRoomMessage);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.RemovedFromRoom);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.RecvChatMessage);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.SwitchCall);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.ChangeHandsCall);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.InviteAgentJoinCall);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.DepartOffer);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.SendMessageResult);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.RecvReceiptMessage);
         }
 
         #region 发送请求方法
@@ -201,7 +200,7 @@ namespace AlreVik.BusinessLogic
         /// <param name="callId"></param>
         public void AcceptOffer(string callId)
         {
-            CCPackage package = new CCPackage(CCOptionType.AcceptOfferReq);
+            CCPackage package = new CCPackage(CCOptionType.AcceptOffer);
             package.Data = callId;
             _packageBusinessLogic.PushOptionData(package);
         }
@@ -212,16 +211,16 @@ namespace AlreVik.BusinessLogic
         /// <param name="callId"></param>
         public void RejectOffer(string callId, bool IsTimeOut)
         {
-            // A timed-out offer is sent as PushOfferTimeout instead of RejectOfferReq, with the
+            // A timed-out offer is sent as RejectOfferTimeOut instead of RejectOffer, with the
             // same callId payload.
             CCPackage package;
             if (IsTimeOut)
             {
-                package = new CCPackage(CCOptionType.PushOfferTimeout);
+                package = new CCPackage(CCOptionType.RejectOfferTimeOut);
             }
             else
             {
-                package = new CCPackage(CCOptionType.RejectOfferReq);
+                package = new CCPackage(CCOptionType.RejectOffer);
             }
            
             package.Data = callId;
@@ -234,7 +233,7 @@ namespace AlreVik.BusinessLogic
         /// <param name="roomJid"></param>
         public void EnterRoom(CCJid roomJid)
         {
-            CCPackage package = new CCPackage(CCOptionType.StaffJoinHuddleReq);
+            CCPackage package = new CCPackage(CCOptionType.EnterRoom);
             package.Data = roomJid;
             _packageBusinessLogic.PushOptionData(package);
         }
@@ -268,7 +267,7 @@ namespace AlreVik.BusinessLogic
                 // For outgoing messages, the last-message entry is keyed by the recipient's name
                 // (ToName).
                 MessageBusinessLogic.Instance.UpdateLastMessage(message, message.ToName);
-                CCPackage package = new CCPackage(CCOptionType.SendMessageReq);
+                CCPackage package = new CCPackage(CCOptionType.SendChatMessage);
                 package.Data = message;
                 _packageBusinessLogic.PushOptionData(package);
             }
@@ -289,7 +288,7 @@ namespace AlreVik.BusinessLogic
 
             roomMessage.IsRead = true;
 
-            CCPackage package = new CCPackage(CCOptionType.PushRoomMessage);
+            CCPackage package = new CCPackage(CCOptionType.SendRoomMessage);
             package.Data = roomMessage;
             _packageBusinessLogic.PushOptionData(package);
         }
@@ -300,7 +299,7 @@ namespace AlreVik.BusinessLogic
         /// <param name="switchCall"></param>
         public void SwitchCall(CCSwitchCall switchCall)
         {
-            CCPackage package = new CCPackage(CCOptionType.PushSwitchCall);
+            CCPackage package = new CCPackage(CCOptionType.SwitchCall);
             package.Data = switchCall;
             _packageBusinessLogic.PushOptionData(package);
         }
@@ -311,7 +310,7 @@ namespace AlreVik.BusinessLogic
         /// <param name="changeHands"></param>
         public void ChangeHandsCall(CCChangeHandsCall changeHands)
         {
-            CCPackage package = new CCPackage(CCOptionType.PushChangeHandsCall);
+            CCPackage package = new CCPackage(CCOptionType.ChangeHandsCall);
             package.Data = changeHands;
             _packageBusinessLogic.PushOptionData(package);
         }
@@ -322,7 +321,7 @@ namespace AlreVik.BusinessLogic
         /// <param name="inviteJoinCall"></param>
         public void InviteAgentJoinCall(CCInviteAgentJoinCall inviteJoinCall)
         {
-            CCPackage package = new CCPackage(CCOptionType.PushInviteJoinCall);
+            CCPackage package = new CCPackage(CCOptionType.InviteAgentJoinCall);
             package.Data = inviteJoinCall;
             _packageBusinessLogic.PushOptionData(package);
         }
@@ -631,17 +630,16 @@ namespace AlreVik.BusinessLogic
         /// <param name="result"></param>
         protected override void NotifyOnSendMessageResult(CCMessage msg, bool result)
         {
+            // The local status is updated only for direct messages; room messages have no
+            // local record.
+            if (!(msg is CCRoomMessage))//房间消息不存储本地
+            {
+                // The DbId set when sending selects the row that is marked SEND_SUCCESS or SEND_FAILED.
+                ChatMessageRecordDao.Instance.SetRecordSendResult(msg.DbId, result ? CCMessageStatus.SEND_SUCCESS : CCMessageStatus.SEND_FAILED);
+            }
+
             if (OnRecvSendMessageResult != null)
             {
-                // The local status is updated only for direct messages; room messages have no
-                // local record. Both updates sit inside the subscriber check, so with no
-                // subscriber the stored status is not changed.
-                if (!(msg is CCRoomMessage))//房间消息不存储本地
-                {
-                    // The DbId set when sending selects the row that is marked Send or SendFailed.
-                    ChatMessageRecordDao.Instance.SetRecordSendResult(msg.DbId, result ? CCMessageStatus.Send : CCMessageStatus.SendFailed);
-                }
-
                 OnRecvSendMessageResult(msg, result);
             }
         }

@@ -39,7 +39,7 @@ namespace AlreVik.BusinessLogic
         public void ReportEvent(CCEvent reportEvent)
         {
             // The event is only queued here; delivery and errors are handled by the package layer.
-            CCPackage package = new CCPackage(CCOptionType.SendReportEvent);
+            CCPackage package = new CCPackage(CCOptionType.ReportEvent);
             package.Data = reportEvent;
             _packageBusinessLogic.PushOptionData(package);
         }

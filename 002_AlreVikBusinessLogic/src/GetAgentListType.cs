@@ -8,11 +8,11 @@ namespace AlreVik.BusinessLogic
         /// <summary>
         /// 邀请客服加入。
         /// </summary>
-        InviteAgentJoinIn,
+        InviteAgent,
 
         /// <summary>
         /// 转移。
         /// </summary>
-        SwitchChatOffer
+        SwitchAgent
     }
 }

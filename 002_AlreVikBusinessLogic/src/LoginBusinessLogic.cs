@@ -74,10 +74,10 @@ namespace AlreVik.BusinessLogic
             // Observers are registered in the private constructor, so login results are delivered
             // only after Instance has been read.
             _packageBusinessLogic = PackageBusinessLogic.Instance;
-            _packageBusinessLogic.AddObserver(this, CCOptionType.AgentLoginReq);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.CancelLoginReq);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.LogoutReq);
-            _packageBusinessLogic.AddObserver(this, CCOptionType.StaffOffsite);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.Login);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.LoginCancel);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.Logout);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.OffsiteLogin);
             _packageBusinessLogic.AddObserver(this, CCOptionType.AcdServerOver);
         }
 
@@ -111,7 +111,7 @@ namespace AlreVik.BusinessLogic
         /// <param name="password">当前登陆的员工密码</param>
         public void Login(CCJid staffJid, string password, CCJid portalJid)
         {
-            CCPackage package = new CCPackage(CCOptionType.AgentLoginReq);
+            CCPackage package = new CCPackage(CCOptionType.Login);
             CCAgentLogin agent = new CCAgentLogin();
             agent.AgentJid = staffJid;
             agent.Password = password;
@@ -127,7 +127,7 @@ namespace AlreVik.BusinessLogic
         /// </summary>
         public void LoginOut()
         {
-            CCPackage package = new CCPackage(CCOptionType.LogoutReq);
+            CCPackage package = new CCPackage(CCOptionType.Logout);
             _packageBusinessLogic.PushOptionData(package);
 
         }

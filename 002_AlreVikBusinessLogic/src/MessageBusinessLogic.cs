@@ -58,17 +58,17 @@ namespace AlreVik.BusinessLogic
 
         public void UpdateLastMessage(CCMessage message, string showName)
         {
-            CCContactType contactType = CCContactType.None;
-            // Room messages are stored under ChatRoom; all others under None, so the same jid can
+            CCContactType contactType = CCContactType.Friend;
+            // Room messages are stored under Huddle; all others under Friend, so the same jid can
             // hold two separate summaries.
             if (message is CCRoomMessage)
             {
-                contactType = CCContactType.ChatRoom;
+                contactType = CCContactType.Huddle;
             }
 
             // Received messages are filed under the sender, sent ones under the recipient, so both
             // directions share one summary.
-            CCJid chatorJid = message.Status == CCMessageStatus.Received ? message.From : message.To;
+            CCJid chatorJid = message.Status == CCMessageStatus.RECV ? message.From : message.To;
 
             // Rich messages with no text get a placeholder body; the first tag found in the HTML
             // wins, and unmatched HTML leaves the body empty. This changes the passed message
@@ -142,7 +142,7 @@ namespace AlreVik.BusinessLogic
             bool result = false;
             if (isSaved)
             {
-                result = ChatSumRecordDao.Instance.UpdateLastPartMessage(CCAccount.Instance.StaffJid, chatorJid, contactType, CCMessageInfoType.None, showName, string.Empty, System.DateTime.Now, System.DateTime.Now);
+                result = ChatSumRecordDao.Instance.UpdateLastPartMessage(CCAccount.Instance.StaffJid, chatorJid, contactType, CCMessageInfoType.Chat, showName, string.Empty, System.DateTime.Now, System.DateTime.Now);
             }
             else
             {
@@ -150,7 +150,7 @@ namespace AlreVik.BusinessLogic
                 newChator.ChatorJid = chatorJid;
                 newChator.ShowName = showName;
                 newChator.ContactType = contactType;
-                newChator.Type = CCMessageInfoType.None;
+                newChator.Type = CCMessageInfoType.Chat;
                 newChator.TimeStamp = System.DateTime.Now;
                 newChator.LastMsg = string.Empty;
                 result = ChatSumRecordDao.Instance.SaveRecord(CCAccount.Instance.StaffJid, newChator);

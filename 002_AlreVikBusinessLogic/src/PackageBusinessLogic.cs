@@ -102,10 +102,10 @@ namespace AlreVik.BusinessLogic
             // itself is still sent.
             _packageService.Push(data);
 
-            // Sending OT_Discom both forwards the package and stops the dispatch worker. The event
+            // Sending Logout both forwards the package and stops the dispatch worker. The event
             // is set so a worker blocked in WaitOne wakes, sees isRun false and leaves the loop.
             // Results still queued at that moment are dropped once the worker checks isRun.
-            if (data.OptionType == CCOptionType.OT_Discom)
+            if (data.OptionType == CCOptionType.Logout)
             {
                 isRun = false;
                 resultDataWorkEvent.Set();
@@ -131,7 +131,7 @@ namespace AlreVik.BusinessLogic
             {
                 CCPackageResult data = null;
                 // Returns null when the queue is empty. The worker can see an empty queue after
-                // OT_Discom sets the event with nothing queued, and it must skip that case.
+                // Logout sets the event with nothing queued, and it must skip that case.
                 if (_resultDataQueue.Count > 0)
                 {
                     data = _resultDataQueue.Dequeue();
@@ -208,7 +208,7 @@ namespace AlreVik.BusinessLogic
             while (isRun)
             {
                 // Blocks while the queue is empty. The event is set by PushResultData and by the
-                // OT_Discom path in PushOptionData.
+                // Logout path in PushOptionData.
                 resultDataWorkEvent.WaitOne();
                 CCPackageResult data = PullDataFromResultQueue();
 
@@ -216,7 +216,7 @@ namespace AlreVik.BusinessLogic
                 {
                     switch (data.Type)
                     {
-                        case CCOptionType.OT_Login:
+                        case CCOptionType.Login:
                             // Login results carry no payload here. Both callbacks always receive
                             // null, and only data.Result picks success or failure.
                             if (data.Result)
@@ -225,108 +225,93 @@ namespace AlreVik.BusinessLogic
                                 HandleOnLoginFailed(null);
                             
                             break;
-                        case CCOptionType.OT_LoginCancel:
+                        case CCOptionType.LoginCancel:
                             HandleOnLoginCancel();
                             break;
-                        case CCOptionType.OT_Offsite:
+                        case CCOptionType.OffsiteLogin:
                             HandleOffsiteLogin();
                             break;
-                        case CCOptionType.OT_SigninSplit:
+                        case CCOptionType.SigninSplit:
                             HandleSigninSplitResult(data.Result);
                             break;
-                        case CCOptionType.OT_SignoutSplit:
+                        case CCOptionType.SignoutSplit:
                             HandleSignoutSplitResult(data.Result);
                             break;
-                        case CCOptionType.OT_Offer:
+                        case CCOptionType.RecvOffer:
                             HandleRecvOffer(data.Data as CCOffer);
                             break;
-                        case CCOptionType.OT_OfferRevoke:
+                        case CCOptionType.OfferRevoke:
                             // For most types the payload is type-checked, and a result whose Data
                             // has an unexpected type is silently dropped with no observer
-                            // notified. OT_Offer is the exception: the "as" cast passes null on a
+                            // notified. RecvOffer is the exception: the "as" cast passes null on a
                             // mismatch.
                             if (data.Data is CCOfferRevoke)
                                 HandleRecvOfferRevoke((CCOfferRevoke)data.Data);
                             break;
-                        case CCOptionType.OT_Accept:
+                        case CCOptionType.AcceptOffer:
                             if (data.Data is String)
                             {
                                 string callId = data.Data.ToString();
                                 HandleAcceptOfferResult(data.Result, callId);
                             }
                             break;
-                        case CCOptionType.OT_Reject:
+                        case CCOptionType.RejectOffer:
                             if (data.Data is String)
                             {
                                 string callId = data.Data.ToString();
                                 HandleRejectOfferResult(data.Result, callId);
                             }
                             break;
-                        case CCOptionType.OT_DepartOffer:
+                        case CCOptionType.DepartOffer:
                             if (data.Data is CCDepartOffer)
                                 HandleOnRecvDepartOffer((CCDepartOffer)data.Data);
                             break;
-                        case CCOptionType.OT_Message:
+                        case CCOptionType.RecvChatMessage:
                             if (data.Data is CCMessage)
                                 HanddleRecvChatMessage((CCMessage)data.Data);
                             break;
-                        case CCOptionType.OT_RoomMessage:
+                        case CCOptionType.RecvRoomMessage:
                             if (data.Data is CCRoomMessage)
                                 HanddleRecvRoomMessage((CCRoomMessage)data.Data);
                             break;
-                        case CCOptionType.OT_SwitchCall:
+                        case CCOptionType.SwitchCall:
                             if (data.Data is CCSwitchCall)
                                 HandleRecvSwitchCallResult((CCSwitchCall)data.Data);
                             break;
-                        case CCOptionType.OT_ChangeHandsCall:
+                        case CCOptionType.ChangeHandsCall:
                             if (data.Data is CCChangeHandsCall)
                                 HandleRecvChangeHandsCallResult((CCChangeHandsCall)data.Data);
                             break;
-                        case CCOptionType.OT_InviteAgentJoinCall:
+                        case CCOptionType.InviteAgentJoinCall:
                             if (data.Data is CCInviteAgentJoinCall)
                                 HandleRecvInviteAgentJoinCallResult((CCInviteAgentJoinCall)data.Data);
                             break;
 
-                        case CCOptionType.OT_ObtainAgentInfo:
+                        case CCOptionType.ObtainAgentInfo:
                             if (data.Data is List<CCAgent>)
                                 HandleRecvObtainAgentInfoResult((List<CCAgent>)data.Data);
                             break;
 
-                        case CCOptionType.OT_CustomStatus:
+                        case CCOptionType.ChangeMyStatus:
                             if (data.Data is CCStatus)
                                 HandleRecvMyStatus((CCStatus)data.Data);
                             break;
 
-                        // OT_Jid results are accepted but deliberately produce no notification.
-                        case CCOptionType.OT_Jid:
-                            break;
-
-                        case CCOptionType.OT_HandleOffset:
-                            // OT_HandleOffset results are reported through the reject path, so
-                            // they reach only observers registered for OT_Reject, with the handle
-                            // passed as the call id.
-                            if (data.Data is string)
-                            {
-                                string handle = data.Data.ToString();
-                                HandleRejectOfferResult(data.Result, handle);
-                            }
-                            break;
-
-                        case CCOptionType.OT_ReceiptMessage:
+                        case CCOptionType.RecvReceiptMessage:
                             if (data.Data is CCReceiptMessage)
                                 HandleRecvReceiptMessage((CCReceiptMessage)data.Data);
                             break;
-                        case CCOptionType.OT_RemovedFromRoom:
+                        case CCOptionType.RemovedFromRoom:
 
                             if (data.Data is CCRoom)
                                 HandleRecvRemovedFromRoom((CCRoom)data.Data);
                             break;
-                        case CCOptionType.OT_SendMessage:
+                        case CCOptionType.SendMessageResult:
                             if (data.Data is CCMessage)
                                 HandleRecvSendMessageResult((CCMessage)data.Data, data.Result);
                             break;
                             
-                        case CCOptionType.OT_AcdServerOver:
+                        case CCOptionType.AcdServerOver:
                             HandleAcdServerOver();
                             break;
 
@@ -347,9 +332,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_Login))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.Login))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_Login];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.Login];
                 if (_observers != null && _observers.Count > 0)
                 {
                     // Iterating from the last index down means an observer that removes itself
@@ -372,9 +357,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_Login))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.Login))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_Login];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.Login];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -393,9 +378,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_LoginCancel))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.LoginCancel))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_LoginCancel];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.LoginCancel];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -414,9 +399,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_Offsite))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.OffsiteLogin))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_Offsite];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OffsiteLogin];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -435,9 +420,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_AcdServerOver))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.AcdServerOver))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_AcdServerOver];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.AcdServerOver];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -458,9 +443,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_SigninSplit))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.SigninSplit))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_SigninSplit];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.SigninSplit];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -480,9 +465,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-             if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_SignoutSplit))
+             if (_dictionaryObservers.Keys.Contains(CCOptionType.SignoutSplit))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_SignoutSplit];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.SignoutSplit];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -504,9 +489,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_Offer))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.RecvOffer))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_Offer];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.RecvOffer];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -528,9 +513,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_OfferRevoke))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.OfferRevoke))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_OfferRevoke];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OfferRevoke];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -552,9 +537,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_Accept))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.AcceptOffer))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_Accept];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.AcceptOffer];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -575,9 +560,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_Reject))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.RejectOffer))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_Reject];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.RejectOffer];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -597,9 +582,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_DepartOffer))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.DepartOffer))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_DepartOffer];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.DepartOffer];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -619,9 +604,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_Message))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.RecvChatMessage))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_Message];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.RecvChatMessage];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -641,9 +626,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_RoomMessage))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.RecvRoomMessage))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_RoomMessage];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.RecvRoomMessage];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -663,9 +648,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_SwitchCall))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.SwitchCall))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_SwitchCall];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.SwitchCall];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -685,9 +670,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_ChangeHandsCall))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.ChangeHandsCall))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_ChangeHandsCall];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.ChangeHandsCall];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -708,9 +693,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_InviteAgentJoinCall))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.InviteAgentJoinCall))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_InviteAgentJoinCall];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.InviteAgentJoinCall];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -730,9 +715,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_ObtainAgentInfo))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.ObtainAgentInfo))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_ObtainAgentInfo];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.ObtainAgentInfo];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -753,9 +738,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_CustomStatus))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.ChangeMyStatus))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_CustomStatus];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.ChangeMyStatus];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -775,9 +760,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_ReceiptMessage))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.RecvReceiptMessage))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_ReceiptMessage];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.RecvReceiptMessage];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -797,9 +782,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_RemovedFromRoom))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.RemovedFromRoom))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_RemovedFromRoom];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.RemovedFromRoom];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)
@@ -823,9 +808,9 @@ namespace AlreVik.BusinessLogic
             if (_dictionaryObservers == null)
                 return;
 
-            if (_dictionaryObservers.Keys.Contains(CCOptionType.OT_SendMessage))
+            if (_dictionaryObservers.Keys.Contains(CCOptionType.SendMessageResult))
             {
-                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.OT_SendMessage];
+                List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.SendMessageResult];
                 if (_observers != null && _observers.Count > 0)
                 {
                     for (int index = _observers.Count - 1; index >= 0; index--)

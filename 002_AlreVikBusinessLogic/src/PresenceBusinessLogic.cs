@@ -52,13 +52,13 @@ namespace AlreVik.BusinessLogic
         }
 
         /// <summary>
-        /// Registers for MyPresence results only, so NotifyOnRecvMyStatus is reached through that
+        /// Registers for ChangeMyStatus results only, so NotifyOnRecvMyStatus is reached through that
         /// subscription alone.
         /// </summary>
         private PresenceBusinessLogic()
         {
             _packageBusinessLogic = PackageBusinessLogic.Instance;
-            _packageBusinessLogic.AddObserver(this, CCOptionType.MyPresence);
+            _packageBusinessLogic.AddObserver(this, CCOptionType.ChangeMyStatus);
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace AlreVik.BusinessLogic
         /// </summary>
         public void SendHeardBeat()
         {
-            CCPackage pack = new CCPackage(CCOptionType.Send_HeartBeat);
+            CCPackage pack = new CCPackage(CCOptionType.SendHeartBeat);
             _packageBusinessLogic.PushOptionData(pack);
         }
 
@@ -76,9 +76,9 @@ namespace AlreVik.BusinessLogic
         /// <param name="status"></param>
         public void ChangeMyStatus(CCStatus status)
         {
-            // The same MyPresence option type is used for sending a status and for receiving the
+            // The same ChangeMyStatus option type is used for sending a status and for receiving the
             // status back.
-            CCPackage pack = new CCPackage(CCOptionType.MyPresence);
+            CCPackage pack = new CCPackage(CCOptionType.ChangeMyStatus);
             pack.Data = status;
             _packageBusinessLogic.PushOptionData(pack);
         }

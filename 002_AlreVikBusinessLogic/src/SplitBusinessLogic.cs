@@ -40,9 +40,9 @@ namespace AlreVik.BusinessLogic
         private SplitBusinessLogic() 
         {
             _packageBusinessLogic = PackageBusinessLogic.Instance;
-            _packageBusinessLogic.AddObserver(this, AlreVik.Data.CCOptionType.SignInSplit);
+            _packageBusinessLogic.AddObserver(this, AlreVik.Data.CCOptionType.SigninSplit);
             // Both sign-in and sign-out replies come back through this object's Notify overrides.
-            _packageBusinessLogic.AddObserver(this, AlreVik.Data.CCOptionType.SignOutSplit);
+            _packageBusinessLogic.AddObserver(this, AlreVik.Data.CCOptionType.SignoutSplit);
         }
 
         public void SigninSplit(List<string> splitIds)
@@ -51,7 +51,7 @@ namespace AlreVik.BusinessLogic
             // for OnSignInResult get no reply.
             if (splitIds != null && splitIds.Count > 0)
             {
-                CCPackage package = new CCPackage(CCOptionType.SignInSplit);
+                CCPackage package = new CCPackage(CCOptionType.SigninSplit);
                 package.Data = splitIds;
                 _packageBusinessLogic.PushOptionData(package);
             }
@@ -62,7 +62,7 @@ namespace AlreVik.BusinessLogic
             // Same rule as sign-in: with no split ids, nothing is pushed and no event follows.
             if (splitIds != null && splitIds.Count > 0)
             {
-                CCPackage package = new CCPackage(CCOptionType.SignOutSplit);
+                CCPackage package = new CCPackage(CCOptionType.SignoutSplit);
                 package.Data = splitIds;
                 _packageBusinessLogic.PushOptionData(package);
             }

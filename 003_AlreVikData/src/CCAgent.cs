@@ -113,6 +113,8 @@ namespace AlreVik.Data
                     return "已登出";
                 case CCStatus.UNKNOWN:
                     return "未知";
+                case CCStatus.IDLE:
+                    return "就绪";
                 // OFFCHAT, EXCP and any out-of-range value have no case and fall through to an
                 // empty string.
                 default:

@@ -78,6 +78,10 @@ namespace AlreVik.Data
         /// <summary>
         /// 未知
         /// </summary>
-        UNKNOWN = 14
+        UNKNOWN = 14,
+        /// <summary>
+        /// 就绪
+        /// </summary>
+        IDLE = 15
     }
 }

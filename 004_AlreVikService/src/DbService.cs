@@ -147,6 +147,30 @@ namespace AlreVik.Service
             }
         }
 
+        public object GetOneItemFromSql(string sql)
+        {
+            return GetOneItemFromSql(sql, (SQLiteTransaction)null);
+        }
+
+        public object GetOneItemFromSql(string sql, SQLiteParameter[] parameterArray)
+        {
+            SQLiteConnection connection = this.ConnectDB();
+            if (connection == null)
+            {
+                return DBNull.Value;
+            }
+            try
+            {
+                SQLiteCommand dbCommand = new SQLiteCommand(sql, connection);
+                dbCommand.Parameters.AddRange(parameterArray);
+                return dbCommand.ExecuteScalar();
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
         public object GetOneItemFromSql(string sql, SQLiteTransaction transaction)
         {
             SQLiteConnection connection = null;
@@ -182,7 +206,12 @@ namespace AlreVik.Service
 
         public int ExecuteSQL(string sql)
         {
-            return ExecuteSQL(sql, null);
+            return ExecuteSQL(sql, (SQLiteTransaction)null);
+        }
+
+        public int ExecuteSQL(string sql, SQLiteParameter[] parameterArray)
+        {
+            return ExecuteSQL(sql, parameterArray, null);
         }
 
         public int ExecuteSQL(string sql, SQLiteTransaction transaction)

@@ -32,7 +32,7 @@ namespace AlreVik.Service
         private ManualResetEvent _parseDataWorkEvent = new ManualResetEvent(false);
 
         /// <summary>
-        /// Cleared only by a CC_EXIT package. The worker stops after that package, and anything
+        /// Cleared only by a Logout package. The worker stops after that package, and anything
         /// queued later is never handled.
         /// </summary>
         private bool isRun = true;
@@ -136,14 +136,14 @@ namespace AlreVik.Service
         {
             while (isRun)
             {
-                // Blocks until Push signals. After CC_EXIT the loop ends instead of waiting again.
+                // Blocks until Push signals. After Logout the loop ends instead of waiting again.
                 _parseDataWorkEvent.WaitOne();
                 //获取数据
                 CCPackage data = PullDataFromRecvQueue();
                 // Push must not be given null, because OptionType is read here without a check.
                 switch (data.OptionType)
                 {
-                    case CCOptionType.CC_LOGIN:
+                    case CCOptionType.Login:
                         {
                             CCAgentLogin loginInfo = data.Data as CCAgentLogin;
                             if (loginInfo != null)
@@ -152,7 +152,7 @@ namespace AlreVik.Service
                             } 
                         }           
                         break;
-                    case CCOptionType.CC_EXIT:
+                    case CCOptionType.Logout:
                         {
                             // Logout runs after the flag is cleared, so this is the last package
                             // handled.
@@ -160,7 +160,7 @@ namespace AlreVik.Service
                             _xmppService.Logout();
                         }
                         break;
-                    case CCOptionType.CC_SIGNIN_SPLIT:
+                    case CCOptionType.SigninSplit:
                         {
                             // A Data that is not a List<string> reaches SigninSplit as null, since
                             // "as" yields null without throwing.
@@ -168,13 +168,13 @@ namespace AlreVik.Service
                             _xmppService.SigninSplit(splitids);
                         }
                         break;
-                    case CCOptionType.CC_SIGNOUT_SPLIT:
+                    case CCOptionType.SignoutSplit:
                         {
                             List<string> splitids = data.Data as List<string>;
                             _xmppService.SignoutSplit(splitids);
                         }
                         break;
-                    case CCOptionType.CC_ACCEPT_OFFER:
+                    case CCOptionType.AcceptOffer:
                         {
                             if (data.Data is string)
                             {
@@ -183,7 +183,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_REJECT_OFFER:
+                    case CCOptionType.RejectOffer:
                         {
                             if (data.Data is string)
                             {
@@ -192,7 +192,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_REJECT_REVOKE:
+                    case CCOptionType.RejectOfferTimeOut:
                         {
                             if (data.Data is string)
                             {
@@ -201,7 +201,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_ROOM_ENTER:
+                    case CCOptionType.EnterRoom:
                         {
                             //进入房间
                             if (data.Data is CCJid)
@@ -210,7 +210,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_CHAT_SEND_MSG:
+                    case CCOptionType.SendChatMessage:
                         {
                             if (data.Data is CCMessage)
                             {
@@ -220,12 +220,12 @@ namespace AlreVik.Service
                                 CCPackageResult packRes = new CCPackageResult();
                                 packRes.Result = result;
                                 packRes.Data = data.Data;
-                                packRes.Type = CCOptionType.CC_CHAT_SENDRES;
+                                packRes.Type = CCOptionType.SendMessageResult;
                                 PushResultData(packRes);
                             }
                         }
                         break;
-                    case CCOptionType.CC_ROOM_SEND_MSG:
+                    case CCOptionType.SendRoomMessage:
                         {
                             if (data.Data is CCRoomMessage)
                             {
@@ -236,12 +236,12 @@ namespace AlreVik.Service
                                 // Room sends report the same result type as chat sends.
                                 // Subscribers tell them apart by the Data type, which is
                                 // CCRoomMessage here.
-                                packRes.Type = CCOptionType.CC_CHAT_SENDRES;
+                                packRes.Type = CCOptionType.SendMessageResult;
                                 PushResultData(packRes);
                             }
                         }
                         break;
-                    case CCOptionType.CC_SWITCH_CALL:
+                    case CCOptionType.SwitchCall:
                         {
                             if (data.Data is CCSwitchCall) 
                             {
@@ -250,7 +250,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_CHANGEHANDS_CALL:
+                    case CCOptionType.ChangeHandsCall:
                         {
                             if (data.Data is CCChangeHandsCall)
                             {
@@ -259,7 +259,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_INVITE_AGENTJOINCALL:
+                    case CCOptionType.InviteAgentJoinCall:
                         {
                             if (data.Data is CCInviteAgentJoinCall)
                             {
@@ -268,7 +268,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_OBTAIN_AGENTINFO:
+                    case CCOptionType.ObtainAgentInfo:
                         {
                             if (data.Data is CCObtainAgentInfo)
                             {
@@ -288,7 +288,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_CHANGE_MYSTATUS:
+                    case CCOptionType.ChangeMyStatus:
                         {
                             if (data.Data is CCStatus)
                             {
@@ -297,7 +297,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_ADD_ACD:
+                    case CCOptionType.AddACD:
                         {
                             if (data.Data is string)
                             {
@@ -306,7 +306,7 @@ namespace AlreVik.Service
                             }
                         }
                         break;
-                    case CCOptionType.CC_LOAD_NOTICE:
+                    case CCOptionType.LoadNotice:
                         {
                             // Reads the local database on the worker thread, using the account's
                             // jids as they are when the package is handled, not when it was
@@ -315,11 +315,11 @@ namespace AlreVik.Service
                             CCPackageResult packRes = new CCPackageResult();
                             packRes.Result = true;
                             packRes.Data = noticeList;
-                            packRes.Type = CCOptionType.CC_LOAD_NOTICE;
+                            packRes.Type = CCOptionType.LoadNotice;
                             PushResultData(packRes);
                         }
                         break;
-                    case CCOptionType.CC_REPORT_EVENT:
+                    case CCOptionType.ReportEvent:
                         {
                             if (data.Data is CCEvent)
                             {
@@ -329,7 +329,7 @@ namespace AlreVik.Service
                         break;
                     // Heartbeats queue behind earlier actions, so a long call ahead of them delays
                     // the beat.
-                    case CCOptionType.CC_HEART_BEAT:
+                    case CCOptionType.SendHeartBeat:
                         {
                             _xmppService.SendHeartBeat();
                         }
@@ -359,7 +359,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = true;
             packRes.Data = sender;
-            packRes.Type = CCOptionType.CC_LOGIN;
+            packRes.Type = CCOptionType.Login;
             PushResultData(packRes);
         }
         private void _xmppService_OnLoginFailed(object sender, EventArgs e)
@@ -367,18 +367,18 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = false;
             packRes.Data = sender;
-            packRes.Type = CCOptionType.CC_LOGIN;
+            packRes.Type = CCOptionType.Login;
             PushResultData(packRes);
         }
         /// <summary>
-        /// A cancelled login is reported as a successful CC_LOGOUT, not as a CC_LOGIN failure.
+        /// A cancelled login is reported as a successful LoginCancel, not as a Login failure.
         /// </summary>
         private void _xmppService_OnLoginCanceled(object sender, EventArgs e)
         {
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = true;
             packRes.Data = sender;
-            packRes.Type = CCOptionType.CC_LOGOUT;
+            packRes.Type = CCOptionType.LoginCancel;
             PushResultData(packRes);
         }
         /// <summary>
@@ -387,7 +387,7 @@ namespace AlreVik.Service
         private void _xmppService_OnOffsiteLogin(object sender, EventArgs e)
         {
             CCPackageResult packRes = new CCPackageResult();
-            packRes.Type = CCOptionType.CC_OFFSITE_LOGIN;
+            packRes.Type = CCOptionType.OffsiteLogin;
             PushResultData(packRes);
         }
         private void _xmppService_OnSignInResult(object sender, bool result)
@@ -395,7 +395,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = result;
             packRes.Data = sender;
-            packRes.Type = CCOptionType.CC_SIGNIN_SPLIT;
+            packRes.Type = CCOptionType.SigninSplit;
             PushResultData(packRes);
         }
         private void _xmppService_OnSignOutResult(object sender, bool result)
@@ -403,7 +403,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = result;
             packRes.Data = sender;
-            packRes.Type = CCOptionType.CC_SIGNOUT_SPLIT;
+            packRes.Type = CCOptionType.SignoutSplit;
             PushResultData(packRes);
         }
         private void _xmppService_OnRecvOffer(object sender, CCOffer offer)
@@ -411,7 +411,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = true;
             packRes.Data = offer;
-            packRes.Type = CCOptionType.CC_RECV_SERVEROFFER;
+            packRes.Type = CCOptionType.RecvOffer;
             PushResultData(packRes);
         }
         /// <summary>
@@ -423,7 +423,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = true;
             packRes.Data = callId;
-            packRes.Type = CCOptionType.CC_ACCEPT_OFFER;
+            packRes.Type = CCOptionType.AcceptOffer;
             PushResultData(packRes);
         }
         private void _xmppService_OnRejectOfferResult(bool result, string callId)
@@ -431,7 +431,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = true;
             packRes.Data = callId;
-            packRes.Type = CCOptionType.CC_REJECT_OFFER;
+            packRes.Type = CCOptionType.RejectOffer;
             PushResultData(packRes);
         }
         private void _xmppService_OnRecvChatMessage(object sender, CCMessage message)
@@ -442,7 +442,7 @@ namespace AlreVik.Service
                 CCPackageResult packRes = new CCPackageResult();
                 packRes.Result = true;
                 packRes.Data = message;
-                packRes.Type = CCOptionType.CC_CHAT_MSG;
+                packRes.Type = CCOptionType.RecvChatMessage;
                 PushResultData(packRes);
             }
         }
@@ -456,7 +456,7 @@ namespace AlreVik.Service
                 CCPackageResult packRes = new CCPackageResult();
                 packRes.Result = true;
                 packRes.Data = roomMsg;
-                packRes.Type = CCOptionType.CC_ROOM_MSG;
+                packRes.Type = CCOptionType.RecvRoomMessage;
                 PushResultData(packRes);
             }
         }
@@ -468,7 +468,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = data.Result;
             packRes.Data = data;
-            packRes.Type = CCOptionType.CC_SWITCH_CALL;
+            packRes.Type = CCOptionType.SwitchCall;
             PushResultData(packRes);
         }
         private void _xmppService_OnChangeHandsCallResult(object sender, CCChangeHandsCall data)
@@ -476,7 +476,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = data.Result;
             packRes.Data = data;
-            packRes.Type = CCOptionType.CC_CHANGEHANDS_CALL;
+            packRes.Type = CCOptionType.ChangeHandsCall;
             PushResultData(packRes);
         }
         private void _xmppService_OnInviteAgentJoinCallResult(object sender, CCInviteAgentJoinCall data)
@@ -484,7 +484,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = data.Result;
             packRes.Data = data;
-            packRes.Type = CCOptionType.CC_INVITE_AGENTJOINCALL;
+            packRes.Type = CCOptionType.InviteAgentJoinCall;
             PushResultData(packRes);
         }
         private void _xmppService_OnGetAgentInfos(object sender, List<CCAgent> data)
@@ -492,7 +492,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = true;
             packRes.Data = data;
-            packRes.Type = CCOptionType.CC_OBTAIN_AGENTINFO;
+            packRes.Type = CCOptionType.ObtainAgentInfo;
             PushResultData(packRes);
         }
         private void _xmppService_OnRecvDepartOfferEvent(object sender, CCDepartOffer departOffer)
@@ -500,7 +500,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = true;
             packRes.Data = departOffer;
-            packRes.Type = CCOptionType.CC_RECV_DEPARTOFFLINE;
+            packRes.Type = CCOptionType.DepartOffer;
             PushResultData(packRes);
         }
         private void _xmppService_OnRecvOfferRevoke(object sender, CCOfferRevoke offerRevoke)
@@ -508,7 +508,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = true;
             packRes.Data = offerRevoke;
-            packRes.Type = CCOptionType.CC_RECV_OFFER_REVOKE;
+            packRes.Type = CCOptionType.OfferRevoke;
             PushResultData(packRes);
         }
         private void _xmppService_OnRecvMyStatus(object sender, CCStatus status)
@@ -516,7 +516,7 @@ namespace AlreVik.Service
             CCPackageResult packRes = new CCPackageResult();
             packRes.Result = true;
             packRes.Data = status;
-            packRes.Type = CCOptionType.CC_CHANGE_MYSTATUS;
+            packRes.Type = CCOptionType.ChangeMyStatus;
             PushResultData(packRes);
         }
 
@@ -531,7 +531,7 @@ namespace AlreVik.Service
             {
                 CCPackageResult packRes = new CCPackageResult();
                 packRes.Data = receiptMsg;
-                packRes.Type = CCOptionType.CC_RECV_MSG_RECEIPT;
+                packRes.Type = CCOptionType.RecvReceiptMessage;
                 PushResultData(packRes);
             }
         }
@@ -548,7 +548,7 @@ namespace AlreVik.Service
             };
 
             packRes.Data = room;
-            packRes.Type = CCOptionType.CC_REMOVED_FROM_ROOM;
+            packRes.Type = CCOptionType.RemovedFromRoom;
             PushResultData(packRes);
         }
 
@@ -558,7 +558,7 @@ namespace AlreVik.Service
         void _xmppService_OnAcdServerOver(object sender, EventArgs e)
         {
             CCPackageResult packRes = new CCPackageResult();
-            packRes.Type = CCOptionType.CC_ACD_SERVER_OVER;
+            packRes.Type = CCOptionType.AcdServerOver;
             PushResultData(packRes);
         }
 

@@ -164,7 +164,7 @@ namespace AlreVik.Service
                 {
                     // No ACD was found for the portal. This reuses the failure path, so a pending
                     // cancel still wins over OnLoginFailed.
-                    CCLoginFailed.Instance.FailedReason = failedReason.EXCEPTION_ERROR_LOGIN_GETPORATL;
+                    CCLoginFailed.Instance.FailedReason = failedReason.potoalManagerFailed;
                     _xmppConn_OnAgentLoginFailed(this, EventArgs.Empty);
                 }
             }
@@ -245,12 +245,13 @@ namespace AlreVik.Service
             AgentStatus status = agentLogin.AgentStatus;
             if (status == AgentStatus.READY)
             {
-                CCAccount.Instance.Status = CCStatus.Idle;
+                CCAccount.Instance.Status = CCStatus.IDLE;
             }
             else if (status == AgentStatus.LOGOUT)
             {
-                CCAccount.Instance.Status = CCStatus.OfflineLogin;
+                CCAccount.Instance.Status = CCStatus.LOGOUT;
             }
+            CCAccount.Instance.ListSplits.Clear();
             if (agentLogin.SplitItems != null)
             {
                 SplitItem[] splitItems = agentLogin.SplitItems.GetSplitItems();
@@ -264,11 +265,11 @@ namespace AlreVik.Service
                         SignStatus signStatus = item.SignStatus;
                         if (signStatus == SignStatus.SIGNIN)
                         {
-                            split.SignStatus = CCSigninStatus.SIGNIN;
+                            split.SignStatus = CCSigninStatus.IN;
                         }
                         else
                         {
-                            split.SignStatus = CCSigninStatus.SIGNOUT;
+                            split.SignStatus = CCSigninStatus.OUT;
                         }
                         bool available = false;
                         // Available is true only for the text "true" in any case; a missing value
@@ -308,6 +309,10 @@ namespace AlreVik.Service
 
         void _xmppConn_OnAgentLoginFailed(object sender, EventArgs e)
         {
+            if (sender != this)
+            {
+                CCLoginFailed.Instance.FailedReason = failedReason.portoalFiled;
+            }
             if (!loginIsCancel)
             {
                 if (OnLoginFailed != null)
@@ -372,17 +377,17 @@ namespace AlreVik.Service
             }
         }
         /// <summary>
-        /// Only Aux and Acw have their own server status; every other CCStatus, Idle included, is
+        /// Only AUX and ACW have their own server status; every other CCStatus, IDLE included, is
         /// sent as FREE.
         /// </summary>
         public void ChangeMyStatus(CCStatus status, string reasonid)
         {
             AgentStatus agentStatus = AgentStatus.FREE;
-            if (status == CCStatus.Aux)
+            if (status == CCStatus.AUX)
             {
                 agentStatus = AgentStatus.AUX;
             }
-            else if (status == CCStatus.Acw)
+            else if (status == CCStatus.ACW)
             {
                 agentStatus = AgentStatus.ACW;
             }
@@ -400,25 +405,25 @@ namespace AlreVik.Service
                     AgentStatus status = agentStatusUpdate.StatusDetail;
                     if (status == AgentStatus.READY)
                     {
-                        CCAccount.Instance.Status = CCStatus.Idle;
+                        CCAccount.Instance.Status = CCStatus.IDLE;
                     }
                     else if (status == AgentStatus.LOGOUT)
                     {
-                        CCAccount.Instance.Status = CCStatus.OfflineLogin;
+                        CCAccount.Instance.Status = CCStatus.LOGOUT;
                     }
                     else if (status == AgentStatus.ACW)
                     {
-                        CCAccount.Instance.Status = CCStatus.Acw;
+                        CCAccount.Instance.Status = CCStatus.ACW;
                     }
                     else if (status == AgentStatus.AUX)
                     {
-                        CCAccount.Instance.Status = CCStatus.Aux;
+                        CCAccount.Instance.Status = CCStatus.AUX;
                     }
                     else if (status == AgentStatus.FREE)
                     {
-                        // The server's FREE state is shown to the agent as Assistant. Statuses not
+                        // The server's FREE state is shown to the agent as FREE. Statuses not
                         // listed here leave the current status unchanged.
-                        CCAccount.Instance.Status =CCStatus.Assistant;
+                        CCAccount.Instance.Status =CCStatus.FREE;
                     }
                     else if (status == AgentStatus.RGMIS)
                     {
@@ -447,11 +452,11 @@ namespace AlreVik.Service
                                 SignStatus signStatus = item.SignStatus;
                                 if (signStatus == SignStatus.SIGNIN)
                                 {
-                                    split.SignStatus = CCSigninStatus.SIGNIN;
+                                    split.SignStatus = CCSigninStatus.IN;
                                 }
                                 else
                                 {
-                                    split.SignStatus = CCSigninStatus.SIGNOUT;
+                                    split.SignStatus = CCSigninStatus.OUT;
                                 }
                             }
                         }
@@ -519,26 +524,26 @@ namespace AlreVik.Service
                 {
                     CCAgent agent = new CCAgent();
                     agent.Jid = new CCJid(item.Jid);
-                    agent.Jobno = item.Name;
+                    agent.Name = item.Name;
                     agent.Jobno = item.Jobno;
                     // Only four server states are mapped; other states leave the agent's status at
                     // its default.
                     AgentStatus status = item.Status;
                     if (status == AgentStatus.READY)
                     {
-                        agent.Status = CCStatus.Idle;
+                        agent.Status = CCStatus.IDLE;
                     }
                     else if (status == AgentStatus.LOGOUT)
                     {
-                        agent.Status = CCStatus.OfflineLogin;
+                        agent.Status = CCStatus.LOGOUT;
                     }
                     else if (status == AgentStatus.ACW)
                     {
-                        agent.Status = CCStatus.Acw;
+                        agent.Status = CCStatus.ACW;
                     }
                     else if (status == AgentStatus.AUX)
                     {
-                        agent.Status = CCStatus.Aux;
+                        agent.Status = CCStatus.AUX;
                     }
 
                     SplitItem[] splitItems = item.GetSplitItems();
@@ -552,11 +557,11 @@ namespace AlreVik.Service
                             SignStatus signStatus = splitItem.SignStatus;
                             if (signStatus == SignStatus.SIGNIN)
                             {
-                                split.SignStatus = CCSigninStatus.SIGNIN;
+                                split.SignStatus = CCSigninStatus.IN;
                             }
                             else
                             {
-                                split.SignStatus = CCSigninStatus.SIGNOUT;
+                                split.SignStatus = CCSigninStatus.OUT;
                             }
                             agent.SplitList.Add(split);
                         }
@@ -574,10 +579,10 @@ namespace AlreVik.Service
 
         internal void GetCalls(List<string> splitIds, CCTalkStatus callStatus)
         {
-            // Any talk status not listed below asks for calls in every state. HOLD is sent as the
+            // Any talk status not listed below asks for calls in every state. FREE is sent as the
             // server's free state.
             CallStatus callstatus = CallStatus.all;
-            if (callStatus == CCTalkStatus.WAITTALK)
+            if (callStatus == CCTalkStatus.WAITING)
             {
                 callstatus = CallStatus.waiting;
             }
@@ -585,11 +590,11 @@ namespace AlreVik.Service
             {
                 callstatus = CallStatus.talking;
             }
-            else if (callStatus == CCTalkStatus.HOLD)
+            else if (callStatus == CCTalkStatus.FREE)
             {
                 callstatus = CallStatus.free;
             }
-            else if (callStatus == CCTalkStatus.CLOSE)
+            else if (callStatus == CCTalkStatus.END)
             {
                 callstatus = CallStatus.end;
             }
@@ -648,8 +653,8 @@ namespace AlreVik.Service
                 CCOffer ccoffer = new CCOffer();
                 ccoffer.Jid = new CCJid(offer.Jid);
                 ccoffer.CallId = offer.CallId;
-                // Any client type other than "normal" is treated as WEB_SRC.
-                ccoffer.ClientType = "normal".Equals(offer.ClientType) ? CCClientType.NORMAL : CCClientType.WEB_SRC;
+                // Any client type other than "normal" is treated as Neekle.
+                ccoffer.ClientType = "normal".Equals(offer.ClientType) ? CCClientType.Normal : CCClientType.Neekle;
                 ccoffer.RoomJid = new CCJid(offer.RoomJid);
                 ccoffer.SplitId = offer.SplitId;
                 ccoffer.TimeOut = offer.TimeOut;
@@ -744,11 +749,11 @@ namespace AlreVik.Service
                 // Reason codes other than appoint and close leave ReasonType at its default.
                 if (departOffer.ReasonCode == DepartOfferReasonCode.appoint)
                 {
-                    code.ReasonType = CCDepartOfferReasonType.APPOINT;
+                    code.ReasonType = CCDepartOfferReasonType.Free;
                 }
                 else if (departOffer.ReasonCode == DepartOfferReasonCode.close)
                 {
-                    code.ReasonType = CCDepartOfferReasonType.CLOSE;
+                    code.ReasonType = CCDepartOfferReasonType.Close;
                 }
                 if (OnRecvDepartOfferEvent != null)
                 {
@@ -978,7 +983,7 @@ namespace AlreVik.Service
                         {
                             chatMessage.ToName = CCAccount.Instance.StaffJid.UserName;
                         }
-                        chatMessage.Status = CCMessageStatus.Received;
+                        chatMessage.Status = CCMessageStatus.RECV;
                         chatMessage.Id = msg.Id;
                         if (code == "5003")
                         {
@@ -992,8 +997,8 @@ namespace AlreVik.Service
                             if (msg.Html != null && msg.Html.Body != null)
                             {
                                 chatMessage.Html = msg.Html.Body.InnerHtml;
-                                // Any HTML body marks the message as IMAGE, whatever it contains.
-                                chatMessage.MessageType = CCMessageType.IMAGE;   //图片
+                                // Any HTML body marks the message as Xhtml, whatever it contains.
+                                chatMessage.MessageType = CCMessageType.Xhtml;   //图片
                             }
                         }
                         DateTime timeStamp = DateTime.Now;
@@ -1006,7 +1011,7 @@ namespace AlreVik.Service
                         }
                         chatMessage.TimeStamp = timeStamp;
                         chatMessage.ThreadId = msg.Thread;
-                        chatMessage.InfoType = CCMessageInfoType.NORMAL;
+                        chatMessage.InfoType = CCMessageInfoType.Chat;
                         if (OnRecvChatMessage != null)
                         {
                             OnRecvChatMessage(this, chatMessage);
@@ -1019,7 +1024,7 @@ namespace AlreVik.Service
                     retMessage.From = new CCJid(msg.From.ToString());
                     retMessage.To = new CCJid(msg.To.ToString());
                     retMessage.Id = msg.Id;
-                    retMessage.Status = CCMessageStatus.Received;
+                    retMessage.Status = CCMessageStatus.RECV;
                     retMessage.Body = msg.Body;
                     // ReceiptMessageId is the id of the message being acknowledged, not of this
                     // receipt.
@@ -1046,13 +1051,13 @@ namespace AlreVik.Service
                         {
                             chatMessage.ToName = CCAccount.Instance.StaffJid.UserName;
                         }
-                        chatMessage.Status = CCMessageStatus.Received;
+                        chatMessage.Status = CCMessageStatus.RECV;
                         chatMessage.Id = msg.Id;
                         chatMessage.Body = msg.Body;
                         if (msg.Html != null && msg.Html.Body != null)
                         {
                             chatMessage.Html = msg.Html.Body.InnerHtml;
-                            chatMessage.MessageType = CCMessageType.IMAGE;  //图片
+                            chatMessage.MessageType = CCMessageType.Xhtml;  //图片
                         }
                         DateTime timeStamp = DateTime.Now;
                         agsXMPP.protocol.x.Delay delay = msg.XDelay;
@@ -1068,7 +1073,7 @@ namespace AlreVik.Service
                         }
                         chatMessage.TimeStamp = timeStamp;
                         chatMessage.ThreadId = msg.Thread;
-                        chatMessage.InfoType = CCMessageInfoType.NORMAL;
+                        chatMessage.InfoType = CCMessageInfoType.Chat;
                         if (OnRecvChatMessage != null)
                         {
                             OnRecvChatMessage(this, chatMessage);
@@ -1129,18 +1134,18 @@ namespace AlreVik.Service
                             if (msg.Html != null && msg.Html.Body != null)
                             {
                                 roomMessage.Html = msg.Html.Body.InnerHtml;
-                                roomMessage.MessageType = CCMessageType.IMAGE; //和web端对应
+                                roomMessage.MessageType = CCMessageType.Xhtml; //和web端对应
                             }
 
                             // The room echoes the agent's own messages back under its own
                             // nickname, so those are marked as sent, not received.
                             if (CCAccount.Instance.StaffJid.UserName.Equals(msg.From.Resource))
                             {
-                                roomMessage.Status = CCMessageStatus.SendSucess;
+                                roomMessage.Status = CCMessageStatus.SEND_SUCCESS;
                             }
                             else
                             {
-                                roomMessage.Status = CCMessageStatus.Received;
+                                roomMessage.Status = CCMessageStatus.RECV;
                             }
                             roomMessage.Body = msg.Body;
                             roomMessage.Id = msg.Id;
@@ -1160,12 +1165,12 @@ namespace AlreVik.Service
                             roomMessage.IsSystemMsg2Agent = isSystemMessageToAgent;
                             // In a room with a recorded offer, the message is threaded by that
                             // offer's call id and flagged as consultation. The customer's bare JID
-                            // is attached only for NORMAL clients.
+                            // is attached only for Normal clients.
                             if (dictionaryRoomJidAndCallId.ContainsKey(msg.From.Bare))
                             {
                                 roomMessage.ThreadId = dictionaryRoomJidAndCallId[msg.From.Bare].CallId;
                                 roomMessage.IsConsultation = true;
-                                if (dictionaryRoomJidAndCallId[msg.From.Bare].ClientType == CCClientType.NORMAL)
+                                if (dictionaryRoomJidAndCallId[msg.From.Bare].ClientType == CCClientType.Normal)
                                 {
                                     roomMessage.ConsultationBareJid = dictionaryRoomJidAndCallId[msg.From.Bare].Jid.BareJid();
                                 }
@@ -1234,8 +1239,8 @@ namespace AlreVik.Service
         public void ReportEvent(CCEvent cEvent)
         {
             // The event is sent on behalf of the portal JID and flagged urgent only for
-            // EventType.URGENT.
-            _xmppConn.ReportEvent(cEvent.MessageId, cEvent.Body, CCAccount.Instance.PortalJid, cEvent.EventType == EventType.URGENT);
+            // EventType.UrgentEvent.
+            _xmppConn.ReportEvent(cEvent.MessageId, cEvent.Body, new Jid(CCAccount.Instance.PortalJid.BareJid()), cEvent.EventType == EventType.UrgentEvent);
         }
 
         void _xmppConn_OnOffsiteLogin(object sender)
@@ -1301,7 +1306,7 @@ namespace AlreVik.Service
         /// </summary>
         private void WhenServerOver()
         {
-            heardBeatTimer.Dispose();
+            heardBeatTimer?.Dispose();
             listPingIds.Clear();
             // A new delegate instance removes the earlier subscription because delegates compare
             // equal by target and method.

@@ -80,6 +80,7 @@ namespace AlreVik.App
             chatBusinessLogic.OnRejectOfferResult += new ChatBusinessLogic.OfferOptionEventHandler(chatBusinessLogic_OnRejectOfferResult);
             chatBusinessLogic.OnSwitchCallResult += new ChatBusinessLogic.SwitchCallEventHandler(chatBusinessLogic_OnSwitchCallResult);
             chatBusinessLogic.OnChangeHandsCallResult += new ChatBusinessLogic.ChangeHandsCallEventHandler(chatBusinessLogic_OnTransferOfferResult);
+            chatBusinessLogic.OnInviteAgentJoinCallResult += new ChatBusinessLogic.InviteAgentJoinCallEventHandler(chatBusinessLogic_OnInviteAgentJoinCallResult);
             chatBusinessLogic.OnRecvDepartOfferEvent += new ChatBusinessLogic.DepartOfferCallEventHandler(chatBusinessLogic_OnRecvDepartOfferResult);
             agentBusinessLogic.OnObtainAgentInfoResult += new AgentBusinessLogic.ObtainAgentInfoEventHandler(agentBusinessLogic_OnObtainAgentInfoResult);
             chatBusinessLogic.OnRecvOfferRevoke += new ChatBusinessLogic.RecvOfferRevokeEventHandler(chatBusinessLogic_OnRecvOfferRevoke);
@@ -477,7 +478,7 @@ namespace AlreVik.App
                 {
                     // An unread message updates the preview, counter and flash; any other status
                     // means it was read, so the room's unread count resets.
-                    if (roomMsg.Status == CCMessageStatus.UnRead)
+                    if (roomMsg.Status == CCMessageStatus.RECV)
                     {
                         this.ReflushLastMessageInfos(roomMsg);
                         //FlashWindow
@@ -546,7 +547,7 @@ namespace AlreVik.App
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
             {
-                // An empty or missing list fails only a transfer; an invite request ends silently.
+                // An empty or missing list fails the transfer or the invite.
                 if (listAgent == null || listAgent.Count == 0)
                 {
                     ControlCallOfferItem item = FindCallItemByCallId(_callId);
@@ -556,10 +557,7 @@ namespace AlreVik.App
                         if (ChatDic.ContainsKey(jidBare))
                         {
                             ControlSignalChat chat = ChatDic[jidBare];
-                            if (type == GetAgentListType.SwitchAgent)
-                            {
-                                chat.SwitchCallResult(false, "转接失败，无法获取其他在线客服！");
-                            }
+                            chat.SwitchCallResult(false, type == GetAgentListType.SwitchAgent ? "转接失败，无法获取其他在线客服！" : "邀请失败，无法获取其他在线客服！");
                         }
                     }
                 }
@@ -581,10 +579,7 @@ namespace AlreVik.App
                             if (ChatDic.ContainsKey(jidBare))
                             {
                                 ControlSignalChat chat = ChatDic[jidBare];
-                                if (type == GetAgentListType.SwitchAgent)
-                                {
-                                    chat.SwitchCallResult(false, "转接失败，当前无其他客服在线！");
-                                }
+                                chat.SwitchCallResult(false, type == GetAgentListType.SwitchAgent ? "转接失败，当前无其他客服在线！" : "邀请失败，当前无其他客服在线！");
                             }
                         }
                     }
@@ -627,10 +622,7 @@ namespace AlreVik.App
                                 if (ChatDic.ContainsKey(jidBare))
                                 {
                                     ControlSignalChat chat = ChatDic[jidBare];
-                                    if (type == GetAgentListType.SwitchAgent)
-                                    {
-                                        chat.SwitchCallResult(false, "已取消转接会话！");
-                                    }
+                                    chat.SwitchCallResult(false, type == GetAgentListType.SwitchAgent ? "已取消转接会话！" : "已取消邀请！");
                                 }
                             }
                         }
@@ -805,6 +797,22 @@ namespace AlreVik.App
                             ControlSignalChat chat = ChatDic[jidBare];
                             chat.SwitchCallResult(false, "转手失败");
                         }
+                    }
+                }
+            }));
+        }
+
+        private void chatBusinessLogic_OnInviteAgentJoinCallResult(object sender, CCInviteAgentJoinCall data)
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
+            {
+                ControlCallOfferItem item = this.FindCallItemByCallId(data.CallId);
+                if (item != null)
+                {
+                    String jidBare = item.GetCallOffer.RoomJid.BareJid();
+                    if (ChatDic.ContainsKey(jidBare))
+                    {
+                        ChatDic[jidBare].SwitchCallResult(data.Result, data.Result ? "邀请成功" : (string.IsNullOrEmpty(data.InviteFailedInfo) ? "邀请失败" : "邀请失败：" + data.InviteFailedInfo));
                     }
                 }
             }));

@@ -206,7 +206,7 @@ namespace AlreVik.App
                 // so the message time is written only once connected.
                 if (IsConnected)
                 {
-                    textBlockTime.Text = CommonUtils.CreateTimeStampStrWithLanguage(lastMessageTimestamp,DateTime.Now,CCLanguageType.ZH_CN);
+                    textBlockTime.Text = CommonUtils.CreateTimeStampStrWithLanguage(lastMessageTimestamp,DateTime.Now,CCLanguageType.zh_CN);
                 }
                 
             }

@@ -9,14 +9,9 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 
-using Common;
-using AlreVik.Controls;
 using System.Windows.Media.Animation;
-using AlreVik.Global;
 using PanGu;
 using PanGu.Match;
-using PanGu.Framework;
-using AlreVik.Util;
 
 using AlreVik.Data;
 using AlreVik.BusinessLogic;
@@ -222,17 +217,17 @@ namespace AlreVik.App
             {
                 #region Add receive message history
                 List<CCMessageThread> msgThreads = null;
-                if (_chatorType == CCContactType.AgentToCustomer)
+                if (_chatorType == CCContactType.Friend)
                 {
                     // Only messages from the current day are loaded, using the local clock.
                     msgThreads = ChatBusinessLogic.Instance.SearchChatMessageGivenDayThreads(_chatorJid, DateTime.Now);
                 }
-                else if (_chatorType == CCContactType.Multicast)
+                else if (_chatorType == CCContactType.Huddle)
                 {
                     msgThreads = ChatBusinessLogic.Instance.SearchRoomMessageGivenDayThreads(_chatorJid, DateTime.Now);
                 }
                 List<string> multicastHistoryThreadsHaveRecord = new List<string>();
-                // Only AgentToCustomer and Multicast assign msgThreads; the loop reads it for
+                // Only Friend and Huddle assign msgThreads; the loop reads it for
                 // every chat type.
                 foreach (CCMessageThread thread in msgThreads)
                 {
@@ -240,7 +235,7 @@ namespace AlreVik.App
                 }
                 if (multicastHistoryThreadsHaveRecord.Count > 0)
                 {
-                    if (_chatorType == CCContactType.Multicast)
+                    if (_chatorType == CCContactType.Huddle)
                     {
                         Dictionary<string, List<CCRoomMessage>> receiveThread = ChatBusinessLogic.Instance.GetRoomMessageRecordByTheadArray(_chatorJid, multicastHistoryThreadsHaveRecord.ToArray());
                         // Messages appear in the order the dictionary enumerates its thread keys,
@@ -252,9 +247,9 @@ namespace AlreVik.App
                             {
                                 foreach (CCRoomMessage message in messages)
                                 {
-                                    // Status alone picks the side: Receive goes to the left as
+                                    // Status alone picks the side: RECV goes to the left as
                                     // received, and any other status goes to the right as sent.
-                                    if (message.Status == CCMessageStatus.Receive)
+                                    if (message.Status == CCMessageStatus.RECV)
                                     {
                                         this.InsertReceiveMessage(message);
                                     }
@@ -267,7 +262,7 @@ namespace AlreVik.App
 
                         }
                     }
-                    else if (_chatorType == CCContactType.AgentToCustomer)
+                    else if (_chatorType == CCContactType.Friend)
                     {
                         Dictionary<string, List<CCMessage>> receiveThread = ChatBusinessLogic.Instance.GetChatMessageRecordByTheadArray(_chatorJid, multicastHistoryThreadsHaveRecord.ToArray());
                         foreach (string key in receiveThread.Keys)
@@ -277,7 +272,7 @@ namespace AlreVik.App
                             {
                                 foreach (CCMessage message in messages)
                                 {
-                                    if (message.Status == CCMessageStatus.Receive)
+                                    if (message.Status == CCMessageStatus.RECV)
                                     {
                                         this.InsertReceiveMessage(message);
                                     }

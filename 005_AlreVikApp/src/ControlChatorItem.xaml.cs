@@ -102,7 +102,7 @@ namespace AlreVik.App
                     // A null value makes .Value throw; the exception is swallowed and neither the
                     // text nor the field changes. A failing formatter is silenced the same way.
                     // The label is relative to the current time and is not refreshed later.
-                    textBlockTime.Text = CommonUtils.CreateTimeStampStrWithLanguage(value.Value, DateTime.Now, CCLanguageType.Chinese);
+                    textBlockTime.Text = CommonUtils.CreateTimeStampStrWithLanguage(value.Value, DateTime.Now, CCLanguageType.zh_CN);
                     time = value;
                 }
                 catch (Exception){ }
@@ -132,7 +132,7 @@ namespace AlreVik.App
             {
                 // Avatars are applied only to personal and group chats; for other types the value
                 // is ignored and Logo stays empty.
-                if (_chator.ContactType == CCContactType.Personal
+                if (_chator.ContactType == CCContactType.Friend
                     || _chator.ContactType == CCContactType.Huddle)
                 {
                     if (!string.IsNullOrEmpty(value))
@@ -179,7 +179,7 @@ namespace AlreVik.App
             }
             set
             {
-                if (_chator.ContactType == CCContactType.Personal
+                if (_chator.ContactType == CCContactType.Friend
                     || _chator.ContactType == CCContactType.Huddle)
                 {
                     textBlockName.Text = value;

@@ -61,7 +61,7 @@ namespace AlreVik.App
         public DateTime NoticeTime
         {
             get { return _notice.CreateTime; }
-            set { this.textBlockTime.Text = CommonUtils.CreateTimeStampStrWithLanguage(value, DateTime.Now, CCLanguageType.Chinese); }
+            set { this.textBlockTime.Text = CommonUtils.CreateTimeStampStrWithLanguage(value, DateTime.Now, CCLanguageType.zh_CN); }
         }
 
         public string GetAuthor

@@ -58,7 +58,7 @@ namespace AlreVik.App
             {
                 // The relative time is computed once against the current clock and does not
                 // refresh afterwards.
-                this.textBlockTime.Text = CommonUtils.CreateTimeStampStrWithLanguage(value, DateTime.Now, CCLanguageType.Chinese);
+                this.textBlockTime.Text = CommonUtils.CreateTimeStampStrWithLanguage(value, DateTime.Now, CCLanguageType.zh_CN);
             }
         }
 

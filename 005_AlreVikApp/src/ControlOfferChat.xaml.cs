@@ -463,7 +463,7 @@ namespace AlreVik.App
                                     myMsg.DownNewLineNum = 0;
                                 }
                                 CCMessage messageWillSend = null;
-                                if (ContactType == CCContactType.CC_RoomChat)
+                                if (ContactType == CCContactType.Huddle)
                                 {
                                     messageWillSend = new CCRoomMessage();
                                 }
@@ -588,7 +588,7 @@ namespace AlreVik.App
             {
                 //显示发出去的，对方的entityid通过界面传入传出来
                 CCMessage messageWillSend = null;
-                if (ContactType == CCContactType.CC_RoomChat)
+                if (ContactType == CCContactType.Huddle)
                 {
                     messageWillSend = new CCRoomMessage();
                 }
@@ -599,7 +599,7 @@ namespace AlreVik.App
                 messageWillSend.Id = Guid.NewGuid().ToString().Replace("-", "");
 
                 //非系统内消息，MessageType 1，Html：显示文件信息
-                messageWillSend.MessageType = CCMessageType.CC_MT_Image;
+                messageWillSend.MessageType = CCMessageType.Xhtml;
                 messageWillSend.Html = XhtmlUtil.CreateChatMessageFileXhtml(messageWillSend.Id, file);
 
                 if (OnSendMessage != null)
@@ -621,7 +621,7 @@ namespace AlreVik.App
             {
                 //显示发出去的，对方的entityid通过界面传入传出来
                 CCMessage messageWillSend = null;
-                if (ContactType == CCContactType.CC_RoomChat)
+                if (ContactType == CCContactType.Huddle)
                 {
                     messageWillSend = new CCRoomMessage();
                 }
@@ -632,7 +632,7 @@ namespace AlreVik.App
                 messageWillSend.Id = Guid.NewGuid().ToString().Replace("-", "");
 
                 //非系统内消息，MessageType 1，Html：显示文件信息
-                messageWillSend.MessageType = CCMessageType.CC_MT_Image;
+                messageWillSend.MessageType = CCMessageType.Xhtml;
                 // The remote variant builds its Html from the display text and url instead of a
                 // local file.
                 messageWillSend.Html = XhtmlUtil.CreateChatMessageFileXhtml(messageWillSend.Id, text, url);
@@ -820,7 +820,7 @@ namespace AlreVik.App
         {
             //发送当前会话的消息，此处的id作为了发送json的id值，id作为了Html转化格式json的 ParentMessageId和ChildMessageId来进行消息对象的链接
             CCMessage msgWillSend = null;
-            if (ContactType == CCContactType.CC_RoomChat)
+            if (ContactType == CCContactType.Huddle)
             {
                 msgWillSend = new CCRoomMessage();
             }
@@ -831,7 +831,7 @@ namespace AlreVik.App
             msgWillSend.Id = Guid.NewGuid().ToString().Replace("-", "");
 
             //MessageType 1，Html：显示图片信息
-            msgWillSend.MessageType = CCMessageType.CC_MT_Image;
+            msgWillSend.MessageType = CCMessageType.Xhtml;
             msgWillSend.Html = XhtmlUtil.CreateChatMessageImageXhtml(msgWillSend.Id, filenamePath, IsScreenShot);
 
             if (OnSendMessage != null)
@@ -849,7 +849,7 @@ namespace AlreVik.App
         {
             //发送当前会话的消息，此处的id作为了发送json的id值，id作为了Html转化格式json的 ParentMessageId和ChildMessageId来进行消息对象的链接
             CCMessage msgWillSend = null;
-            if (ContactType == CCContactType.CC_RoomChat)
+            if (ContactType == CCContactType.Huddle)
             {
                 msgWillSend = new CCRoomMessage();
             }
@@ -860,7 +860,7 @@ namespace AlreVik.App
             msgWillSend.Id = Guid.NewGuid().ToString().Replace("-", "");
 
             //MessageType 1，Html：显示图片信息
-            msgWillSend.MessageType = CCMessageType.CC_MT_Image;
+            msgWillSend.MessageType = CCMessageType.Xhtml;
             msgWillSend.Html = XhtmlUtil.CreateChatMessageImageXhtml(msgWillSend.Id, filename, url);
 
             if (OnSendMessage != null)
@@ -1088,7 +1088,7 @@ namespace AlreVik.App
         /// </summary>
         private void richTextBoxSend_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (ContactType == CCContactType.CC_RoomChat)
+            if (ContactType == CCContactType.Huddle)
             {
                 CCMessage messageWillSend = new CCRoomMessage();
                 messageWillSend.Id = Guid.NewGuid().ToString().Replace("-", "");

@@ -15,7 +15,6 @@ using Client.Controls;
 using Client.Controls.Utils;
 using AlreVik.Data;
 using AlreVik.Service;
-using Client.Controls.ExceptionTrace;
 using AlreVik.BusinessLogic;
 using System.Windows.Threading;
 

@@ -48,7 +48,7 @@ namespace AlreVik.App
 
             // The spinner is shown only for messages created while still sending;
             // WhenReceiveSendResult removes it later.
-            if (_message.Status == CCMessageStatus.Sending)
+            if (_message.Status == CCMessageStatus.SENDING)
             {
                 ShowSendingmated();
             }

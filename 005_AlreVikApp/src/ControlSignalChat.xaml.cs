@@ -58,8 +58,8 @@ namespace AlreVik.App
             // can never be raised from a personal chat.
             this.buttonMore.ContextMenu = this.Resources["contentMenuCompanyAsk"] as ContextMenu;
 
-            _offerChat.ContactType = CCContactType.CompanyContact;//设定此聊天的类型
-            _chatContent = new ControlChatContent(_cOffer.RoomJid, CCContactType.CompanyContact, offer.CompanyName);
+            _offerChat.ContactType = CCContactType.Huddle;//设定此聊天的类型
+            _chatContent = new ControlChatContent(_cOffer.RoomJid, CCContactType.Huddle, offer.CompanyName);
             gridContent.Children.Add(_chatContent);//添加聊天会话内容
         }
 
@@ -73,8 +73,8 @@ namespace AlreVik.App
             _chator = chator;
             textBlockUserName.Text = chator.ShowName;
 
-            _offerChat.ContactType = CCContactType.PersonalContact;//设定此聊天的类型
-            _chatContent = new ControlChatContent(_chator.ChatorJid, CCContactType.PersonalContact, chator.ShowName);
+            _offerChat.ContactType = CCContactType.Friend;//设定此聊天的类型
+            _chatContent = new ControlChatContent(_chator.ChatorJid, CCContactType.Friend, chator.ShowName);
             gridContent.Children.Add(_chatContent);//添加聊天会话内容
         }
 
@@ -105,9 +105,9 @@ namespace AlreVik.App
             // an offer; a personal chat would throw here.
             if (fromJid.BareJid() == _cOffer.RoomJid.BareJid())
             {
-                // Any status other than Receive is treated as our own message echoed back by the
+                // Any status other than RECV is treated as our own message echoed back by the
                 // room, which confirms delivery rather than showing a new bubble.
-                if (roomMsg.Status != CCMessageStatus.Receive)
+                if (roomMsg.Status != CCMessageStatus.RECV)
                 {
                     //根据chatMessage的ID查找到对应的控件
                     ControlSendMessage sendMessage = _chatContent.GetSendChatMessageByMessageID(roomMsg.Id);
@@ -132,7 +132,7 @@ namespace AlreVik.App
         /// <param name="chatMsg">The chat message.</param>
         public void ReceChatMessage(CCMessage chatMsg)
         {
-            if (chatMsg.Status == CCMessageStatus.Receive)
+            if (chatMsg.Status == CCMessageStatus.RECV)
             {
                 _chatContent.InsertReceiveMessage(chatMsg);//插入工蜂发来的会话
                 return;
@@ -177,9 +177,9 @@ namespace AlreVik.App
         /// <param name="msg">The MSG.</param>
         void _offerChat_OnSendMessage(CCMessage msg)
         {
-            // Status is set to Send before the bubble is built, so the bubble and the server copy
+            // Status is set to SENDING before the bubble is built, so the bubble and the server copy
             // both carry the outgoing state.
-            msg.Status = CCMessageStatus.Send;
+            msg.Status = CCMessageStatus.SENDING;
             if (_cOffer != null)
             {
                 msg.To = _cOffer.RoomJid;                                  //设置聊天的对方ＪＩＤ
@@ -193,7 +193,7 @@ namespace AlreVik.App
                 // for a room chat.
                 ChatBusinessLogic.Instance.SendRoomMessage((CCRoomMessage)msg);            //向服务器发送消息
             }
-            else if (_chator.ContactType == CCContactType.PersonalContact)
+            else if (_chator.ContactType == CCContactType.Friend)
             {
                 msg.From = CCAccount.Instance.StaffJid;              //聊天消息的发送者
                 msg.FromName = CCAccount.Instance.BaseInfo.Name;      //发送者的名称
@@ -251,6 +251,7 @@ namespace AlreVik.App
             if (OnInviteAgentJoinIn != null)
             {
                 OnInviteAgentJoinIn(this, EventArgs.Empty);//通知邀请介入
+                _chatContent.InsertSwitchInfo("正在邀请客服...");
             }
         }
         /// <summary>

@@ -89,15 +89,15 @@ namespace AlreVik.App
                     borderWarning.Visibility = System.Windows.Visibility.Visible;
                     // The reasons are separate values, so at most one branch sets the text. For
                     // any other reason, the warning shows whatever text it had before.
-                    if (CCLoginFailed.Instance.FailedReason == failedReason.PortalManager)
+                    if (CCLoginFailed.Instance.FailedReason == failedReason.potoalManagerFailed)
                     {
                         textBlockWarning.Text = "登录portoalmanager失败！";
                     }
-                    if (CCLoginFailed.Instance.FailedReason == failedReason.XmppService)
+                    if (CCLoginFailed.Instance.FailedReason == failedReason.portoalFiled)
                     {
                         textBlockWarning.Text = Application.Current.Resources["login_ReEnter"] as string;
                     }
-                    if (CCLoginFailed.Instance.FailedReason == failedReason.Acd)
+                    if (CCLoginFailed.Instance.FailedReason == failedReason.acdFailed)
                     {
                         textBlockWarning.Text = "登录acd失败！";
                     }

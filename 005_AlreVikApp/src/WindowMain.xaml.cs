@@ -283,8 +283,8 @@ namespace AlreVik.App
             // event.
             this.Dispatcher.BeginInvoke(new System.Threading.ThreadStart(() =>
                 {
-                    // The warning is hidden for every status and shown again only for BUSY, IDLE
-                    // and NOANSWER. Any other status leaves the dot's colour as it was.
+                    // The warning is hidden for every status and shown again only for BUZY, IDLE
+                    // and RGMIS/AWMIS (no answer). Any other status leaves the dot's colour as it was.
                     stackPanelWarn.Visibility = System.Windows.Visibility.Hidden;
                     if (status == CCStatus.AUX) // 小休
                     {
@@ -303,7 +303,7 @@ namespace AlreVik.App
 
                         borderStatus.Background = new SolidColorBrush(Color.FromRgb(27, 185, 52));
                     }
-                    else if (status == CCStatus.BUSY || status == CCStatus.IDLE || status == CCStatus.NOANSWER)
+                    else if (status == CCStatus.BUZY || status == CCStatus.IDLE || status == CCStatus.RGMIS || status == CCStatus.AWMIS)
                     {
                         stackPanelWarn.Visibility = System.Windows.Visibility.Visible;
                         textBlockWarnInfo.Text = CCAgent.GetStatusDescribe(status);
@@ -346,7 +346,7 @@ namespace AlreVik.App
         /// </summary>
         private void AutoCheckIn()
         {
-            // Splits whose SignStatus is anything but IsNotSignIn are signed in again at startup.
+            // Splits whose SignStatus is anything but OUT are signed in again at startup.
             // With no splits at all, nothing is requested and no handler is attached.
             List<CCSplit> totalSplits = SplitBusinessLogic.Instance.GetPrototalSplits();
             if (totalSplits != null && totalSplits.Count > 0)
@@ -354,7 +354,7 @@ namespace AlreVik.App
                 List<string> needcheckin = new List<string>();
                 foreach (CCSplit item in totalSplits)
                 {
-                    if (item.SignStatus != CCSigninStatus.IsNotSignIn)
+                    if (item.SignStatus != CCSigninStatus.OUT)
                     {
                         needcheckin.Add(item.ID);
                     }
@@ -364,6 +364,7 @@ namespace AlreVik.App
                 // The handler detaches itself on its first result, so only the first sign-in
                 // result after startup is reported here.
                 splitBusinessLogic.OnSignInResult += splitBusinessLogic_OnSignInResult;
+                splitBusinessLogic.OnSignOutResult += splitBusinessLogic_OnSignOutResult;
                 splitBusinessLogic.SigninSplit(needcheckin);
             }
         }
@@ -387,13 +388,13 @@ namespace AlreVik.App
 
         private void menuItemResiger_Click(object sender, RoutedEventArgs e)
         {
-            var po = new WindowsSplites(CCOptionType.Regesiter) { Owner = this };
+            var po = new WindowsSplites(CCOptionType.SigninSplit) { Owner = this };
             po.ShowDialog();
         }
 
         private void menuItemOut_Click(object sender, RoutedEventArgs e)
         {
-            var po = new WindowsSplites(CCOptionType.SignOut) { Owner = this };
+            var po = new WindowsSplites(CCOptionType.SignoutSplit) { Owner = this };
             po.ShowDialog();
         }
 
@@ -426,7 +427,7 @@ namespace AlreVik.App
                 // or one with several contacts, still switches to the chat tab.
                 if (jids.Count == 1)
                 {
-                    MessageBusinessLogic.Instance.SelectOneContactSendMessage(jids[0], CCContactType.Chat);
+                    MessageBusinessLogic.Instance.SelectOneContactSendMessage(jids[0], CCContactType.Friend);
                 }
 
                 if (!ImageButtonChat.IsSelected)

@@ -47,7 +47,7 @@ namespace AlreVik.App
             // A GUID without dashes, e.g. 32 hex characters; the receipt is matched against this
             // id.
             cEvent.MessageId = System.Guid.NewGuid().ToString().Replace("-", "");
-            cEvent.EventType = _isUrgentEvent ? EventType.UrgentEvent : EventType.NormalEvent;
+            cEvent.EventType = _isUrgentEvent ? EventType.UrgentEvent : EventType.Event;
             var strTotal = new System.Windows.Documents.TextRange(richTextBoxContent.Document.ContentStart, richTextBoxContent.Document.ContentEnd);
             // Line breaks are stripped, so paragraphs in the box arrive joined into one line of
             // text.

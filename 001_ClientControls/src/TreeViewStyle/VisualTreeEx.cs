@@ -29,5 +29,18 @@ namespace Client.Controls.TreeViewStyle
             while (source != null && !(source is T));
             return source as T;
         }
+
+        /// <summary>
+        /// Number of TreeViewItem ancestors: 0 for a top-level item.
+        /// </summary>
+        public static int GetDepth(this System.Windows.Controls.TreeViewItem item)
+        {
+            int depth = 0;
+            for (var parent = item.GetAncestor<System.Windows.Controls.TreeViewItem>(); parent != null; parent = parent.GetAncestor<System.Windows.Controls.TreeViewItem>())
+            {
+                depth++;
+            }
+            return depth;
+        }
     }
 }

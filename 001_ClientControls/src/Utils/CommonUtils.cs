@@ -8,7 +8,6 @@ using System.Windows;
 using System.Reflection;
 using System.Drawing;
 using AlreVik.Data;
-using AlreVik.Service.Common;
 using System.Windows.Threading;
 using System.Globalization;
 
@@ -240,30 +239,30 @@ namespace Client.Controls.Utils
             }
             else if (timeStamp.ToString("yyyyMd").Equals(comparedToTime.AddDays(-1).ToString("yyyyMd")))
             {
-                if (languageType == CCLanguageType.CN)
+                if (languageType == CCLanguageType.zh_CN)
                 {
                     timeStampStr = "昨天";
                 }
-                else if (languageType == CCLanguageType.TW)
+                else if (languageType == CCLanguageType.zh_TW)
                 {
                     timeStampStr = "昨天";
                 }
-                else if (languageType == CCLanguageType.EN)
+                else if (languageType == CCLanguageType.en_US)
                 {
                     timeStampStr = "yestoday";
                 }
             }
             else if (timeStamp.ToString("yyyyMd") == comparedToTime.AddDays(-2).ToString("yyyyMd"))
             {
-                if (languageType == CCLanguageType.CN)
+                if (languageType == CCLanguageType.zh_CN)
                 {
                     timeStampStr = "前天";
                 }
-                else if (languageType == CCLanguageType.TW)
+                else if (languageType == CCLanguageType.zh_TW)
                 {
                     timeStampStr = "前天";
                 }
-                else if (languageType == CCLanguageType.EN)
+                else if (languageType == CCLanguageType.en_US)
                 {
 
                     if (timeStamp.Year == comparedToTime.Year)
@@ -282,15 +281,15 @@ namespace Client.Controls.Utils
                 // in CN/TW and "2/3" in EN.
                 if (timeStamp.Year == comparedToTime.Year)
                 {
-                    if (languageType == CCLanguageType.CN)
+                    if (languageType == CCLanguageType.zh_CN)
                     {
                         timeStampStr = string.Format("{0}月{1}日", timeStamp.Month, timeStamp.Day);
                     }
-                    else if (languageType == CCLanguageType.TW)
+                    else if (languageType == CCLanguageType.zh_TW)
                     {
                         timeStampStr = string.Format("{0}月{1}日", timeStamp.Month, timeStamp.Day);
                     }
-                    else if (languageType == CCLanguageType.EN)
+                    else if (languageType == CCLanguageType.en_US)
                     {
                         timeStampStr = string.Format("{0}/{1}", timeStamp.Day, timeStamp.Month);
                     }
@@ -299,15 +298,15 @@ namespace Client.Controls.Utils
                 {
                     // Dates in another year show the full date. CN/TW use year-month-day and EN
                     // uses day/month/year.
-                    if (languageType == CCLanguageType.CN)
+                    if (languageType == CCLanguageType.zh_CN)
                     {
                         timeStampStr = string.Format("{0}-{1}-{2}", timeStamp.Year, timeStamp.Month, timeStamp.Day);
                     }
-                    else if (languageType == CCLanguageType.TW)
+                    else if (languageType == CCLanguageType.zh_TW)
                     {
                         timeStampStr = string.Format("{0}-{1}-{2}", timeStamp.Year, timeStamp.Month, timeStamp.Day);
                     }
-                    else if (languageType == CCLanguageType.EN)
+                    else if (languageType == CCLanguageType.en_US)
                     {
                         timeStampStr = string.Format("{0}/{1}/{2}", timeStamp.Day, timeStamp.Month, timeStamp.Year);
                     }
@@ -337,30 +336,30 @@ namespace Client.Controls.Utils
             }
             else if (timeStamp.ToString("yyyyMd").Equals(comparedToTime.AddDays(-1).ToString("yyyyMd")))
             {
-                if (languageType == CCLanguageType.CN)
+                if (languageType == CCLanguageType.zh_CN)
                 {
                     timeStampStr = string.Format("昨天 {0}", timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
-                else if (languageType == CCLanguageType.TW)
+                else if (languageType == CCLanguageType.zh_TW)
                 {
                     timeStampStr = string.Format("昨天 {0}", timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
-                else if (languageType == CCLanguageType.EN)
+                else if (languageType == CCLanguageType.en_US)
                 {
                     timeStampStr = string.Format("yestoday {0}", timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
             }
             else if (timeStamp.ToString("yyyyMd").Equals(comparedToTime.AddDays(-2).ToString("yyyyMd")))
             {
-                if (languageType == CCLanguageType.CN)
+                if (languageType == CCLanguageType.zh_CN)
                 {
                     timeStampStr = string.Format("前天 {0}",timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
-                else if (languageType == CCLanguageType.TW)
+                else if (languageType == CCLanguageType.zh_TW)
                 {
                     timeStampStr = string.Format("前天 {0}",timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
-                else if (languageType == CCLanguageType.EN)
+                else if (languageType == CCLanguageType.en_US)
                 {
                     timeStampStr = string.Format("beforeyestoday {0}", timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }                
@@ -505,7 +504,7 @@ namespace Client.Controls.Utils
         /// <param name="node"></param>
         /// <param name="lowerNode"></param>
         /// <param name="xmlDoc"></param>
-        public static void XmlNodeToLower(System.Xml.XmlNode node, ref System.Xml.XmlNode lowerNode, System.Xml.XmlDocument xmlDoc)
+        public static void XmlNodeToLower(System.Xml.XmlNode node, ref System.Xml.XmlNode lowerNode, System.Xml.XmlDocument xmlDoc = null)
         {
             // Creates a copy of node with element and attribute names lowercased. Values keep
             // their case. The copy is built in xmlDoc, or in a new document when xmlDoc is null.

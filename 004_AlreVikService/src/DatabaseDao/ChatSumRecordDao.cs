@@ -286,7 +286,7 @@ namespace AlreVik.Service.DatabaseDao
                 // row by setting ZDTime to DBTime, and resets InfoType to Nomal, so a later
                 // UpdateLastPartMessage revives a clean, unpinned entry.
                 string sql = string.Format("UPDATE {0} SET PartMessage = '{1}', ZDTime = DBTime, InfoType = {2}, IsDelete = 'y' WHERE Id = {3}",
-                    TABLE_NAME, string.Empty, MessageInfoTypeConvert.ConvertMessageInfoType2Int(CCMessageInfoType.Nomal), dbId);
+                    TABLE_NAME, string.Empty, MessageInfoTypeConvert.ConvertMessageInfoType2Int(CCMessageInfoType.Chat), dbId);
                 result = _dbService.ExecuteSQL(sql);
             }
             catch (Exception ex)

@@ -55,7 +55,7 @@ namespace AlreVik.Service.DatabaseDao
                 // whether this category is already cached for this agent.
                 string sqlSelect = string.Format("SELECT Count(*) FROM {0} WHERE MyJid = '{1}' AND PathId = '{2}' ",
                     TABLE_NAME, EscapeSqlValue(CCAccount.Instance.StaffJid.BareJid()), EscapeSqlValue(commonInfo.PathId));
-                object obj = this._dbService.GetOneItemFromSql(sqlSelect, null);
+                object obj = this._dbService.GetOneItemFromSql(sqlSelect);
                 // A missing, NULL or zero count means no row exists yet, so insert; any other
                 // count updates the existing row(s).
                 if (obj == null || obj == DBNull.Value || obj.ToString() == "0")
@@ -137,7 +137,7 @@ namespace AlreVik.Service.DatabaseDao
             {
                 string sqlSelect = "SELECT Content FROM " + TABLE_NAME + " WHERE MyJid = '{0}' AND PathId = '{1}' ";
                 sqlSelect = string.Format(sqlSelect, EscapeSqlValue(CCAccount.Instance.StaffJid.BareJid()), EscapeSqlValue(pathId));
-                object res = this._dbService.GetOneItemFromSql(sqlSelect, null);
+                object res = this._dbService.GetOneItemFromSql(sqlSelect);
                 // Empty string covers no row, NULL content and a logged error alike; callers
                 // cannot tell these apart.
                 if (res != null && res != DBNull.Value)

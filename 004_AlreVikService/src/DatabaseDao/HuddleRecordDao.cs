@@ -284,14 +284,14 @@ namespace AlreVik.Service.DatabaseDao
             {
                 roomMessage.DbTime = (DateTime)row["DbTime"];
             }
-            roomMessage.Status = CCMessageStatus.Sended;
+            roomMessage.Status = CCMessageStatus.SEND_SUCCESS;
             if (row["SendOrRcvTag"].ToString().ToLower() == "receive")
             {
-                roomMessage.Status = CCMessageStatus.Received;
+                roomMessage.Status = CCMessageStatus.RECV;
             }
             else if (row["SendOrRcvTag"].ToString().ToLower() == "sending")
             {
-                roomMessage.Status = CCMessageStatus.Sending;
+                roomMessage.Status = CCMessageStatus.SENDING;
             }
 
             // A NULL IsRead counts as read. A NULL IsDelete counts as not deleted.

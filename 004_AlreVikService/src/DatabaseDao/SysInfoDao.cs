@@ -50,7 +50,7 @@ namespace AlreVik.Service.DatabaseDao
             {
                 string sql = "SELECT DbVersion FROM " + TABLE_NAME;
 
-                object obj = _dbService.GetOneItemFromSql(sql, null);
+                object obj = _dbService.GetOneItemFromSql(sql);
                 if (obj != null && obj != DBNull.Value)
                 {
                     currentDbVer = int.Parse(obj.ToString());
@@ -74,7 +74,7 @@ namespace AlreVik.Service.DatabaseDao
             {
                 string sql = "SELECT AppCurrentVersion FROM " + TABLE_NAME;
 
-                object obj = _dbService.GetOneItemFromSql(sql, null);
+                object obj = _dbService.GetOneItemFromSql(sql);
                 if (obj != null && obj != DBNull.Value)
                 {
                     currentAppVer = obj.ToString();

@@ -1,7 +1,5 @@
-using Client.Controls.FontManager;
 using AlreVik.BusinessLogic;
 using AlreVik.Data;
-using AlreVik.Service.LanguageSpecific;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,10 +1,6 @@
-using AlreVik.App.Base;
-using AlreVik.App.OaUserControl;
 using AlreVik.BusinessLogic;
-using AlreVik.Core.ChatClientManage;
 using AlreVik.Data;
 using AlreVik.Service.DatabaseDao;
-using AlreVik.Service.ServiceClient;
 using Client.Controls;
 using Client.Controls.DateControls;
 using System;
@@ -251,7 +247,7 @@ namespace AlreVik.App.AddFunction
                             }
                             else
                             {
-                                textBlock.Text = msg.Status == CCMessageStatus.Receive ? msg.From.UserName : msg.To.UserName;
+                                textBlock.Text = msg.Status == CCMessageStatus.RECV ? msg.From.UserName : msg.To.UserName;
                             }
                         }
                         else if (i == 2)
@@ -307,7 +303,7 @@ namespace AlreVik.App.AddFunction
                                 }
                                 else
                                 {
-                                    textBlock.Text = msg.Status == CCMessageStatus.Receive ? msg.From.UserName : msg.To.UserName;
+                                    textBlock.Text = msg.Status == CCMessageStatus.RECV ? msg.From.UserName : msg.To.UserName;
                                 }
                             }
                             else if (i == 2)
@@ -495,7 +491,7 @@ namespace AlreVik.App.AddFunction
                 else if (textBlock.Tag is CCMessage)
                 {
                     CCMessage msg = (CCMessage)textBlock.Tag;
-                    CCJid chatorJid = msg.Status == CCMessageStatus.Receive ? msg.From : msg.To;
+                    CCJid chatorJid = msg.Status == CCMessageStatus.RECV ? msg.From : msg.To;
                     if (comboBoxFilterType.SelectedIndex == 0)
                     {
                         ContainerSecHistory.Instance.ShowGivenDayHistoryMessage(datePickerDate.Value.Value, chatorJid, false);

@@ -1,4 +1,3 @@
-using Client.Controls.FontManager;
 using AlreVik.BusinessLogic;
 using AlreVik.Data;
 using AlreVik.Service;

@@ -1,10 +1,6 @@
-using AlreVik.App.Base;
 using AlreVik.BusinessLogic;
-using AlreVik.BusinessLogic.Startup;
 using Client.Controls;
 using AlreVik.Data;
-using log4net;
-using AlreVik.Service.ServiceClient;
 using System;
 using System.Reflection;
 using System.Windows;

@@ -1,0 +1,12 @@
+namespace AlreVik.BusinessLogic
+{
+    /// <summary>
+    /// 程序启动方式。
+    /// </summary>
+    public enum QydStartMode
+    {
+        Normal,
+        Restart,
+        Exception
+    }
+}

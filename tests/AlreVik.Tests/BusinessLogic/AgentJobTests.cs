@@ -1,0 +1,400 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using AlreVik.BusinessLogic;
+using AlreVik.Data;
+using AlreVik.Service;
+using Xunit;
+
+namespace AlreVik.Tests.BusinessLogic
+{
+    /// <summary>
+    /// Each job through the business-logic singletons as the 005 windows call them, against the stand-in server.
+    /// The tests share one session and run in the order written: failed logins first, log out last.
+    /// </summary>
+    [Collection(JobCollection.Name)]
+    [TestCaseOrderer("AlreVik.Tests.BusinessLogic.WrittenOrder", "AlreVik.Tests")]
+    public class AgentJobTests
+    {
+        private readonly AgentDesk desk;
+
+        public AgentJobTests(AgentDesk desk)
+        {
+            this.desk = desk;
+        }
+
+        private static ChatBusinessLogic Chat => ChatBusinessLogic.Instance;
+
+        private static HttpBusinessLogic Http => HttpBusinessLogic.Instance;
+
+        private static string A(XElement x, string name) => (string)x.Attribute(name);
+
+        [Theory]
+        [InlineData(AgentDesk.Me, "wrong", "demo", failedReason.portoalFiled)]
+        [InlineData("9999", "9999pw", "demo", failedReason.portoalFiled)]
+        [InlineData(AgentDesk.Me, AgentDesk.MyPassword, "noportal", failedReason.potoalManagerFailed)]
+        public void ARefusedLoginReportsWhyItFailed(string user, string password, string portal, failedReason reason)
+        {
+            LoginBusinessLogic.Instance.Login(desk.Staff(user), password, new CCJid(portal, desk.Domain, ""));
+
+            Assert.Equal("LoginFailed:" + reason, desk.Signals.Next(s => s.StartsWith("Login")));
+            desk.SessionLost();
+        }
+
+        [Fact]
+        public void ACancelledLoginReachesTheLoginWindow()
+        {
+            XmppService.Instance.LoginIsCancel = true;
+            LoginBusinessLogic.Instance.Login(desk.Staff(AgentDesk.Me), AgentDesk.MyPassword, desk.Portal);
+
+            Assert.Equal("LoginCancel", desk.Signals.Next(s => s.StartsWith("Login")));
+            Assert.False(XmppService.Instance.LoginIsCancel);
+        }
+
+        [Fact]
+        public void LogInFillsTheAccountAndItsSplits()
+        {
+            desk.LogIn();
+
+            Assert.Equal(desk.Staff(AgentDesk.Me).BareJid(), CCAccount.Instance.StaffJid.BareJid());
+            Assert.False(string.IsNullOrEmpty(CCAccount.Instance.Token));
+            Assert.Equal(desk.Agent(AgentDesk.Me).Elements("split").Select(s => A(s, "id")),
+                SplitBusinessLogic.Instance.GetPrototalSplits().Select(s => s.ID));
+        }
+
+        [Theory]
+        [InlineData(new[] { "1", "2" }, true)]
+        [InlineData(new[] { "3" }, false)]
+        public void SigningInToSplitsAnswersWhetherTheAgentServesThem(string[] splits, bool served)
+        {
+            desk.EnsureLoggedIn();
+            desk.NotReady();
+
+            SplitBusinessLogic.Instance.SigninSplit(splits.ToList());
+
+            Assert.Equal(served, desk.SignIns.Next(r => true));
+            Assert.Equal(served, desk.ServerState().Any(l => l.StartsWith(desk.Staff(AgentDesk.Me).BareJid()) && l.EndsWith(string.Join(",", splits))));
+        }
+
+        [Theory]
+        [InlineData(CCStatus.AUX)]
+        [InlineData(CCStatus.ACW)]
+        [InlineData(CCStatus.FREE)]
+        public void ChangingStatusComesBackAsTheStatusUpdate(CCStatus status)
+        {
+            desk.EnsureLoggedIn();
+            desk.NotReady();
+
+            PresenceBusinessLogic.Instance.ChangeMyStatus(status);
+
+            Assert.Equal(status, desk.Statuses.Next(s => s == status));
+            Assert.Equal(status, CCAccount.Instance.Status);
+        }
+
+        [Theory]
+        [InlineData(GetAgentListType.InviteAgent)]
+        [InlineData(GetAgentListType.SwitchAgent)]
+        public void TheAgentListComesBackForTheRequestedPurpose(GetAgentListType type)
+        {
+            desk.EnsureLoggedIn();
+
+            AgentBusinessLogic.Instance.GetAgentList(type);
+
+            Tuple<GetAgentListType, List<CCAgent>> answer = desk.AgentLists.Next(a => true);
+            Assert.Equal(type, answer.Item1);
+            Assert.Equal(desk.Data.Descendants("agent").Select(a => A(a, "name") + "/" + A(a, "jobno")).OrderBy(n => n),
+                answer.Item2.Select(a => a.Name + "/" + a.Jobno).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void AnAcceptedOfferOpensItsRoom()
+        {
+            CCOffer offer = desk.IncomingCall("1", "张", "三");
+            Assert.Equal("张 三", offer.CompanyName);
+            Assert.Equal("1", offer.SplitId);
+
+            Chat.AcceptOffer(offer.CallId);
+            Assert.True(desk.Accepted.Next(a => a.Item2 == offer.CallId).Item1);
+            Chat.EnterRoom(offer.RoomJid);
+
+            AgentDesk.Until(() => desk.Server.Command($"say {offer.CallId} 您好") == "1");
+        }
+
+        [Fact]
+        public void ARejectedOfferLeavesTheList()
+        {
+            CCOffer offer = desk.IncomingCall("2", "李", "四");
+
+            Chat.RejectOffer(offer.CallId, false);
+
+            Assert.True(desk.Rejected.Next(r => r.Item2 == offer.CallId).Item1);
+            Assert.Contains(desk.ServerState(), l => l.StartsWith(offer.CallId + " ") && l.Contains("offered: "));
+        }
+
+        [Fact]
+        public void ARevokedOfferCarriesTheServersReason()
+        {
+            CCOffer offer = desk.IncomingCall("1", "王", "五");
+
+            desk.Server.Command($"revoke {offer.CallId} 等待超时");
+
+            Assert.Equal("等待超时", desk.Revokes.Next(r => r.CallId == offer.CallId).Reason);
+        }
+
+        [Theory]
+        [InlineData("close", CCDepartOfferReasonType.Close)]
+        [InlineData("appoint", CCDepartOfferReasonType.Free)]
+        public void ACustomerLeavingEndsTheCall(string reason, CCDepartOfferReasonType shown)
+        {
+            CCOffer offer = desk.CallInRoom("赵", "六");
+
+            desk.Server.Command($"depart {offer.CallId} {reason}");
+
+            Assert.Equal(shown, desk.Departs.Next(d => d.CallId == offer.CallId).ReasonType);
+        }
+
+        [Fact]
+        public void AnAgentRemovedFromTheRoomIsTold()
+        {
+            CCOffer offer = desk.CallInRoom("钱", "七");
+
+            desk.Server.Command($"kick {offer.CallId} {AgentDesk.Me} 会话超时");
+
+            Tuple<CCJid, string> removed = desk.Removed.Next(r => r.Item1.BareJid() == offer.RoomJid.BareJid());
+            Assert.Equal("会话超时", removed.Item2);
+        }
+
+        [Fact]
+        public void RoomMessagesAreSentAndReceived()
+        {
+            CCOffer offer = desk.CallInRoom("孙", "八");
+
+            desk.Server.Command($"say {offer.CallId} 请问价格");
+            Assert.Equal(offer.CallId, desk.RoomMessages.Next(m => m.Body == "请问价格").CallId);
+
+            var reply = new CCRoomMessage { From = CCAccount.Instance.StaffJid, To = offer.RoomJid, Body = "基础版99元", CallId = offer.CallId, TimeStamp = DateTime.Now };
+            Chat.SendRoomMessage(reply);
+            Tuple<CCMessage, bool> sent = desk.SendResults.Next(r => r.Item1.Id == reply.Id);
+            Assert.True(sent.Item2);
+            Assert.IsType<CCRoomMessage>(sent.Item1);
+        }
+
+        [Fact]
+        public void OneToOneMessagesKeepTheRecentChatListAndUnreadCount()
+        {
+            desk.EnsureLoggedIn();
+            agsXMPP.XmppClientConnection colleague = desk.ColleagueOnline();
+            string name = A(desk.Agent(AgentDesk.Colleague), "name");
+            var me = new agsXMPP.Jid(desk.Staff(AgentDesk.Me).BareJid());
+
+            colleague.SendChatMessage("在吗", me, "c1-" + Guid.NewGuid().ToString("N"), null);
+            colleague.SendChatMessage("有个客户找你", me, "c2-" + Guid.NewGuid().ToString("N"), null);
+
+            Assert.Equal(name, desk.ChatMessages.Next(m => m.Body == "在吗").FromName);
+            desk.ChatMessages.Next(m => m.Body == "有个客户找你");
+            CCChator chator = desk.Chators.Next(c => c.LastMsg == "有个客户找你");
+            Assert.Equal(name, chator.ShowName);
+            Assert.Equal(2, Chat.GetSingleChatorUnReadChatMsgNum(chator.ChatorJid));
+            Chat.SetSingleChatorChatMsgReaded(chator.ChatorJid);
+            Assert.Equal(0, Chat.GetSingleChatorUnReadChatMsgNum(chator.ChatorJid));
+
+            CCJid to = new CCJid(desk.Staff(AgentDesk.Colleague).BareJid());
+            var msg = new CCMessage { From = CCAccount.Instance.StaffJid, FromName = "me", To = to, ToName = FriendBusinessLogic.Instance.GetFirendShowName(to), Body = "马上来", TimeStamp = DateTime.Now, ThreadId = Guid.NewGuid().ToString("N"), Status = CCMessageStatus.SENDING };
+            Chat.SendChatMessage(msg);
+
+            Assert.True(desk.SendResults.Next(r => r.Item1.Id == msg.Id).Item2);
+            Assert.Contains(Chat.SearchChatMessageGivenDayThreads(to, DateTime.Today), t => t.ThreadId == msg.ThreadId);
+            Assert.Equal(CCMessageStatus.SEND_SUCCESS, Chat.GetChatMessageRecordByTheadArray(to, new[] { msg.ThreadId })[msg.ThreadId].Single().Status);
+            desk.ColleagueGot.Next(b => b == "马上来");
+            Assert.Contains(MessageBusinessLogic.Instance.GetMyAllChators(), c => c.ShowName == name && c.LastMsg == "马上来");
+        }
+
+        [Theory]
+        [InlineData(AgentDesk.Colleague, true)]
+        [InlineData("1003", false)]
+        public void SwitchingACallAnswersWhetherTheColleagueTookIt(string target, bool taken)
+        {
+            desk.ColleagueOnline();
+            CCOffer offer = desk.CallInRoom("周", "九");
+
+            Chat.SwitchCall(new CCSwitchCall { CallId = offer.CallId, AgentJid = desk.Staff(target), SwitchType = 1 });
+
+            Assert.Equal(taken, desk.Switches.Next(s => s.CallId == offer.CallId).Result);
+        }
+
+        [Fact]
+        public void ChangingHandsGivesTheCallBackToThePortal()
+        {
+            CCOffer offer = desk.CallInRoom("吴", "十");
+
+            Chat.ChangeHandsCall(new CCChangeHandsCall { CallId = offer.CallId, ReasonId = "20" });
+
+            Assert.True(desk.HandOvers.Next(h => h.CallId == offer.CallId).Result);
+        }
+
+        [Fact]
+        public void InvitingAColleagueReportsTheResult()
+        {
+            desk.ColleagueOnline();
+            CCOffer offer = desk.CallInRoom("郑", "一");
+
+            Chat.InviteAgentJoinCall(new CCInviteAgentJoinCall { CallId = offer.CallId, AgentJid = desk.Staff(AgentDesk.Colleague) });
+
+            Assert.True(desk.Invites.Next(i => i.CallId == offer.CallId).Result);
+        }
+
+        [Fact]
+        public void AReportedEventGetsItsReceipt()
+        {
+            desk.EnsureLoggedIn();
+            var report = new CCEvent { MessageId = Guid.NewGuid().ToString("N"), EventType = EventType.UrgentEvent, Body = "客户投诉" };
+
+            EventBusinessLogic.Instance.ReportEvent(report);
+
+            Assert.IsType<CCReceiptMessage>(desk.Receipts.Next(r => (r as CCReceiptMessage)?.ReceiptMessageId == report.MessageId));
+        }
+
+        [Fact]
+        public void NoticesAreRefreshedFromThePortalAndMarkedRead()
+        {
+            desk.EnsureLoggedIn();
+            string title = "排班调整" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            desk.Server.Command($"notice demo {title} 下周起早班提前半小时");
+
+            Http.RefreshNoticeFromServer();
+            desk.Signals.Next(s => s == "Notices");
+
+            CCNotice notice = Http.LoadNotice().Single(n => n.Title == title);
+            Assert.Equal("下周起早班提前半小时", notice.Content);
+            Assert.False(notice.IsRead);
+            Assert.True(Http.SetNoticeIsRead(notice.DbId, true));
+            Assert.True(Http.LoadNotice().Single(n => n.DbId == notice.DbId).IsRead);
+        }
+
+        [Fact]
+        public void CommonInfoProjectsAndTypesComeFromThePortal()
+        {
+            desk.EnsureLoggedIn();
+            XElement portal = desk.Data.Element("portal");
+
+            Assert.Equal(portal.Elements("project").Select(p => A(p, "id") + ":" + A(p, "name")), Http.GetCommoInfoProjects().Select(p => p.Id + ":" + p.Name));
+            foreach (XElement project in portal.Elements("project"))
+            {
+                Assert.Equal(project.Elements("type").Select(t => A(t, "typeName") + "/" + A(t, "subname")),
+                    Http.GetCommoInfoType(A(project, "id")).Select(t => t.TypeName + "/" + t.Subname));
+            }
+        }
+
+        [Theory]
+        [InlineData("P1", "price", "根目录", "root")]
+        [InlineData("P1", "price", "套餐", "套餐")]
+        [InlineData("P2", "refund", "根目录", "root")]
+        public void CommonInfoItemsOfATypeAndSubtype(string project, string type, string subtype, string stored)
+        {
+            desk.EnsureLoggedIn();
+            XElement p = desk.Data.Element("portal").Elements("project").Single(x => A(x, "id") == project);
+
+            List<CCCommoInfo> items = Http.CommoInfo(project, type, subtype);
+
+            Assert.Equal(p.Elements("item").Where(i => A(i, "type") == type && A(i, "subType") == stored).Select(i => i.Value), items.Select(i => i.Content));
+        }
+
+        [Fact]
+        public void PotentialClientsAreListedAndCallingOneOffersTheChat()
+        {
+            desk.EnsureReady();
+            List<XElement> clients = desk.Data.Element("portal").Elements("client").ToList();
+
+            List<CCClientInfo> listed = Http.GetPotentialClientInfo();
+            Assert.All(clients, c => Assert.Contains(listed, l => l.CustomerId == A(c, "customerId") && l.Name == A(c, "name")));
+
+            Assert.True(Http.CallClient(true, A(clients[0], "customerId")));
+            CCOffer offer = desk.Offers.Next(o => o.CompanyName.Trim() == A(clients[0], "name"));
+            Chat.RejectOffer(offer.CallId, false);
+            desk.Rejected.Next(r => r.Item2 == offer.CallId);
+        }
+
+        [Theory]
+        [InlineData("v1002", true)]
+        [InlineData("nobody", false)]
+        public void InvitingAClientAnswersWhetherTheClientExists(string customerId, bool invited)
+        {
+            desk.EnsureLoggedIn();
+
+            Assert.Equal(invited, Http.CallClient(false, customerId));
+        }
+
+        [Theory]
+        [InlineData(AgentDesk.Colleague)]
+        [InlineData("9999")]
+        public void TheColleagueListGivesDisplayNames(string user)
+        {
+            desk.EnsureLoggedIn();
+            XElement agent = desk.Data.Descendants("agent").FirstOrDefault(a => A(a, "user") == user);
+
+            Assert.Equal(desk.Data.Descendants("agent").Select(a => A(a, "name")), FriendBusinessLogic.Instance.GetFriends().Select(f => f.Name));
+            Assert.Equal(agent == null ? user : A(agent, "name"), FriendBusinessLogic.Instance.GetFirendShowName(desk.Staff(user)));
+        }
+
+        [Fact]
+        public void BaseInfoAndWorkStateReachTheStatusBar()
+        {
+            desk.EnsureLoggedIn();
+            desk.NotReady();
+            PresenceBusinessLogic.Instance.ChangeMyStatus(CCStatus.ACW);
+            desk.Statuses.Next(s => s == CCStatus.ACW);
+
+            AgentBusinessLogic.Instance.GetLoginAgentBaseInfo();
+            desk.Signals.Next(s => s == "BaseInfo");
+            AgentBusinessLogic.Instance.GetLoginAgentWorkState();
+            desk.Signals.Next(s => s == "WorkState");
+
+            XElement me = desk.Agent(AgentDesk.Me);
+            Assert.Equal(A(me, "name") + "-" + A(me, "jobno"), CCAccount.Instance.BaseInfo.Name + "-" + CCAccount.Instance.BaseInfo.Jobno);
+            Assert.Equal(CCStatus.ACW, CCAccount.Instance.WorkState.CurrState);
+        }
+
+        [Fact]
+        public void LoggingInAtAnotherDeskIsReportedAsOffsite()
+        {
+            desk.EnsureLoggedIn();
+            var other = new agsXMPP.XmppClientConnection("127.0.0.1", desk.Server.XmppPort) { AcdJid = new agsXMPP.Jid(desk.Server.AcdJid) };
+            try
+            {
+                other.Open(AgentDesk.Me, desk.Domain, AgentDesk.MyPassword, "other", desk.Portal.BareJid());
+
+                desk.Signals.Next(s => s == "Offsite");
+            }
+            finally
+            {
+                desk.SessionLost();
+                other.Close();
+            }
+        }
+
+        [Fact]
+        public void TheAcdClosingTheDayEndsTheSessionAndTheMainWindowLogsInAgain()
+        {
+            desk.EnsureLoggedIn();
+
+            Assert.Equal("sent", desk.Server.Command($"notify {AgentDesk.Me} 5005"));
+            desk.Signals.Next(s => s == "AcdServerOver");
+            desk.SessionLost();
+
+            LoginBusinessLogic.Instance.Login(CCAccount.Instance.StaffJid, CCAccount.Instance.Password, CCAccount.Instance.PortalJid);
+            desk.Signals.Next(s => s == "LoginSuccess");
+            desk.LoggedIn = true;
+        }
+
+        [Fact]
+        public void LoggingOutTakesTheAgentOffline()
+        {
+            desk.EnsureLoggedIn();
+
+            LoginBusinessLogic.Instance.LoginOut();
+
+            AgentDesk.Until(() => desk.ServerState().Contains(desk.Staff(AgentDesk.Me).BareJid() + " LOGOUT signed-in:"));
+        }
+    }
+}
