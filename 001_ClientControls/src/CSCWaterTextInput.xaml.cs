@@ -62,15 +62,7 @@ namespace Client.Controls
         public string InputText
         {
             get { return this.textBoxInput.Text;}
-            set
-            {
-                this.textBoxInput.Text = value;
-                // Text set from code would otherwise lie over the hint brush.
-                if (!string.IsNullOrEmpty(value))
-                {
-                    textBoxInput.Background = System.Windows.Media.Brushes.White;
-                }
-            }
+            set { this.textBoxInput.Text = value;}
         }
  
         /// <summary>
