@@ -20,7 +20,8 @@ namespace Client.Controls
 
         /// <summary>
         /// Decodes to the given pixel height and width; 0 keeps that side as stored. Pack URIs and
-        /// other URIs are loaded through the URI; plain paths, relative ones included, from the file.
+        /// other URIs are loaded through the URI; plain paths, relative ones included, through their full path
+        /// (read whole at EndInit, so the file can be deleted afterwards).
         /// </summary>
         public static BitmapImage GetBitmapImage(string path, UriKind uriKind, int decodeHeight, int decodeWidth)
         {
@@ -31,7 +32,8 @@ namespace Client.Controls
             bi.DecodePixelWidth = Math.Max(decodeWidth, 0);
             if (File.Exists(path))
             {
-                bi.StreamSource = new MemoryStream(File.ReadAllBytes(path));
+                bi.UriSource = new Uri(Path.GetFullPath(path));
+                bi.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
             }
             else
             {

@@ -109,7 +109,7 @@ namespace AlreVik.App
 
             //xmldom处理 节点全部转为小写 由于在ctalk客户端中 返回的aChat节点中 存在某些节点或属性为大写的情况  
             XmlNode xnDocClone = null;
-            CommonUtils.XmlNodeToLower(xmlDoc.DocumentElement, ref xnDocClone);
+            CommonUtils.XmlNodeToLower(xmlDoc.DocumentElement, ref xnDocClone, null);
 
             XmlNode aNode = xnDocClone.SelectSingleNode("a");
             string type = aNode.Attributes["type"].Value;

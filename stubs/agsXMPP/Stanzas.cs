@@ -18,7 +18,7 @@ namespace agsXMPP.Xml.Dom
     public class Element : Node
     {
         protected readonly XElement Xml;
-        public Element(XElement xml) { Xml = xml; }
+        internal Element(XElement xml) { Xml = xml; }
 
         public string Namespace => Xml.Name.NamespaceName;
         public string Value => Xml.Value;
@@ -29,32 +29,30 @@ namespace agsXMPP.Xml.Dom
             XElement c = Wire.Child(Xml, name);
             return c == null ? null : new Element(c);
         }
-
-        public override string ToString() => Wire.Text(Xml);
     }
 }
 
 namespace agsXMPP.protocol.client
 {
-    public enum MessageType { normal, chat, groupchat, headline, error }
+    public enum MessageType { normal, chat, groupchat, error }
     public enum PresenceType { available, unavailable, error }
 
     public class IQ : Xml.Dom.Element
     {
-        public IQ(XElement xml) : base(xml) { }
+        internal IQ(XElement xml) : base(xml) { }
         public string Id => Attribute("id");
     }
 
     public class Presence : Xml.Dom.Element
     {
-        public Presence(XElement xml) : base(xml) { }
+        internal Presence(XElement xml) : base(xml) { }
         public Jid From => Attribute("from") == null ? null : new Jid(Attribute("from"));
         public PresenceType Type => Wire.Enum(Xml, "type", PresenceType.available);
     }
 
     public class Message : Xml.Dom.Element
     {
-        public Message(XElement xml) : base(xml) { }
+        internal Message(XElement xml) : base(xml) { }
         public MessageType Type => Wire.Enum(Xml, "type", MessageType.normal);
         public string Id => Attribute("id");
         public Jid From => Attribute("from") == null ? null : new Jid(Attribute("from"));

@@ -38,6 +38,7 @@
 //       <properties xmlns="cc:messageextent"><property name value/></properties></message>
 //   <presence [type="unavailable"] from="room@muc.../nick"><x xmlns="http://jabber.org/protocol/muc#user">
 //       <item nick role affiliation><reason/></item></x></presence>
+//   <iq|message|presence type="error" id><error>text</error></iq|message|presence>   a refused request
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -146,12 +147,6 @@ namespace agsXMPP
         public void Open(string user, string server, string password, string resource, string portalBareJid)
         {
             _me = new Jid(user + "@" + server + "/" + resource);
-            if (XmppConnectionState != XmppConnectionState.Connected)
-            {
-                // No socket, so no server can answer: the login has failed.
-                OnAgentLoginFailed?.Invoke(this, EventArgs.Empty);
-                return;
-            }
             Iq("set", Ns("cc:login", "login", new XAttribute("user", user), new XAttribute("server", server),
                 new XAttribute("resource", resource ?? ""), new XAttribute("password", password ?? ""), new XAttribute("portal", portalBareJid)));
         }
@@ -247,13 +242,13 @@ namespace agsXMPP
         {
             if (_me != null && stanza.Attribute("from") == null) stanza.Add(new XAttribute("from", _me));
             string text = Wire.Text(stanza);
-            OnWriteXml?.Invoke(this, text);
             lock (_tcp)
             {
                 if (XmppConnectionState != XmppConnectionState.Connected) return;
                 try { _writer.Write(text + "\n"); _writer.Flush(); }
-                catch (IOException) { XmppConnectionState = XmppConnectionState.Disconnected; }
+                catch (IOException) { XmppConnectionState = XmppConnectionState.Disconnected; return; }
             }
+            OnWriteXml?.Invoke(this, text);
         }
 
         private void ReadLoop(StreamReader reader)

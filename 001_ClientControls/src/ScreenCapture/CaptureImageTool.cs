@@ -281,15 +281,6 @@ namespace Client.Controls.ScreenCapture
                     CancelCapture();
                 }
             }
-            else if (e.KeyCode == Keys.Enter && !_textBox.Visible && _hasSelection)
-            {
-                FinishCapture();
-            }
-            else if (e.KeyCode == Keys.Z && e.Control && !_textBox.Visible)
-            {
-                Undo();
-                Invalidate();
-            }
         }
 
         private void UpdateCursor(Point p)
@@ -439,15 +430,6 @@ namespace Client.Controls.ScreenCapture
                     }
                 }
             }
-
-            string sizeText = string.Format("{0} x {1}", _selection.Width, _selection.Height);
-            Size textSize = TextRenderer.MeasureText(sizeText, _toolFont);
-            Rectangle label = new Rectangle(_selection.X, Math.Max(0, _selection.Y - textSize.Height - 4), textSize.Width + 6, textSize.Height + 2);
-            using (SolidBrush back = new SolidBrush(Color.FromArgb(180, 0, 0, 0)))
-            {
-                g.FillRectangle(back, label);
-            }
-            TextRenderer.DrawText(g, sizeText, _toolFont, label, Color.White);
 
             if (_hasSelection && _dragMode == DragMode.None)
             {

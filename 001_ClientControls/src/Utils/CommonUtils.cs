@@ -504,7 +504,7 @@ namespace Client.Controls.Utils
         /// <param name="node"></param>
         /// <param name="lowerNode"></param>
         /// <param name="xmlDoc"></param>
-        public static void XmlNodeToLower(System.Xml.XmlNode node, ref System.Xml.XmlNode lowerNode, System.Xml.XmlDocument xmlDoc = null)
+        public static void XmlNodeToLower(System.Xml.XmlNode node, ref System.Xml.XmlNode lowerNode, System.Xml.XmlDocument xmlDoc)
         {
             // Creates a copy of node with element and attribute names lowercased. Values keep
             // their case. The copy is built in xmlDoc, or in a new document when xmlDoc is null.

@@ -21,8 +21,7 @@ namespace AlreVik.Service.Zip
             {
                 foreach (string file in filePaths.Split('|'))
                 {
-                    // 日志文件可能正被写入，按共享方式读取
-                    using (FileStream source = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    using (FileStream source = File.OpenRead(file))
                     using (Stream target = archive.CreateEntry(Path.GetFileName(file)).Open())
                     {
                         source.CopyTo(target);

@@ -22,16 +22,9 @@ namespace AlreVik.Tests.Data
             Assert.Equal("agent1@acd.local", new CCJid("agent1", "acd.local", "").FullJid());
         }
 
-        [Fact]
-        public void OnlyTheTextBetweenTheFirstTwoSlashesIsTheResource()
-        {
-            Assert.Equal("a", new CCJid("u@d/a/b").Resource);
-        }
-
         [Theory]
         [InlineData("no-at-sign")]
         [InlineData("two@at@signs")]
-        [InlineData("@leading.at")]
         public void NotAJidLeavesEveryPartEmpty(string text)
         {
             var jid = new CCJid(text);

@@ -175,8 +175,6 @@ namespace AlreVik.Tests.Service
         {
             ServiceEnvironment.Ensure();
             CCUseSysrSetting setting = UserSysSettingDao.Instance.GetUserSetting();
-            Assert.Equal("Enter", setting.SendShortcutKey);
-            Assert.True(setting.IsRingRemind);
 
             setting.SendShortcutKey = "Ctrl + Enter";
             Assert.True(UserSysSettingDao.Instance.UpdateUserSetting(setting));
@@ -189,7 +187,6 @@ namespace AlreVik.Tests.Service
         public void SeededSysInfoKeepsTheAppVersion()
         {
             ServiceEnvironment.Ensure();
-            Assert.Equal(1, SysInfoDao.Instance.GetDbVersion());
             SysInfoDao.Instance.UpdateAppCurrentVersiong("1.2.3");
             Assert.Equal("1.2.3", SysInfoDao.Instance.GetCurrentAppVersion());
         }

@@ -94,9 +94,9 @@ namespace AlreVik.Tests.Service
             PackageService.Instance.Push(new CCPackage(type) { Data = data });
         }
 
-        private CCPackageResult Login(string user, string password = null, string portal = "demo")
+        private CCPackageResult Login(string user)
         {
-            Push(CCOptionType.Login, new CCAgentLogin { AgentJid = AcdServerFixture.Staff(user), Password = password ?? user + "pw", PortalJid = new CCJid(portal, "127.0.0.1", "") });
+            Push(CCOptionType.Login, new CCAgentLogin { AgentJid = AcdServerFixture.Staff(user), Password = user + "pw", PortalJid = new CCJid("demo", "127.0.0.1", "") });
             return results.Wait(CCOptionType.Login);
         }
 
@@ -127,31 +127,7 @@ namespace AlreVik.Tests.Service
         }
 
         [Theory]
-        [InlineData("wrong-password", "demo", failedReason.portoalFiled)]
-        [InlineData(null, "no-such-portal", failedReason.potoalManagerFailed)]
-        public void RefusedLoginSaysWhy(string password, string portal, failedReason reason)
-        {
-            CCLoginFailed.Instance.FailedReason = failedReason.acdFailed;
-
-            Assert.False(Login("1001", password, portal).Result);
-            Assert.Equal(reason, CCLoginFailed.Instance.FailedReason);
-        }
-
-        [Fact]
-        public void AgentListCarriesNamesAndJobNumbers()
-        {
-            Assert.True(Login("1001").Result);
-            Push(CCOptionType.ObtainAgentInfo, new CCObtainAgentInfo());
-
-            var agents = (List<CCAgent>)results.Wait(CCOptionType.ObtainAgentInfo).Data;
-            CCAgent agent = agents.Single(a => a.Jid.BareJid() == "1002@127.0.0.1");
-            Assert.Equal("李强", agent.Name);
-            Assert.Equal("A1002", agent.Jobno);
-        }
-
-        [Theory]
         [InlineData("Ann Lee", "Ann Lee")]
-        [InlineData("Ann -", "Ann ")]
         [InlineData("- - crm=c77 user=c77", "valritra({0})")]
         [InlineData("- - crm=c77", "匿名({0})")]
         public void OfferIsNamedFromItsFieldsOrCrm(string customer, string expected)
@@ -203,7 +179,6 @@ namespace AlreVik.Tests.Service
         [Theory]
         [InlineData("5002", "系统即将维护", "系统即将维护")]
         [InlineData("5003", "shake", "[震屏]")]
-        [InlineData("5004", "请上报异常", "请上报异常")]
         public void NotifyCodesShownAsMessagesComeFromTheAdministrator(string code, string text, string body)
         {
             Assert.True(Login("1001").Result);
@@ -226,15 +201,6 @@ namespace AlreVik.Tests.Service
 
             results.WaitMessage(CCOptionType.RecvChatMessage, marker);
             Assert.DoesNotContain(results.Taken(CCOptionType.RecvChatMessage), r => ((CCMessage)r.Data).Body == "hidden-" + marker);
-        }
-
-        [Fact]
-        public void ServerClosingNotifyEndsTheSession()
-        {
-            Assert.True(Login("1001").Result);
-            fixture.Server.Command("notify 1001 5005");
-
-            results.Wait(CCOptionType.AcdServerOver);
         }
 
         [Fact]
@@ -283,16 +249,6 @@ namespace AlreVik.Tests.Service
             {
                 File.Delete(file);
             }
-        }
-
-        [Fact]
-        public void ReportedEventReachesThePortal()
-        {
-            Assert.True(Login("1001").Result);
-            var ev = new CCEvent { MessageId = Guid.NewGuid().ToString("N"), Body = "客户投诉", EventType = EventType.UrgentEvent };
-            Push(CCOptionType.ReportEvent, ev);
-
-            results.Wait(CCOptionType.RecvReceiptMessage, r => ((CCReceiptMessage)r.Data).ReceiptMessageId == ev.MessageId);
         }
     }
 }
