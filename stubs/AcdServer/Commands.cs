@@ -69,7 +69,7 @@ namespace AcdServer
                             string reason = w.Length > 2 ? w[2] : "close";
                             List<AgentState> told = call.Allowed.Select(FindAgent).Where(a => a.Session != null).ToList();
                             told.ForEach(a => Push(a, Ns("cc:offer", "depart", new XAttribute("callid", call.Id), new XAttribute("reason", reason))));
-                            if (call.Offered != null) Push(FindAgent(call.Offered), Ns("cc:offer", "revoke", new XAttribute("callid", call.Id), new XAttribute("reason", "depart")));
+                            if (call.Offered != null) Push(FindAgent(call.Offered), Ns("cc:offer", "revoke", new XAttribute("callid", call.Id), new XAttribute("reason", "对方已关闭")));
                             call.Ended = true;
                             call.Offered = null;
                             return told.Count.ToString();

@@ -182,11 +182,7 @@ namespace AcdServer
                         .Where(i => A(i, "type") == q["type"] && (string.IsNullOrEmpty(q["subtype"]) || A(i, "subType") == q["subtype"]))
                         .Select(i => new XElement("item", new XAttribute("pathId", A(p, "id")), i.Attributes(), i.Value))));
                 case "/portal/clients":
-                    return new XElement("clients", portal.Elements("client").Select(c => new XElement(c)).Concat(_calls.Where(k => !k.Ended
-                            && _agents.Any(a => a.Portal == portalJid && a.Splits.ContainsKey(k.Split)))
-                        .Select(k => new XElement("client", new XAttribute("name", string.Join(" ", new[] { k.First, k.Last }.Where(n => n != null))),
-                            new XAttribute("customerId", k.Crm ?? k.Customer), new XAttribute("ip", "127.0.0.1"), new XAttribute("browser", k.ClientType),
-                            new XAttribute("businessId", k.Split), new XAttribute("startTime", k.Start.ToString("s")), new XAttribute("state", CallStatus(k))))));
+                    return new XElement("clients", portal.Elements("client").Select(c => new XElement(c)));
                 case "/portal/callclient":
                     {
                         XElement client = portal.Elements("client").FirstOrDefault(c => A(c, "customerId") == q["customer"]);

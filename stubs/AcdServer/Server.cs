@@ -52,7 +52,8 @@ namespace AcdServer
     {
         public string Id, Room, Split, Customer, First, Last, ClientType, Crm, Owner, Offered, OfferType;
         public bool Ended;
-        public DateTime Start = DateTime.Now;
+        public int OfferSeq;
+        public Timer Ring;
         public HashSet<string> Tried = new HashSet<string>(), Allowed = new HashSet<string>();
         public Dictionary<string, string> Occupants = new Dictionary<string, string>();
     }
@@ -88,7 +89,8 @@ namespace AcdServer
                 Bare = (string)a.Attribute("user") + "@" + Domain,
                 Password = (string)a.Attribute("password"),
                 Portal = (string)p.Attribute("user") + "@" + Domain,
-                Splits = a.Elements("split").ToDictionary(s => (string)s.Attribute("id"), s => (int?)s.Attribute("level") ?? 1)
+                Splits = a.Elements("split").ToDictionary(s => (string)s.Attribute("id"), s => (int?)s.Attribute("level") ?? 1),
+                SignedIn = new HashSet<string>(a.Elements("split").Where(s => (bool?)s.Attribute("signin") == true).Select(s => (string)s.Attribute("id")))
             })).ToList();
         }
 
@@ -348,7 +350,6 @@ namespace AcdServer
             ag.Session = null;
             ag.LogoutTime = DateTime.Now;
             SetStatus(ag, "LOGOUT");
-            ag.SignedIn.Clear();
             foreach (Call call in _calls)
             {
                 foreach (string nick in call.Occupants.Where(o => o.Value == ag.Bare).Select(o => o.Key).ToList())
@@ -411,13 +412,33 @@ namespace AcdServer
             call.Offered = to.Bare;
             call.OfferType = type;
             XElement split = _data.Elements("split").FirstOrDefault(e => A(e, "id") == call.Split);
+            string timeout = (string)split?.Attribute("timeout") ?? "30";
+            int seq = ++call.OfferSeq;
+            call.Ring?.Dispose();
+            call.Ring = new Timer(_ => RingTimeout(call, seq), null, int.Parse(timeout) * 1000, Timeout.Infinite);
             var offer = Ns("cc:offer", "offer", new XAttribute("jid", call.Customer + "@" + Domain), new XAttribute("callid", call.Id),
                 new XAttribute("room", call.Room), new XAttribute("split", call.Split), new XAttribute("clienttype", call.ClientType),
-                new XAttribute("timeout", (string)split?.Attribute("timeout") ?? "30"), new XAttribute("type", type));
+                new XAttribute("timeout", timeout), new XAttribute("type", type));
             if (call.First != null || call.Last != null)
                 offer.Add(Ns("cc:agent", "x", Field("first", call.First), Field("last", call.Last)));
             if (call.Crm != null) offer.Add(new XElement(XName.Get("crm", "cc:offer"), new XAttribute("customerid", call.Crm)));
             Push(to, offer);
+        }
+
+        /// <summary>An offer still ringing when its split's timeout ends is revoked, and the call goes to the next agent.</summary>
+        private void RingTimeout(Call call, int seq)
+        {
+            lock (_gate)
+            {
+                if (call.Ended || call.Offered == null || call.OfferSeq != seq) return;
+                AgentState ag = FindAgent(call.Offered);
+                Push(ag, Ns("cc:offer", "revoke", new XAttribute("callid", call.Id), new XAttribute("reason", "等待超时")));
+                call.Offered = null;
+                call.Tried.Add(ag.Bare);
+                ag.Missed++;
+                ag.Timeouts++;
+                Dispatch();
+            }
         }
 
         private static XElement Field(string var, string value) =>

@@ -27,7 +27,11 @@ namespace AlreVik.Tests.BusinessLogic
         public static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
         public const string Me = "1001", MyPassword = "1001pw", Colleague = "1002", ColleaguePassword = "1002pw";
 
-        public readonly AcdServerFixture Acd = new AcdServerFixture();
+        /// <summary>Offers of this split ring for RingSeconds only, so a test sees the server's time-out.</summary>
+        public const string ShortRingSplit = "2";
+        public const int RingSeconds = 3;
+
+        public readonly AcdServerFixture Acd;
         public readonly XElement Data;
         public readonly Inbox<string> Signals = new Inbox<string>();
         public readonly Inbox<CCOffer> Offers = new Inbox<CCOffer>();
@@ -47,12 +51,18 @@ namespace AlreVik.Tests.BusinessLogic
         public readonly Inbox<CCChator> Chators = new Inbox<CCChator>();
 
         private bool ready;
+        private readonly string dataDir;
         private agsXMPP.XmppClientConnection colleague;
         public readonly Inbox<string> ColleagueGot = new Inbox<string>();
 
         public AgentDesk()
         {
             Data = XElement.Load(Path.Combine(AcdServer.Server.DefaultDataDir, "acd.xml"));
+            Data.Elements("split").Single(s => (string)s.Attribute("id") == ShortRingSplit).SetAttributeValue("timeout", RingSeconds);
+            dataDir = Path.Combine(Path.GetTempPath(), "alrevik-acd-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataDir);
+            Data.Save(Path.Combine(dataDir, "acd.xml"));
+            Acd = new AcdServerFixture(dataDir);
             var login = LoginBusinessLogic.Instance;
             login.OnLoginSuccess += d => Signals.Add("LoginSuccess");
             login.OnLoginFailed += d => Signals.Add("LoginFailed:" + CCLoginFailed.Instance.FailedReason);
@@ -115,15 +125,25 @@ namespace AlreVik.Tests.BusinessLogic
 
         public void NotReady() => ready = false;
 
-        /// <summary>Logged in, signed in to all own splits and FREE, so the server offers calls to this agent.</summary>
+        /// <summary>
+        /// Logged in, signed in again at start to the splits the login answer does not report OUT (as WindowMain.AutoCheckIn
+        /// does), then FREE (就绪), so the server offers calls to this agent.
+        /// </summary>
         public void EnsureReady()
         {
             EnsureLoggedIn();
             if (ready) return;
-            SplitBusinessLogic.Instance.SigninSplit(SplitBusinessLogic.Instance.GetPrototalSplits().Select(s => s.ID).ToList());
+            SplitBusinessLogic.Instance.SigninSplit(SplitBusinessLogic.Instance.GetPrototalSplits().Where(s => s.SignStatus != CCSigninStatus.OUT).Select(s => s.ID).ToList());
             Assert.True(SignIns.Next(r => true));
+            Free();
+        }
+
+        /// <summary>The agent clicks 就绪.</summary>
+        public void Free()
+        {
             PresenceBusinessLogic.Instance.ChangeMyStatus(CCStatus.FREE);
             Statuses.Next(s => s == CCStatus.FREE);
+            Until(() => ServerState().Any(l => l.StartsWith(Staff(Me).BareJid() + " FREE ")));
             ready = true;
         }
 
@@ -131,6 +151,12 @@ namespace AlreVik.Tests.BusinessLogic
         public CCOffer IncomingCall(string split, string first, string last)
         {
             EnsureReady();
+            return Offered(split, first, last);
+        }
+
+        /// <summary>A customer of the split asks for a chat and the offer reaches this agent, who is ready already.</summary>
+        public CCOffer Offered(string split, string first, string last)
+        {
             string[] answer = Server.Command($"customer {split} {first} {last}").Split(' ');
             Assert.Equal(Staff(Me).BareJid(), answer[2]);
             return Offers.Next(o => o.CallId == answer[0]);
@@ -149,16 +175,19 @@ namespace AlreVik.Tests.BusinessLogic
 
         public List<string> ServerState() => Server.Command("state").Split('\n').ToList();
 
-        /// <summary>A colleague at another desk, logged in with the client library directly.</summary>
+        /// <summary>A colleague at another desk, logged in with the client library directly and away (AUX), so the ACD offers them no calls.</summary>
         public agsXMPP.XmppClientConnection ColleagueOnline()
         {
             if (colleague != null) return colleague;
             var c = new agsXMPP.XmppClientConnection("127.0.0.1", Server.XmppPort) { AcdJid = new agsXMPP.Jid(Server.AcdJid) };
-            var done = new ManualResetEventSlim();
-            c.OnAgentLoginSuccess += (s, l) => done.Set();
+            var done = new SemaphoreSlim(0);
+            c.OnAgentLoginSuccess += (s, l) => done.Release();
+            c.OnChangeStatusResult += s => done.Release();
             c.OnMessage += (s, m) => ColleagueGot.Add(m.Body);
             c.Open(Colleague, Domain, ColleaguePassword, "seat", Portal.BareJid());
             Assert.True(done.Wait(Wait), "the colleague could not log in");
+            c.ChangeMyStatus(agsXMPP.protocol.iq.cclogin.AgentStatus.AUX, null);
+            Assert.True(done.Wait(Wait), "the colleague could not go away");
             return colleague = c;
         }
 
@@ -176,6 +205,7 @@ namespace AlreVik.Tests.BusinessLogic
         {
             if (colleague != null) colleague.Close();
             Acd.Dispose();
+            Directory.Delete(dataDir, true);
         }
     }
 

@@ -58,8 +58,8 @@ namespace AlreVik.Tests.BusinessLogic
 
             Assert.Equal(desk.Staff(AgentDesk.Me).BareJid(), CCAccount.Instance.StaffJid.BareJid());
             Assert.False(string.IsNullOrEmpty(CCAccount.Instance.Token));
-            Assert.Equal(desk.Agent(AgentDesk.Me).Elements("split").Select(s => A(s, "id")),
-                SplitBusinessLogic.Instance.GetPrototalSplits().Select(s => s.ID));
+            Assert.Equal(desk.Agent(AgentDesk.Me).Elements("split").Select(s => A(s, "id") + ":" + (A(s, "signin") == "true" ? CCSigninStatus.IN : CCSigninStatus.OUT)),
+                SplitBusinessLogic.Instance.GetPrototalSplits().Select(s => s.ID + ":" + s.SignStatus));
         }
 
         [Fact]
@@ -130,12 +130,12 @@ namespace AlreVik.Tests.BusinessLogic
         }
 
         [Fact]
-        public void ARevokedOfferCarriesTheServersReason()
+        public void AnUnansweredOfferIsRevokedAsTimedOutWhenItsSplitsTimeoutEnds()
         {
-            CCOffer offer = desk.IncomingCall("1", "王", "五");
+            CCOffer offer = desk.IncomingCall(AgentDesk.ShortRingSplit, "王", "五");
+            Assert.Equal(AgentDesk.RingSeconds, offer.TimeOut);
 
-            desk.Server.Command($"revoke {offer.CallId} 等待超时");
-
+            // ContainerCalls marks the offer as missed for this reason only.
             Assert.Equal("等待超时", desk.Revokes.Next(r => r.CallId == offer.CallId).Reason);
         }
 
@@ -268,30 +268,26 @@ namespace AlreVik.Tests.BusinessLogic
         }
 
         [Fact]
-        public void CommonInfoProjectsAndTypesComeFromThePortal()
+        public void TheQuickReplyTreeHasARootFolderOfEachTypeWithItsItems()
         {
             desk.EnsureLoggedIn();
             XElement portal = desk.Data.Element("portal");
 
-            Assert.Equal(portal.Elements("project").Select(p => A(p, "id") + ":" + A(p, "name")), Http.GetCommoInfoProjects().Select(p => p.Id + ":" + p.Name));
-            foreach (XElement project in portal.Elements("project"))
+            List<CCCommoInfoProject> projects = Http.GetCommoInfoProjects();
+            Assert.Equal(portal.Elements("project").Select(p => A(p, "id") + ":" + A(p, "name")), projects.Select(p => p.Id + ":" + p.Name));
+            foreach (CCCommoInfoProject project in projects)
             {
-                Assert.Equal(project.Elements("type").Select(t => A(t, "typeName") + "/" + A(t, "subname")),
-                    Http.GetCommoInfoType(A(project, "id")).Select(t => t.TypeName + "/" + t.Subname));
+                XElement data = portal.Elements("project").Single(p => A(p, "id") == project.Id);
+                // As ContainerAddCommoInfo builds the tree: a root node for each type's "根目录" entry, and the items of every entry.
+                List<CCCommoInfoType> types = Http.GetCommoInfoType(project.Id);
+                Assert.Equal(data.Elements("item").Select(i => A(i, "type")).Distinct(), types.Where(t => "根目录".Equals(t.Subname)).Select(t => t.Type));
+                foreach (CCCommoInfoType type in types)
+                {
+                    string stored = "根目录".Equals(type.Subname) ? "root" : type.Subname;
+                    Assert.Equal(data.Elements("item").Where(i => A(i, "type") == type.Type && A(i, "subType") == stored).Select(i => i.Value),
+                        Http.CommoInfo(project.Id, type.Type, type.Subname).Select(i => i.Content));
+                }
             }
-        }
-
-        [Theory]
-        [InlineData("P1", "price", "根目录", "root")]
-        [InlineData("P1", "price", "套餐", "套餐")]
-        public void CommonInfoItemsOfATypeAndSubtype(string project, string type, string subtype, string stored)
-        {
-            desk.EnsureLoggedIn();
-            XElement p = desk.Data.Element("portal").Elements("project").Single(x => A(x, "id") == project);
-
-            List<CCCommoInfo> items = Http.CommoInfo(project, type, subtype);
-
-            Assert.Equal(p.Elements("item").Where(i => A(i, "type") == type && A(i, "subType") == stored).Select(i => i.Value), items.Select(i => i.Content));
         }
 
         [Fact]
@@ -300,11 +296,12 @@ namespace AlreVik.Tests.BusinessLogic
             desk.EnsureReady();
             List<XElement> clients = desk.Data.Element("portal").Elements("client").ToList();
 
-            List<CCClientInfo> listed = Http.GetPotentialClientInfo();
-            Assert.All(clients, c => Assert.Contains(listed, l => l.CustomerId == A(c, "customerId") && l.Name == A(c, "name")));
+            // ContainerAddBusinessInfo lists the free visitors only, and any of them can be called.
+            List<CCClientInfo> listed = Http.GetPotentialClientInfo().Where(c => CCClientInfo.STATE_FREE.Equals(c.State)).ToList();
+            Assert.Equal(clients.Select(c => A(c, "customerId") + ":" + A(c, "name")), listed.Select(l => l.CustomerId + ":" + l.Name));
 
-            Assert.True(Http.CallClient(true, A(clients[0], "customerId")));
-            CCOffer offer = desk.Offers.Next(o => o.CompanyName.Trim() == A(clients[0], "name"));
+            Assert.True(Http.CallClient(true, listed[0].CustomerId));
+            CCOffer offer = desk.Offers.Next(o => o.CompanyName.Trim() == listed[0].Name);
             Chat.RejectOffer(offer.CallId, false);
             desk.Rejected.Next(r => r.Item2 == offer.CallId);
         }
@@ -377,6 +374,10 @@ namespace AlreVik.Tests.BusinessLogic
             LoginBusinessLogic.Instance.Login(CCAccount.Instance.StaffJid, CCAccount.Instance.Password, CCAccount.Instance.PortalJid);
             desk.Signals.Next(s => s == "LoginSuccess");
             desk.LoggedIn = true;
+
+            // The splits stay signed in across the logout: 就绪 alone brings the next call.
+            desk.Free();
+            desk.Offered("1", "冯", "二");
         }
 
         [Fact]
@@ -386,7 +387,7 @@ namespace AlreVik.Tests.BusinessLogic
 
             LoginBusinessLogic.Instance.LoginOut();
 
-            AgentDesk.Until(() => desk.ServerState().Contains(desk.Staff(AgentDesk.Me).BareJid() + " LOGOUT signed-in:"));
+            AgentDesk.Until(() => desk.ServerState().Contains(desk.Staff(AgentDesk.Me).BareJid() + " LOGOUT signed-in:1,2"));
         }
     }
 }

@@ -12,10 +12,14 @@ namespace AlreVik.Tests.Service
     /// </summary>
     public sealed class AcdServerFixture : IDisposable
     {
-        public AcdServerFixture()
+        public AcdServerFixture() : this(AcdServer.Server.DefaultDataDir)
+        {
+        }
+
+        internal AcdServerFixture(string dataDir)
         {
             ServiceEnvironment.Ensure();
-            Server = new AcdServer.Server(AcdServer.Server.DefaultDataDir, 0, 0, 0);
+            Server = new AcdServer.Server(dataDir, 0, 0, 0);
             Server.Start();
             CCSysConfig config = FileService.Myfileservice.CCSysConfig;
             config.WebAddress = "127.0.0.1";
