@@ -20,6 +20,8 @@ namespace Client.Controls
         {
             textBlockPrompt.Text = text;
             this.Visibility = Visibility.Visible;
+            // Drop the last prompt's fade, so this one shows at full opacity at once.
+            this.BeginAnimation(OpacityProperty, null);
             DoubleAnimation fade = new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(600)) { BeginTime = TimeSpan.FromSeconds(2.5) };
             fade.Completed += (s, e) =>
             {

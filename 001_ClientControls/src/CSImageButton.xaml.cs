@@ -7,7 +7,8 @@ namespace Client.Controls
 {
     /// <summary>
     /// Button drawn by images: NormalImage, FocusedImage under the mouse, PressedImage while pressed
-    /// or selected. A missing image falls back to NormalImage.
+    /// or selected. A missing image falls back to NormalImage. Without a size of its own it is 30×30, so a
+    /// button with no image yet can still be clicked.
     /// </summary>
     public partial class CSImageButton : Button
     {

@@ -168,7 +168,8 @@ namespace AlreVik.Service.DatabaseDao
                 names.Add("@T" + i);
                 p.Add(Param("@T" + i, threadArray[i]));
             }
-            return Search("MyJid = @MyJid AND ChatorJid = @ChatorJid AND ThreadID IN (" + string.Join(",", names) + ")", "ThreadID", p.ToArray());
+            // One-to-one messages carry no thread id: their NULL ThreadID is listed, and asked for, as "".
+            return Search("MyJid = @MyJid AND ChatorJid = @ChatorJid AND IFNULL(ThreadID, '') IN (" + string.Join(",", names) + ")", "ThreadID", p.ToArray());
         }
 
         #endregion

@@ -339,7 +339,7 @@ namespace AlreVik.App.AddFunction
             {
                 if (comboBoxFilterType.SelectedIndex == 0)
                 {
-                    // datePickerDate.Value is nullable and .Value throws when no date is chosen;
+                    // datePickerDate starts at today's date, so .Value holds the day to search;
                     // only the JID and content modes check for empty input.
                     Dictionary<string, List<CCMessage>> result = ChatMessageRecordDao.Instance.SearchRecord(datePickerDate.Value.Value, CCAccount.Instance.StaffJid);
                     if (result != null)

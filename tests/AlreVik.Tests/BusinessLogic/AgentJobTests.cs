@@ -178,9 +178,12 @@ namespace AlreVik.Tests.BusinessLogic
         }
 
         [Fact]
-        public void OneToOneMessagesKeepTheRecentChatListAndUnreadCount()
+        public void OneToOneMessagesKeepTheRecentChatListUnreadCountAndHistory()
         {
             desk.EnsureLoggedIn();
+            // WindowMain asks for the agent's base info when it opens; ControlSignalChat sends under that name.
+            AgentBusinessLogic.Instance.GetLoginAgentBaseInfo();
+            desk.Signals.Next(s => s == "BaseInfo");
             agsXMPP.XmppClientConnection colleague = desk.ColleagueOnline();
             string name = A(desk.Agent(AgentDesk.Colleague), "name");
             var me = new agsXMPP.Jid(desk.Staff(AgentDesk.Me).BareJid());
@@ -196,15 +199,28 @@ namespace AlreVik.Tests.BusinessLogic
             Chat.SetSingleChatorChatMsgReaded(chator.ChatorJid);
             Assert.Equal(0, Chat.GetSingleChatorUnReadChatMsgNum(chator.ChatorJid));
 
-            CCJid to = new CCJid(desk.Staff(AgentDesk.Colleague).BareJid());
-            var msg = new CCMessage { From = CCAccount.Instance.StaffJid, FromName = "me", To = to, ToName = FriendBusinessLogic.Instance.GetFirendShowName(to), Body = "马上来", TimeStamp = DateTime.Now, ThreadId = Guid.NewGuid().ToString("N"), Status = CCMessageStatus.SENDING };
+            // The reply as ControlOfferChat makes it and ControlSignalChat sends it.
+            var msg = new CCMessage { Id = Guid.NewGuid().ToString().Replace("-", ""), Body = "马上来" };
+            msg.Status = CCMessageStatus.SENDING;
+            msg.From = CCAccount.Instance.StaffJid;
+            msg.FromName = CCAccount.Instance.BaseInfo.Name;
+            msg.To = chator.ChatorJid;
+            msg.ToName = FriendBusinessLogic.Instance.GetFirendShowName(chator.ChatorJid);
+            msg.TimeStamp = DateTime.Now;
             Chat.SendChatMessage(msg);
 
             Assert.True(desk.SendResults.Next(r => r.Item1.Id == msg.Id).Item2);
-            Assert.Contains(Chat.SearchChatMessageGivenDayThreads(to, DateTime.Today), t => t.ThreadId == msg.ThreadId);
-            Assert.Equal(CCMessageStatus.SEND_SUCCESS, Chat.GetChatMessageRecordByTheadArray(to, new[] { msg.ThreadId })[msg.ThreadId].Single().Status);
             desk.ColleagueGot.Next(b => b == "马上来");
             Assert.Contains(MessageBusinessLogic.Instance.GetMyAllChators(), c => c.ShowName == name && c.LastMsg == "马上来");
+            string[] said = { "在吗", "有个客户找你", "马上来" };
+            // Opening the chat (ControlChatContent.UserControl_Loaded): today's threads, then their records.
+            string[] threads = Chat.SearchChatMessageGivenDayThreads(chator.ChatorJid, DateTime.Now).Select(t => t.ThreadId).ToArray();
+            List<CCMessage> shown = Chat.GetChatMessageRecordByTheadArray(chator.ChatorJid, threads).Values.SelectMany(m => m).ToList();
+            Assert.Equal(said.OrderBy(b => b), shown.Select(m => m.Body).OrderBy(b => b));
+            Assert.Equal(CCMessageStatus.SEND_SUCCESS, shown.Single(m => m.Id == msg.Id).Status);
+            // The history panel (ContainerSecHistory): the latest thread's records.
+            CCMessageThread latest = Chat.GetChatMessageThreadAndNumStack(chator.ChatorJid).Last();
+            Assert.Equal(said.OrderBy(b => b), Chat.GetChatMessageRecord(chator.ChatorJid, latest.ThreadId).Select(m => m.Body).OrderBy(b => b));
         }
 
         [Fact]
