@@ -38,7 +38,7 @@ namespace AcdServer
         public string User, Bare, Password, Portal;
         public Dictionary<string, int> Splits = new Dictionary<string, int>();
         public string Status = "LOGOUT";
-        public HashSet<string> SignedIn = new HashSet<string>();
+        public HashSet<string> SignedIn;
         public Session Session;
         public List<XElement> Offline = new List<XElement>();
         public DateTime LoginTime, LogoutTime, AwaySince;
