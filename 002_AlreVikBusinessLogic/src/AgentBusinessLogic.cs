@@ -116,9 +116,10 @@ namespace AlreVik.BusinessLogic
             if (agentBaseInfo != null)
             {
                 CCAccount.Instance.BaseInfo = agentBaseInfo;
-                if (OnObtainAgentBaseInfoResult != null)
+                EventHandler handler = OnObtainAgentBaseInfoResult;
+                if (handler != null)
                 {
-                    OnObtainAgentBaseInfoResult(null, EventArgs.Empty);
+                    handler(null, EventArgs.Empty);
                 }
             }
         }

@@ -178,7 +178,9 @@ namespace AlreVik.BusinessLogic
                         int fileLength = 0;
                         if (logFileListurl != null && logFileListurl.Count > 0)
                         {
-                            string logzipPath = Path.Combine(Application.StartupPath, "Log.zip");
+                            // Each thread zips into a file of its own, so two reports at once do not
+                            // write, upload and delete the same file.
+                            string logzipPath = Path.Combine(Application.StartupPath, "Log" + Thread.CurrentThread.ManagedThreadId + ".zip");
                             StringBuilder stringBuilder = new StringBuilder();
                             // Joins the paths with "|" and no trailing separator, e.g. three files
                             // give "a|b|c".
@@ -200,9 +202,14 @@ namespace AlreVik.BusinessLogic
                             fileLength = upByte.Length;
                             fileUrl = HttpService.Instance.UploadDataFile(FILE_UPLOAD_URL, logzipPath);
                             // If the zip upload returns no URL the whole report is dropped, image
-                            // uploads included, and no result event is raised.
+                            // uploads included, and a feedback listener is told it failed.
                             if (string.IsNullOrEmpty(fileUrl))
                             {
+                                System.EventHandler feedResult = infoFeedResult;
+                                if (gatherType == DEMAND_TYPE_FEEBACK && feedResult != null)
+                                {
+                                    feedResult(false, System.EventArgs.Empty);
+                                }
                                 return;
                             }
 

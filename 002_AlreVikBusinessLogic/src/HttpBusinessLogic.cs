@@ -92,8 +92,9 @@ namespace AlreVik.BusinessLogic
             if (listNotice != null)
             {
                 NoticeRecordDao.Instance.SaveRecord(listNotice);
-                if (receiveNewNoticeNotify != null)
-                    receiveNewNoticeNotify(this, EventArgs.Empty);
+                EventHandler handler = receiveNewNoticeNotify;
+                if (handler != null)
+                    handler(this, EventArgs.Empty);
             }
         }
 

@@ -29,7 +29,11 @@ namespace AlreVik.BusinessLogic
         private Object resultSynchronizedObject = new Object();
         private ManualResetEvent resultDataWorkEvent = new ManualResetEvent(false);
 
-        private Dictionary<CCOptionType, List<IPackageResultObserver>> _dictionaryObservers = null;
+        private volatile Dictionary<CCOptionType, List<IPackageResultObserver>> _dictionaryObservers = null;
+        /// <summary>
+        /// Guards the replacement of _dictionaryObservers in AddObserver and RemoveObserver.
+        /// </summary>
+        private Object observerSyncRoot = new Object();
 
         /// <summary>
         /// Written by the caller of PushOptionData and read by the worker thread. Once it is false
@@ -154,30 +158,36 @@ namespace AlreVik.BusinessLogic
         /// <param name="type"></param>
         internal void AddObserver(IPackageResultObserver observer, CCOptionType type)
         {
-            // The observer map is created lazily on the first registration. Every Handle method
-            // returns early while it is still null, so results arriving before any registration
-            // are lost.
-            if (_dictionaryObservers == null)
+            // Registrations come from other threads while the dispatch thread reads the map, so
+            // the map and its lists are never changed in place: a changed copy replaces them under
+            // observerSyncRoot, and the dispatch thread goes on with the ones it already holds.
+            // The map is created on the first registration. Every Handle method returns early
+            // while it is still null, so results arriving before any registration are lost.
+            lock (observerSyncRoot)
             {
-                _dictionaryObservers = new Dictionary<CCOptionType, List<IPackageResultObserver>>();
-            }
+                Dictionary<CCOptionType, List<IPackageResultObserver>> dictionaryObservers = _dictionaryObservers == null
+                    ? new Dictionary<CCOptionType, List<IPackageResultObserver>>()
+                    : new Dictionary<CCOptionType, List<IPackageResultObserver>>(_dictionaryObservers);
 
-            // An observer is registered once per type. Adding the same observer for the same type
-            // again is a no-op, and one observer may be registered under several types.
-            if (_dictionaryObservers.Keys.Contains(type))
-            {
-                List<IPackageResultObserver> observers = _dictionaryObservers[type];
-                if (!observers.Contains(observer))
+                // An observer is registered once per type. Adding the same observer for the same type
+                // again is a no-op, and one observer may be registered under several types.
+                if (dictionaryObservers.Keys.Contains(type))
+                {
+                    List<IPackageResultObserver> observers = new List<IPackageResultObserver>(dictionaryObservers[type]);
+                    if (!observers.Contains(observer))
+                        observers.Add(observer);
+                    dictionaryObservers[type] = observers;
+                }
+                else
+                {
+                    // A type that has never been registered gets a new list holding just this
+                    // observer.
+                    List<IPackageResultObserver> observers = new List<IPackageResultObserver>(1);
                     observers.Add(observer);
-            }
-            else
-            {
-                // A type that has never been registered gets a new list holding just this
-                // observer.
-                List<IPackageResultObserver> observers = new List<IPackageResultObserver>(1);
-                observers.Add(observer);
 
-                _dictionaryObservers.Add(type, observers);
+                    dictionaryObservers.Add(type, observers);
+                }
+                _dictionaryObservers = dictionaryObservers;
             }
         }
 
@@ -190,10 +200,17 @@ namespace AlreVik.BusinessLogic
         {
             // Removing from an unknown type or an unregistered observer does nothing. An emptied
             // list stays in the map, and the handlers then skip it through the Count check.
-            if (_dictionaryObservers != null && _dictionaryObservers.Keys.Contains(type))
+            // The list is replaced by a copy without the observer, as in AddObserver.
+            lock (observerSyncRoot)
             {
-                List<IPackageResultObserver> observers = _dictionaryObservers[type];
-                observers.Remove(observer);
+                if (_dictionaryObservers != null && _dictionaryObservers.Keys.Contains(type))
+                {
+                    List<IPackageResultObserver> observers = new List<IPackageResultObserver>(_dictionaryObservers[type]);
+                    observers.Remove(observer);
+                    Dictionary<CCOptionType, List<IPackageResultObserver>> dictionaryObservers = new Dictionary<CCOptionType, List<IPackageResultObserver>>(_dictionaryObservers);
+                    dictionaryObservers[type] = observers;
+                    _dictionaryObservers = dictionaryObservers;
+                }
             }
         }
 
@@ -337,8 +354,8 @@ namespace AlreVik.BusinessLogic
                 List<IPackageResultObserver> _observers = _dictionaryObservers[CCOptionType.Login];
                 if (_observers != null && _observers.Count > 0)
                 {
-                    // Iterating from the last index down means an observer that removes itself
-                    // during its own callback does not shift the entries still to be visited.
+                    // An observer that removes itself during its own callback replaces the list,
+                    // so this one still holds the entries to be visited.
                     // Observers are notified in reverse order of registration.
                     for (int index = _observers.Count - 1; index >= 0; index--)
                     {
