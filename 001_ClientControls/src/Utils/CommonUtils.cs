@@ -153,8 +153,8 @@ namespace Client.Controls.Utils
                 {
                     //Position设置为0;否则从数据流中读入Byte数组时会出错   
                     smarty.Position = 0;
-                    // Disposing the BinaryReader also closes the image's source stream.
-                    using (BinaryReader br = new BinaryReader(smarty))
+                    // The reader leaves the image's source stream open, so the image can be read again.
+                    using (BinaryReader br = new BinaryReader(smarty, System.Text.Encoding.UTF8, true))
                         byteArray = br.ReadBytes((int)smarty.Length);
                 }
             }
@@ -183,6 +183,7 @@ namespace Client.Controls.Utils
                 // measured as a single line.
                 SizeF ssize = GraphicsMeasureString.MeasureString(content, font
                     , 10000, format);
+                format.Dispose();
                 return ssize;
             }
         }
@@ -233,11 +234,11 @@ namespace Client.Controls.Utils
             string timeStampStr = string.Empty;
             // Days are matched by comparing year, month and day rendered as text. Today shows only
             // the time, for example 9:05.
-            if (timeStamp.ToString("yyyyMd").Equals(comparedToTime.ToString("yyyyMd")))
+            if (timeStamp.ToString("yyyyMMdd").Equals(comparedToTime.ToString("yyyyMMdd")))
             {
                 timeStampStr = timeStamp.ToString("H:mm");
             }
-            else if (timeStamp.ToString("yyyyMd").Equals(comparedToTime.AddDays(-1).ToString("yyyyMd")))
+            else if (timeStamp.ToString("yyyyMMdd").Equals(comparedToTime.AddDays(-1).ToString("yyyyMMdd")))
             {
                 if (languageType == CCLanguageType.zh_CN)
                 {
@@ -252,7 +253,7 @@ namespace Client.Controls.Utils
                     timeStampStr = "yestoday";
                 }
             }
-            else if (timeStamp.ToString("yyyyMd") == comparedToTime.AddDays(-2).ToString("yyyyMd"))
+            else if (timeStamp.ToString("yyyyMMdd") == comparedToTime.AddDays(-2).ToString("yyyyMMdd"))
             {
                 if (languageType == CCLanguageType.zh_CN)
                 {
@@ -331,44 +332,43 @@ namespace Client.Controls.Utils
 
             if (timeStamp.Year == comparedToTime.Year && timeStamp.Month == comparedToTime.Month && timeStamp.Day == comparedToTime.Day)
             {
-                // "H:m" with invariant formatting does not pad minutes, so 9:05 renders as "9:5".
-                timeStampStr = timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo); //应产品要求显示时间格式：小时：分钟
+                timeStampStr = timeStamp.ToString("H:mm", System.Globalization.DateTimeFormatInfo.InvariantInfo); //应产品要求显示时间格式：小时：分钟
             }
-            else if (timeStamp.ToString("yyyyMd").Equals(comparedToTime.AddDays(-1).ToString("yyyyMd")))
+            else if (timeStamp.ToString("yyyyMMdd").Equals(comparedToTime.AddDays(-1).ToString("yyyyMMdd")))
             {
                 if (languageType == CCLanguageType.zh_CN)
                 {
-                    timeStampStr = string.Format("昨天 {0}", timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
+                    timeStampStr = string.Format("昨天 {0}", timeStamp.ToString("H:mm", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
                 else if (languageType == CCLanguageType.zh_TW)
                 {
-                    timeStampStr = string.Format("昨天 {0}", timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
+                    timeStampStr = string.Format("昨天 {0}", timeStamp.ToString("H:mm", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
                 else if (languageType == CCLanguageType.en_US)
                 {
-                    timeStampStr = string.Format("yestoday {0}", timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
+                    timeStampStr = string.Format("yestoday {0}", timeStamp.ToString("H:mm", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
             }
-            else if (timeStamp.ToString("yyyyMd").Equals(comparedToTime.AddDays(-2).ToString("yyyyMd")))
+            else if (timeStamp.ToString("yyyyMMdd").Equals(comparedToTime.AddDays(-2).ToString("yyyyMMdd")))
             {
                 if (languageType == CCLanguageType.zh_CN)
                 {
-                    timeStampStr = string.Format("前天 {0}",timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
+                    timeStampStr = string.Format("前天 {0}",timeStamp.ToString("H:mm", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
                 else if (languageType == CCLanguageType.zh_TW)
                 {
-                    timeStampStr = string.Format("前天 {0}",timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
+                    timeStampStr = string.Format("前天 {0}",timeStamp.ToString("H:mm", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }
                 else if (languageType == CCLanguageType.en_US)
                 {
-                    timeStampStr = string.Format("beforeyestoday {0}", timeStamp.ToString("H:m", System.Globalization.DateTimeFormatInfo.InvariantInfo));
+                    timeStampStr = string.Format("beforeyestoday {0}", timeStamp.ToString("H:mm", System.Globalization.DateTimeFormatInfo.InvariantInfo));
                 }                
             }
             else
             {
-                // Anything older than two days shows the full date and time. The time uses the
-                // same unpadded "H:m" style, but the date uses the current culture's formatting.
-                timeStampStr = timeStamp.ToString("yyyy-M-d H:m");
+                // Anything older than two days shows the full date and time, the time in the same
+                // "H:mm" style.
+                timeStampStr = timeStamp.ToString("yyyy-M-d H:mm");
             }
 
             return timeStampStr;
@@ -420,6 +420,8 @@ namespace Client.Controls.Utils
                         bi.EndInit();
                         imageSource = bi;
                     }
+                    bp.Dispose();
+                    fileIcon.Dispose();
                     break;
             }
             return imageSource;
@@ -516,9 +518,11 @@ namespace Client.Controls.Utils
             {
                 // On the first call the caller may pass null, and the root copy is created here.
                 // Recursive calls always pass null for their child.
-                lowerNode = xmlDoc.CreateElement(node.Name.ToLower());
+                // Text and other non-element children are copied as they are.
+                lowerNode = node.NodeType == System.Xml.XmlNodeType.Element
+                    ? xmlDoc.CreateElement(node.Name.ToLower()) : xmlDoc.ImportNode(node, false);
             }
-            if (node.Attributes.Count > 0)
+            if (node.Attributes != null && node.Attributes.Count > 0)
             {
                 foreach (System.Xml.XmlAttribute attr in node.Attributes)
                 {

@@ -7,8 +7,7 @@ using Xunit;
 namespace AlreVik.Tests.Controls
 {
     /// <summary>
-    /// XhtmlUtil builds the XHTML of sent image and file messages. (CommonUtils, e.g. GetCRC, cannot be
-    /// reached here: its static constructor needs a display for WinForms under Mono.)
+    /// XhtmlUtil builds the XHTML of sent image and file messages.
     /// </summary>
     public class XhtmlUtilTests : IDisposable
     {
