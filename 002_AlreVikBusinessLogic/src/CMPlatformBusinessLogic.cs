@@ -202,9 +202,11 @@ namespace AlreVik.BusinessLogic
                             fileLength = upByte.Length;
                             fileUrl = HttpService.Instance.UploadDataFile(FILE_UPLOAD_URL, logzipPath);
                             // If the zip upload returns no URL the whole report is dropped, image
-                            // uploads included, and a feedback listener is told it failed.
+                            // uploads included, the temporary zip is deleted and a feedback listener
+                            // is told it failed.
                             if (string.IsNullOrEmpty(fileUrl))
                             {
+                                try { File.Delete(logzipPath); } catch { }
                                 System.EventHandler feedResult = infoFeedResult;
                                 if (gatherType == DEMAND_TYPE_FEEBACK && feedResult != null)
                                 {
