@@ -339,8 +339,12 @@ namespace AlreVik.App.AddFunction
             {
                 if (comboBoxFilterType.SelectedIndex == 0)
                 {
-                    // datePickerDate starts at today's date, so .Value holds the day to search;
-                    // only the JID and content modes check for empty input.
+                    // datePickerDate starts at today's date, but the user can clear it, so like
+                    // the JID and content modes this one checks for empty input.
+                    if (!datePickerDate.Value.HasValue)
+                    {
+                        return;
+                    }
                     Dictionary<string, List<CCMessage>> result = ChatMessageRecordDao.Instance.SearchRecord(datePickerDate.Value.Value, CCAccount.Instance.StaffJid);
                     if (result != null)
                     {
@@ -384,6 +388,10 @@ namespace AlreVik.App.AddFunction
                 // lists.
                 if (comboBoxFilterType.SelectedIndex == 0)
                 {
+                    if (!datePickerDate.Value.HasValue)
+                    {
+                        return;
+                    }
                     Dictionary<string, List<CCRoomMessage>> result = HuddleRecordDao.Instance.SearchRecord(datePickerDate.Value.Value, true, CCAccount.Instance.StaffJid);
                     if (result != null)
                     {
@@ -476,7 +484,11 @@ namespace AlreVik.App.AddFunction
                     if (comboBoxFilterType.SelectedIndex == 0)
                     {
                         // Date mode reads the picker again, so changing the date after searching
-                        // opens that new day for this room.
+                        // opens that new day for this room; a cleared date opens nothing.
+                        if (!datePickerDate.Value.HasValue)
+                        {
+                            return;
+                        }
                         ContainerSecHistory.Instance.ShowGivenDayHistoryMessage(datePickerDate.Value.Value, roomJid, true);
                     }
                     else if (comboBoxFilterType.SelectedIndex == 1)
@@ -494,6 +506,10 @@ namespace AlreVik.App.AddFunction
                     CCJid chatorJid = msg.Status == CCMessageStatus.RECV ? msg.From : msg.To;
                     if (comboBoxFilterType.SelectedIndex == 0)
                     {
+                        if (!datePickerDate.Value.HasValue)
+                        {
+                            return;
+                        }
                         ContainerSecHistory.Instance.ShowGivenDayHistoryMessage(datePickerDate.Value.Value, chatorJid, false);
                     }
                     else if (comboBoxFilterType.SelectedIndex == 1)
