@@ -470,11 +470,12 @@ namespace AlreVik.App
 
         private void chatBusinessLogic_OnRecvRoomMessage(CCRoomMessage roomMsg)
         {
-            // Messages from rooms that have no chat area, such as offers not yet accepted, are
-            // ignored here.
-            if (ChatDic.Count > 0 && ChatDic.ContainsKey(roomMsg.From.BareJid()))
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
             {
-                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
+                // Messages from rooms that have no chat area, such as offers not yet accepted or
+                // rooms whose revoke, depart or switch ran first, are ignored here; the map is read
+                // only on the UI thread, where it is also changed.
+                if (ChatDic.Count > 0 && ChatDic.ContainsKey(roomMsg.From.BareJid()))
                 {
                     // An unread message updates the preview, counter and flash; any other status
                     // means it was read, so the room's unread count resets.
@@ -526,11 +527,11 @@ namespace AlreVik.App
                             }
                         }
                     }
-                    // Safe to index because the key was checked before queuing and all removals
-                    // also run on the UI thread.
+                    // Safe to index because the key was checked above in this same dispatcher
+                    // call, and all removals also run on the UI thread.
                     ChatDic[roomMsg.From.BareJid()].RecvRoomMessage(roomMsg);
-                }));
-            }
+                }
+            }));
         }
 
         private void chaterItem_OnSwitchOffer(object sender, EventArgs e)
