@@ -139,8 +139,8 @@ namespace AlreVik.App
                     {
                         // Relative paths that do not exist as given are resolved against the
                         // program's bin directory. For example, "img/a.png" becomes
-                        // BinDir\img\a.png.
-                        if (!File.Exists(value) && !value.StartsWith(ProfileService.Instance.BinDir))
+                        // BinDir\img\a.png; pack URIs are kept for the branch below.
+                        if (!File.Exists(value) && !value.StartsWith(ProfileService.Instance.BinDir) && !value.StartsWith("pack"))
                         {
                             value = Path.Combine(ProfileService.Instance.BinDir, value);
                         }
