@@ -150,10 +150,13 @@ namespace AlreVik.App
 
         public void RecvMessageSendResult(CCMessage msg, bool result)
         {
-            // No null check here, unlike the two receive paths: a result for an ID with no pending
-            // bubble throws.
+            // A result for an ID with no pending bubble, for example after a reconnect has cleared
+            // the panel, has nothing to mark and is dropped.
             ControlSendMessage sendMessage = _chatContent.GetSendChatMessageByMessageID(msg.Id);
-            sendMessage.WhenReceiveSendResult(result);
+            if (sendMessage != null)
+            {
+                sendMessage.WhenReceiveSendResult(result);
+            }
         }
 
         //响应菜单操作
