@@ -100,10 +100,6 @@ namespace AlreVik.App.Settings
                 }
             }
             #endregion
-            // Each key press starts a new check, so any earlier clash warning and disabled Confirm
-            // are reset.
-            textBlockWarnInfo.Text = string.Empty;
-            buttonConfirm.IsEnabled = true;
             ModifierKeys controlKeys = Keyboard.Modifiers;
             #region 键值相加
             // Modifiers are joined in the fixed order Ctrl, Alt, Shift, e.g. Ctrl+Shift+F gives
@@ -127,7 +123,7 @@ namespace AlreVik.App.Settings
             {
                 String tempKeyValue = e.SystemKey.ToString("G");
                 //Win键和数字不能做值
-                if ((tempKeyValue.StartsWith("D") && tempKeyValue.Length > 1)
+                if ((e.SystemKey >= Key.D0 && e.SystemKey <= Key.D9)
                     || tempKeyValue.StartsWith("NumPad")
                     || e.SystemKey == Key.LWin || e.SystemKey == Key.RWin)
                 {
@@ -144,7 +140,7 @@ namespace AlreVik.App.Settings
             {
                 String tempKeyValue = e.Key.ToString("G");
                 //Win键和数字不能做值
-                if ((tempKeyValue.StartsWith("D") && tempKeyValue.Length > 1)
+                if ((e.Key >= Key.D0 && e.Key <= Key.D9)
                     || tempKeyValue.StartsWith("NumPad")
                     || e.Key == Key.LWin || e.Key == Key.RWin
                     || tempKeyValue.StartsWith("ImeProcessed"))
@@ -158,12 +154,21 @@ namespace AlreVik.App.Settings
             }
             #endregion
             // Enter, with or without Ctrl, confirms the dialog instead of being recorded, so
-            // neither can ever be saved as a shortcut.
+            // neither can ever be saved as a shortcut; while a clash keeps Confirm disabled it
+            // confirms nothing and the warning stays.
             if ("Enter" == keyValue|| "Return" == keyValue || "Ctrl + Enter" == keyValue || "Ctrl + Return" == keyValue)
             {
-                DialogResult = true;
+                if (buttonConfirm.IsEnabled)
+                {
+                    DialogResult = true;
+                }
+                e.Handled = true;
                 return;
             }
+            // Each other key press starts a new check, so any earlier clash warning and disabled
+            // Confirm are reset.
+            textBlockWarnInfo.Text = string.Empty;
+            buttonConfirm.IsEnabled = true;
             #region 组合键存在冲突
             if (keyValue != "无")
             {
