@@ -593,7 +593,7 @@ namespace AlreVik.App
         protected override void OnSourceInitialized(EventArgs e)
         {
             // Hook WndProc.
-            base.OnInitialized(e);
+            base.OnSourceInitialized(e);
             WindowMain_SourceInitialized(this, EventArgs.Empty);
         }
 
