@@ -631,11 +631,12 @@ namespace AlreVik.App
                     double top = this.Top + 3;
 
                     // lParam carries screen coordinates in physical pixels, with X in the low 16
-                    // bits and Y in the high 16 bits. Dividing by dpi/96 turns them into the
+                    // bits and Y in the next 16 bits, each signed, so a monitor left of or above the
+                    // primary gives negative values. Dividing by dpi/96 turns them into the
                     // device-independent units of Left and Top, so at 144 DPI a pixel X of 300
                     // becomes 200.
-                    mousePoint.X = (lParam.ToInt32() & 0xffff) / (_dpiX / 96);
-                    mousePoint.Y = (lParam.ToInt32() >> 16) / (_dpiY / 96);
+                    mousePoint.X = (short)(lParam.ToInt64() & 0xffff) / (_dpiX / 96);
+                    mousePoint.Y = (short)((lParam.ToInt64() >> 16) & 0xffff) / (_dpiY / 96);
 
                     // This is set before the tests so that every band below hands its code back to
                     // Windows. Corners are tested before edges, so a point in a corner resizes
