@@ -934,11 +934,12 @@ namespace AlreVik.App
         /// <param name="dataLoginFailed"></param>
         void LoginBusinessLogic_OnLoginFailed(CCLoginFailed dataLoginFailed)
         {
+            // Each failure waits 2 seconds on the notifying thread, not the UI thread, and starts
+            // another login, and its failure comes back here, so attempts repeat for as long as
+            // login keeps failing.
+            Thread.Sleep(2000);
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
-                // Each failure waits 2 seconds and starts another login, and its failure comes
-                // back here, so attempts repeat for as long as login keeps failing.
-                Thread.Sleep(2000);
                 textBlockWarnInfo.Text = "登录失败、正在重新尝试登录...";
                 //重新登录
                 LoginBusinessLogic.Instance.Login(CCAccount.Instance.StaffJid, CCAccount.Instance.Password,
