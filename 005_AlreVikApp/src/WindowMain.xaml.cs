@@ -1204,10 +1204,11 @@ namespace AlreVik.App
             }
             catch (Exception)
             {
+                keyGesture = new KeyGesture(Key.None);
             }
             
-            // An unknown name, or a combination KeyGesture refuses, ends in the empty catch, so
-            // null comes back and the binding is left without a gesture.
+            // An unknown name, or a combination KeyGesture refuses, ends in the catch, which gives
+            // the Key.None gesture that "无" gives, so the binding is left without a shortcut.
             return keyGesture;
         }
 
