@@ -27,6 +27,7 @@ namespace AlreVik.App
             {
                 this.Title = "报告紧急事件";
             }
+            this.Closed += WindowReportEvent_Closed;
         }
 
         private void gridTitle_MouseMove(object sender, MouseEventArgs e)
@@ -40,8 +41,9 @@ namespace AlreVik.App
         private CCEvent cEvent = null;
         private void ReportEvent()
         {
-            // Subscribed on every send, so pressing OK twice attaches the handler twice; only one
-            // copy is removed on a matching receipt.
+            // Removed before it is added, so pressing OK twice still leaves one subscription; it goes
+            // on a matching receipt or when the window closes.
+            ChatBusinessLogic.Instance.OnRecvReceiptMessage -= new ChatBusinessLogic.RecvMessageEventHandler(ChatBusinessLogic_OnRecvReceiptMessage);
             ChatBusinessLogic.Instance.OnRecvReceiptMessage += new ChatBusinessLogic.RecvMessageEventHandler(ChatBusinessLogic_OnRecvReceiptMessage);
             cEvent = new CCEvent();
             // A GUID without dashes, e.g. 32 hex characters; the receipt is matched against this
@@ -60,7 +62,7 @@ namespace AlreVik.App
 
             CCReceiptMessage receiptMessage = message as CCReceiptMessage;
             // Receipts for other messages are ignored and the handler stays attached until its own
-            // id comes back.
+            // id comes back or the window closes.
             if (receiptMessage != null && receiptMessage.ReceiptMessageId == cEvent.MessageId)
             {
                 ChatBusinessLogic.Instance.OnRecvReceiptMessage -= new ChatBusinessLogic.RecvMessageEventHandler(ChatBusinessLogic_OnRecvReceiptMessage);
@@ -72,6 +74,11 @@ namespace AlreVik.App
                     this.DialogResult = true;
                 }));
             }
+        }
+
+        private void WindowReportEvent_Closed(object sender, System.EventArgs e)
+        {
+            ChatBusinessLogic.Instance.OnRecvReceiptMessage -= new ChatBusinessLogic.RecvMessageEventHandler(ChatBusinessLogic_OnRecvReceiptMessage);
         }
 
         private void buttonImgClose_Click(object sender, RoutedEventArgs e)
