@@ -217,9 +217,14 @@ namespace AlreVik.App.AddFunction
                     string[] infos = cyykey.Split(new char[] { '-' });
                     if (infos.Length >= 3)
                     {
-                        // Find returns null when no type has this code, and then reading TypeName
-                        // throws, so every key's type code must exist in the type list.
-                        string tname = listCommonInfoType.Find(c => c.Type == infos[1]).TypeName;
+                        // Find returns null when no type has this code; such a key belongs to no
+                        // type in the list and is skipped.
+                        CCCommoInfoType commoInfoType = listCommonInfoType.Find(c => c.Type == infos[1]);
+                        if (commoInfoType == null)
+                        {
+                            continue;
+                        }
+                        string tname = commoInfoType.TypeName;
                         string groupname = infos[2];
 
                         List<CCCommoInfo> listInfo = dictionaryCommonInfo[cyykey];
