@@ -99,8 +99,8 @@ namespace AlreVik.App
         }
 
         /// <summary>
-        /// Keys begin with the selected project id, as built in the selection handler. The lists in
-        /// the result are the cached instances.
+        /// Keys begin with the selected project id and '-', as built in the selection handler. The
+        /// lists in the result are the cached instances.
         /// </summary>
         public Dictionary<string, List<CCCommoInfo>> GetDictionaryCommonInfo
         {
@@ -113,7 +113,7 @@ namespace AlreVik.App
                     string currentProjectId = cbxi.Tag.ToString();
                     foreach (KeyValuePair<string, List<CCCommoInfo>> kvp in dictionaryCommonInfo)
                     {
-                        if (kvp.Key.StartsWith(currentProjectId))
+                        if (kvp.Key.StartsWith(currentProjectId + "-"))
                         {
                             dictionaryCommonInfoTemp.Add(kvp.Key, kvp.Value);
                         }
