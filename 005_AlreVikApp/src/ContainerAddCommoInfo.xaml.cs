@@ -316,6 +316,10 @@ namespace AlreVik.App
                 {
                     tviContent.IsExpanded = true;
                 }
+                else if (!isRootNode)
+                {
+                    rootNodeItem.Items.Remove(tviContent);
+                }
             }
             if (rootNodeItem.Items.Count > 0)
             {
