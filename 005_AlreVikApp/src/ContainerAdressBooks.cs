@@ -121,8 +121,9 @@ namespace AlreVik.App
                 {
                     currentItems.Sort(delegate(ControlAdressBookItem item1, ControlAdressBookItem item2)
                     {
-                        // string.CompareTo uses the current culture, not ordinal order.
-                        int compareResult = item1.NamePinYin.CompareTo(item2.NamePinYin);
+                        // string.Compare uses the current culture, not ordinal order, and puts a
+                        // null pinyin name first instead of throwing.
+                        int compareResult = string.Compare(item1.NamePinYin, item2.NamePinYin);
                         return compareResult;
                     });
                 }
