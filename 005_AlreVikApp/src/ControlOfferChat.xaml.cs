@@ -174,7 +174,9 @@ namespace AlreVik.App
                         // A non-empty Tag makes Button_Click send this image as a remote image
                         // (MsgUrlImage) rather than as a local upload.
                         img.Tag = url;
-                        img.Name = commonInfo;
+                        // Name takes only identifier text, so it gets "False" like any image that is
+                        // not a screenshot, not the phrase text.
+                        img.Name = Boolean.FalseString;
 
                         // Creating an InlineUIContainer at a TextPointer inserts it into the
                         // document at that position. The variable itself is not used afterwards.
