@@ -1004,7 +1004,7 @@ namespace AlreVik.App
                     // only the first existing one is inserted.
                     if (iData.GetDataPresent(DataFormats.Text))
                     {
-                        string text = System.Windows.Forms.Clipboard.GetText(System.Windows.Forms.TextDataFormat.Text);
+                        string text = System.Windows.Forms.Clipboard.GetText(System.Windows.Forms.TextDataFormat.UnicodeText);
                         InsertText(text);
                     }
                     else if (iData.GetDataPresent(System.Windows.DataFormats.FileDrop))
