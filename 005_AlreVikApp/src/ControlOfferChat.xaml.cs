@@ -141,7 +141,7 @@ namespace AlreVik.App
                     {
                         System.Net.WebClient web = new System.Net.WebClient();
                         // A failed download is swallowed. The File.Exists check below then skips
-                        // the image, so nothing is inserted, not even text.
+                        // the image and inserts the phrase as plain text.
                         web.DownloadFile(urlPath, fileTmp);
                     }
                     catch
@@ -185,6 +185,10 @@ namespace AlreVik.App
                         // inserted element, so the next insertion is appended at the end.
                         richTextBoxSend.CaretPosition = richTextBoxSend.CaretPosition.DocumentEnd;
                         richTextBoxSend.Focus();
+                    }
+                    else
+                    {
+                        InsertText(commonInfo);
                     }
                 }
                 //插入文件图标和文件名字
