@@ -134,9 +134,9 @@ namespace AlreVik.App
                 {
                     Image img = new Image();
                     // The cached copy is named after the phrase text plus the type, with no
-                    // directory. It is therefore written relative to the process working
-                    // directory, and a later download with the same name overwrites it.
-                    string fileTmp = string.Format("{0}.{1}", commonInfo, fileType);
+                    // directory: path parts in the text are dropped, so it is written in the process
+                    // working directory, and a later download with the same name overwrites it.
+                    string fileTmp = string.Format("{0}.{1}", Path.GetFileName(commonInfo), fileType);
                     try
                     {
                         System.Net.WebClient web = new System.Net.WebClient();
