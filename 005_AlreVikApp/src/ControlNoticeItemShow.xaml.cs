@@ -73,13 +73,14 @@ namespace AlreVik.App
         {
             set
             {
-                // Null or empty hides the author row; the text is left as before and a later
-                // non-empty value does not make it visible again.
+                // Null or empty hides the author row, leaving the text as before; a later
+                // non-empty value shows it again.
                 if (string.IsNullOrEmpty(value))
                 {
                     textBlockAuthor.Visibility = Visibility.Collapsed;
                     return;
                 }
+                textBlockAuthor.Visibility = Visibility.Visible;
                 textBlockAuthor.Text = value;
             }
         }
