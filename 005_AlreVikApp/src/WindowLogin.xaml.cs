@@ -68,6 +68,7 @@ namespace AlreVik.App
                         // this closed window.
                         loginBusinessLogic.OnLoginSuccess -= new LoginBusinessLogic.LoginSuccessHandler(loginBusinessLogic_OnLoginSuccess);
                         loginBusinessLogic.OnLoginFailed -= new LoginBusinessLogic.LoginFailedHandler(loginBusinessLogic_OnLoginFailed);
+                        loginBusinessLogic.OnLoginCancel -= new EventHandler(loginBusinessLogic_OnLoginCancel);
                         // Setting DialogResult closes the window. WPF only allows this when the
                         // window was opened with ShowDialog.
                         DialogResult = true;
