@@ -247,8 +247,10 @@ namespace AlreVik.App
                             {
                                 try
                                 {
-                                    WebClient wc = new WebClient();
-                                    wc.DownloadFile(srcUrl, thumbnailPath);
+                                    using (WebClient wc = new WebClient())
+                                    {
+                                        wc.DownloadFile(srcUrl, thumbnailPath);
+                                    }
                                     if (File.Exists(thumbnailPath))
                                     {
                                         this.Dispatcher.Invoke(DispatcherPriority.Normal,

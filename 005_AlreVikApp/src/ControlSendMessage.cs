@@ -178,8 +178,10 @@ namespace AlreVik.App
                         {
                             try
                             {
-                                WebClient wcDownload = new WebClient();
-                                wcDownload.DownloadFile(srcUrl, thumbnailPath);
+                                using (WebClient wcDownload = new WebClient())
+                                {
+                                    wcDownload.DownloadFile(srcUrl, thumbnailPath);
+                                }
 
                                 if (File.Exists(thumbnailPath))
                                 {
