@@ -261,9 +261,9 @@ namespace AlreVik.App
                                             }));
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception downloadEx)
                                 {
-
+                                    FileService.WriteError(new CCException("消息记录", "加载显示收到的图片消息", downloadEx));
                                 }
                             });
                             Thread thread = new Thread(td);
