@@ -307,9 +307,10 @@ namespace AlreVik.App
             System.Drawing.Color rectColor = System.Drawing.Color.White;
             try
             {
-                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(thumbnailPath);
-                rectColor = bitmap.GetPixel(5, 1);
-                bitmap.Dispose();
+                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(thumbnailPath))
+                {
+                    rectColor = bitmap.GetPixel(5, 1);
+                }
             }
             catch
             {

@@ -235,11 +235,12 @@ namespace AlreVik.App
             System.Drawing.Color color = System.Drawing.Color.White;
             try
             {
-                System.Drawing.Bitmap b = new System.Drawing.Bitmap(thumbnailPath);
-                // The colour is sampled 15 pixels in from the right edge of the scaled width, on
-                // row 1. If the read fails, for example on a small image, the colour stays white.
-                color = b.GetPixel(bi.PixelWidth - 15, 1);
-                b.Dispose();
+                using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(thumbnailPath))
+                {
+                    // The colour is sampled 15 pixels in from the right edge of the file's image, on
+                    // row 1. If the read fails, for example on a small image, the colour stays white.
+                    color = b.GetPixel(b.Width - 15, 1);
+                }
             }
             catch { }
 
