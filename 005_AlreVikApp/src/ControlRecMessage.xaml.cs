@@ -352,8 +352,11 @@ namespace AlreVik.App
                     }
                 }
             }
-            SizeF sizeF = CommonUtils.MeasureString(textBody,
-                new Font(richTextBox.FontFamily.Source,  14f));
+            SizeF sizeF;
+            using (Font font = new Font(richTextBox.FontFamily.Source,  14f))
+            {
+                sizeF = CommonUtils.MeasureString(textBody, font);
+            }
             double richTextBoxMaxWidth = Math.Ceiling(sizeF.Width) * 0.75;
             return richTextBoxMaxWidth;
         }

@@ -421,7 +421,11 @@ namespace AlreVik.App
                 }
             }
 
-            System.Drawing.SizeF sizeF = Client.Controls.Utils.CommonUtils.MeasureString(textBody, new System.Drawing.Font(richTextBox.FontFamily.Source, 14f));
+            System.Drawing.SizeF sizeF;
+            using (System.Drawing.Font font = new System.Drawing.Font(richTextBox.FontFamily.Source, 14f))
+            {
+                sizeF = Client.Controls.Utils.CommonUtils.MeasureString(textBody, font);
+            }
             // The measured width is multiplied by 0.75 to turn points into WPF units (72/96). For
             // example, 200 measured gives 150.
             double width = Math.Ceiling((double)sizeF.Width) * 0.75;
