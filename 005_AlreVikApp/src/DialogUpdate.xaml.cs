@@ -134,8 +134,10 @@ namespace AlreVik.App
             {
                 uri = new Uri(GetRjgxUrl + subUrl);
             }
-            WebClient wc = new WebClient();
-            wc.DownloadFile(uri, filename);
+            using (WebClient wc = new WebClient())
+            {
+                wc.DownloadFile(uri, filename);
+            }
         }
 
         private void DownFile(FileItem fileitem)
