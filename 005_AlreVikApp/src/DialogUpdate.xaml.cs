@@ -344,7 +344,7 @@ namespace AlreVik.App
                 try
                 {
                     Directory.Delete(tempDirectory, true);
-                    Directory.Delete(newVersionDirectory);
+                    Directory.Delete(newVersionDirectory, true);
                     File.Delete(UpdateListFile);
                 }
                 catch { }
@@ -359,7 +359,7 @@ namespace AlreVik.App
                 try
                 {
                     Directory.Delete(tempDirectory, true);
-                    Directory.Delete(newVersionDirectory);
+                    Directory.Delete(newVersionDirectory, true);
                     File.Delete(UpdateListFile);
                 }
                 catch { }
