@@ -145,7 +145,7 @@ namespace AlreVik.Service.DatabaseDao
                 // WHERE values.
                 SQLiteParameter[] p ={                   //绑定参数值
                         new SQLiteParameter("@ShowName", showName ?? string.Empty),
-                        new SQLiteParameter("@PartMessage", partMessage.Length > 50 ? partMessage.Substring(0, 50) : partMessage),
+                        new SQLiteParameter("@PartMessage", partMessage != null && partMessage.Length > 50 ? partMessage.Substring(0, 50) : partMessage),
                         new SQLiteParameter("@ZDTime", dbTime.ToString("s")),
                         new SQLiteParameter("@DbTime", dbTime.ToString("s")),
                         new SQLiteParameter("@TimeStamp", timeStamp.ToString("s")),

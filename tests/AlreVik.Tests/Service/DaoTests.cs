@@ -144,6 +144,21 @@ namespace AlreVik.Tests.Service
         }
     }
 
+    public class ChatSumRecordDaoTests
+    {
+        [Fact]
+        public void AMessageWithNoTextBringsAHiddenConversationBackWithItsTime()
+        {
+            CCJid me = ServiceEnvironment.NewStaff();
+            var chator = new CCChator { ChatorJid = new CCJid("cust" + Guid.NewGuid().ToString("N").Substring(0, 6), "127.0.0.1", "web"), ShowName = "c", LastMsg = "hi", TimeStamp = new DateTime(2024, 5, 6) };
+            Assert.True(ChatSumRecordDao.Instance.SaveRecord(me, chator));
+            ChatSumRecordDao.Instance.DeleteChator(ChatSumRecordDao.Instance.GetOneChator(me, chator.ChatorJid, chator.ContactType).DbId);
+
+            Assert.True(ChatSumRecordDao.Instance.UpdateLastPartMessage(me, chator.ChatorJid, chator.ContactType, CCMessageInfoType.Chat, "c", null, DateTime.Now, new DateTime(2024, 5, 7)));
+            Assert.Equal(new DateTime(2024, 5, 7), Assert.Single(ChatSumRecordDao.Instance.GetMyAllChator(me)).TimeStamp);
+        }
+    }
+
     public class NoticeRecordDaoTests
     {
         [Fact]
