@@ -414,14 +414,10 @@ namespace AlreVik.Service
             packRes.Type = CCOptionType.RecvOffer;
             PushResultData(packRes);
         }
-        /// <summary>
-        /// Result is always true here and the bool from the server is not passed on. Only the call
-        /// id reaches subscribers.
-        /// </summary>
         private void _xmppService_OnAcceptOfferResult(bool result, string callId)
         {
             CCPackageResult packRes = new CCPackageResult();
-            packRes.Result = true;
+            packRes.Result = result;
             packRes.Data = callId;
             packRes.Type = CCOptionType.AcceptOffer;
             PushResultData(packRes);
@@ -429,7 +425,7 @@ namespace AlreVik.Service
         private void _xmppService_OnRejectOfferResult(bool result, string callId)
         {
             CCPackageResult packRes = new CCPackageResult();
-            packRes.Result = true;
+            packRes.Result = result;
             packRes.Data = callId;
             packRes.Type = CCOptionType.RejectOffer;
             PushResultData(packRes);
