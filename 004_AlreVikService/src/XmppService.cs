@@ -338,6 +338,12 @@ namespace AlreVik.Service
 
         internal void Logout()
         {
+            // The heartbeat ends with the session; the next login success starts a new one.
+            lock (listPingIds)
+            {
+                heardBeatTimer?.Dispose();
+                listPingIds.Clear();
+            }
             _xmppConn.Logout();
             IsLoginedXmpp = false;
         }
