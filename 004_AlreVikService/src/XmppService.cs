@@ -1301,7 +1301,10 @@ namespace AlreVik.Service
             {
                 // Any IQ whose id matches a pending ping counts as a reply. Ids that are not in
                 // the list are ignored by Remove.
-                listPingIds.Remove(iqResult.Id);
+                lock (listPingIds)
+                {
+                    listPingIds.Remove(iqResult.Id);
+                }
             }
         }
         /// <summary>
