@@ -1015,6 +1015,11 @@ namespace AlreVik.Service
                             // time is used instead of the arrival time.
                             timeStamp = delay.Stamp;
                         }
+                        // As below, a delay with no parsable stamp falls back to the arrival time.
+                        if (timeStamp == DateTime.MinValue)
+                        {
+                            timeStamp = DateTime.Now;
+                        }
                         chatMessage.TimeStamp = timeStamp;
                         chatMessage.ThreadId = msg.Thread;
                         chatMessage.InfoType = CCMessageInfoType.Chat;
