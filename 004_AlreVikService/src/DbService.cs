@@ -94,7 +94,7 @@ namespace AlreVik.Service
         {
             string sql = string.Format("select * from {0}", dataTableName);
             DataSet dataSet = new DataSet();
-            this.GetDataTable(dataSet, dataTableName, sql, null);
+            this.GetDataTable(dataSet, dataTableName, sql, (SQLiteTransaction)null);
             return dataSet;
         }
 
@@ -104,12 +104,12 @@ namespace AlreVik.Service
         public void GetDataTable(DataSet dataSet, string dataTableName)
         {
             string sql = string.Format("select * from {0}", dataTableName);
-            this.GetDataTable(dataSet, dataTableName, sql, null);
+            this.GetDataTable(dataSet, dataTableName, sql, (SQLiteTransaction)null);
         }
 
         public void GetDataTable(DataSet dataSet, string dataTableName, string sql)
         {
-            this.GetDataTable(dataSet, dataTableName, sql, null);
+            this.GetDataTable(dataSet, dataTableName, sql, (SQLiteTransaction)null);
         }
 
         public void GetDataTable(DataSet dataSet, string dataTableName, string sql, SQLiteTransaction transaction)
@@ -144,6 +144,31 @@ namespace AlreVik.Service
                 {
                     connection.Close();
                 }
+            }
+        }
+
+        public void GetDataTable(DataSet dataSet, string dataTableName, string sql, SQLiteParameter[] parameterArray)
+        {
+            SQLiteConnection connection = this.ConnectDB();
+            if (connection == null)
+            {
+                return;
+            }
+            try
+            {
+                using (SQLiteDataAdapter sqliteDataAdapter = new SQLiteDataAdapter(sql, connection))
+                {
+                    if (!dataSet.Tables.Contains(dataTableName))
+                    {
+                        sqliteDataAdapter.MissingSchemaAction = MissingSchemaAction.AddWithKey;
+                    }
+                    sqliteDataAdapter.SelectCommand.Parameters.AddRange(parameterArray);
+                    sqliteDataAdapter.Fill(dataSet, dataTableName);
+                }
+            }
+            finally
+            {
+                connection.Close();
             }
         }
 

@@ -32,11 +32,6 @@ namespace AlreVik.Service.DatabaseDao
 
         private static readonly string TABLE_NAME = "Tb_Agents";
 
-        private static string EscapeSqlValue(object value)
-        {
-            return value == null ? string.Empty : value.ToString().Replace("'", "''");
-        }
-
         /// <summary>
         /// 保存花名册记录到本地数据库中
         /// </summary>
@@ -46,11 +41,10 @@ namespace AlreVik.Service.DatabaseDao
             try
             {
                 // Clears the roster cached for this agent and portal before inserting the new
-                // list, so the list replaces the cached roster rather than adding to it. LIKE with
-                // a trailing % also matches stored JIDs that only begin with the bare JID.
-                string sqlDelete = string.Format("DELETE FROM {0} WHERE MyJid LIKE '{1}%' AND PortalJid LIKE '{2}%'", 
-                    TABLE_NAME, EscapeSqlValue(myJid.BareJid()), EscapeSqlValue(portalJid.BareJid()));
-                this._dbService.ExecuteSQL(sqlDelete);
+                // list, so the list replaces the cached roster rather than adding to it. Both are
+                // stored as bare JIDs, and only those rows are matched.
+                string sqlDelete = string.Format("DELETE FROM {0} WHERE MyJid = ? AND PortalJid = ?", TABLE_NAME);
+                this._dbService.ExecuteSQL(sqlDelete, new SQLiteParameter[] { new SQLiteParameter("@MyJid", myJid.BareJid()), new SQLiteParameter("@PortalJid", portalJid.BareJid()) });
 
                 List<string> listSqlText = new List<string>();
                 // A null or empty list still clears the cached roster but returns false.
@@ -101,12 +95,11 @@ namespace AlreVik.Service.DatabaseDao
             List<CCAgent> listAgents = new List<CCAgent>();
             try
             {
-                // Uses the same prefix LIKE match as the delete in SaveRecordList, so a read
-                // returns the rows a save would replace.
-                string sqlSelect = string.Format("SELECT * FROM {0} WHERE MyJid LIKE '{1}%' AND PortalJid LIKE '{2}%'",
-                    TABLE_NAME, EscapeSqlValue(myJid.BareJid()), EscapeSqlValue(portalJid.BareJid()));
+                // Uses the same match as the delete in SaveRecordList, so a read returns the rows
+                // a save would replace.
+                string sqlSelect = string.Format("SELECT * FROM {0} WHERE MyJid = ? AND PortalJid = ?", TABLE_NAME);
                 DataSet ds = new DataSet();
-                this._dbService.GetDataTable(ds, "TbAgents", sqlSelect, null);
+                this._dbService.GetDataTable(ds, "TbAgents", sqlSelect, new SQLiteParameter[] { new SQLiteParameter("@MyJid", myJid.BareJid()), new SQLiteParameter("@PortalJid", portalJid.BareJid()) });
                 // The table is looked up by the name passed to GetDataTable; if it is absent, an
                 // empty list is returned.
                 DataTable dt = ds.Tables["TbAgents"];
