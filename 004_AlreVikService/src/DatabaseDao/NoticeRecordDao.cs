@@ -102,10 +102,9 @@ namespace AlreVik.Service.DatabaseDao
             List<CCNotice> listNotice = null;
             try
             {
-                var sql = string.Format("select * from {0} where MyJid like '{1}' and PortalJid = '{2}' and IsDelete = 'n' order by CreateTime Desc",
-                    TABLE_NAME, EscapeSql(myJid.BareJid()), EscapeSql(portalJid.BareJid()));
+                var sql = string.Format("select * from {0} where MyJid = ? and PortalJid = ? and IsDelete = 'n' order by CreateTime Desc", TABLE_NAME);
                 var ds = new DataSet();
-                _dbService.GetDataTable(ds, "Tb_Record_Notice", sql);
+                _dbService.GetDataTable(ds, "Tb_Record_Notice", sql, new[] { new SQLiteParameter("@MyJid", myJid.BareJid()), new SQLiteParameter("@PortalJid", portalJid.BareJid()) });
                 var dt = ds.Tables["Tb_Record_Notice"];
                 if (dt != null && dt.Rows.Count > 0)
                 {
@@ -157,9 +156,8 @@ namespace AlreVik.Service.DatabaseDao
             {
                 // Deleted rows are counted here too, so a soft delete never moves the sync point
                 // back.
-                var sql = string.Format("select Max(CreateTime) as CreateTime from {0} where MyJid like '{1}' and PortalJid = '{2}'",
-                    TABLE_NAME, EscapeSql(myJid.BareJid()), EscapeSql(portalJid.BareJid()));
-                var dbTime = _dbService.GetOneItemFromSql(sql);
+                var sql = string.Format("select Max(CreateTime) as CreateTime from {0} where MyJid = ? and PortalJid = ?", TABLE_NAME);
+                var dbTime = _dbService.GetOneItemFromSql(sql, new[] { new SQLiteParameter("@MyJid", myJid.BareJid()), new SQLiteParameter("@PortalJid", portalJid.BareJid()) });
                 if (dbTime != null && dbTime != DBNull.Value)
                 {
                     // If parsing fails, dt is set to DateTime.MinValue. MinValue therefore means
@@ -219,15 +217,6 @@ namespace AlreVik.Service.DatabaseDao
                 FileService.WriteError(new CCException("客服通知", "置本地通知为已读", ex));
             }
             return r > 0;
-        }
-
-        /// <summary>
-        /// Doubles each single quote so the value stays inside its quoted SQL literal. Null is
-        /// returned unchanged.
-        /// </summary>
-        private static string EscapeSql(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
         }
 
     }
