@@ -32,6 +32,11 @@ namespace AlreVik.Service.DatabaseDao
 
         private static readonly string TABLE_NAME = "Tb_Agents";
 
+        private static string EscapeSqlValue(object value)
+        {
+            return value == null ? string.Empty : value.ToString().Replace("'", "''");
+        }
+
         /// <summary>
         /// 保存花名册记录到本地数据库中
         /// </summary>

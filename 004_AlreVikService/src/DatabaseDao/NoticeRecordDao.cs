@@ -219,5 +219,14 @@ namespace AlreVik.Service.DatabaseDao
             return r > 0;
         }
 
+        /// <summary>
+        /// Doubles each single quote so the value stays inside its quoted SQL literal. Null is
+        /// returned unchanged.
+        /// </summary>
+        private static string EscapeSql(string value)
+        {
+            return value == null ? value : value.Replace("'", "''");
+        }
+
     }
 }
