@@ -201,19 +201,6 @@ namespace AlreVik.BusinessLogic
                             // original files.
                             fileLength = upByte.Length;
                             fileUrl = HttpService.Instance.UploadDataFile(FILE_UPLOAD_URL, logzipPath);
-                            // If the zip upload returns no URL the whole report is dropped, image
-                            // uploads included, the temporary zip is deleted and a feedback listener
-                            // is told it failed.
-                            if (string.IsNullOrEmpty(fileUrl))
-                            {
-                                try { File.Delete(logzipPath); } catch { }
-                                System.EventHandler feedResult = infoFeedResult;
-                                if (gatherType == DEMAND_TYPE_FEEBACK && feedResult != null)
-                                {
-                                    feedResult(false, System.EventArgs.Empty);
-                                }
-                                return;
-                            }
 
                             // Deleting the temporary zip is best effort; a failure is ignored so
                             // the report still goes out.
@@ -222,6 +209,18 @@ namespace AlreVik.BusinessLogic
                                 File.Delete(logzipPath);
                             }
                             catch { }
+
+                            // If the zip upload returns no URL the whole report is dropped, image
+                            // uploads included, and a feedback listener is told it failed.
+                            if (string.IsNullOrEmpty(fileUrl))
+                            {
+                                System.EventHandler feedResult = infoFeedResult;
+                                if (gatherType == DEMAND_TYPE_FEEBACK && feedResult != null)
+                                {
+                                    feedResult(false, System.EventArgs.Empty);
+                                }
+                                return;
+                            }
                         }
 
                         List<string> imgUrlList = null;

@@ -94,7 +94,7 @@ namespace AlreVik.Service
         {
             string sql = string.Format("select * from {0}", dataTableName);
             DataSet dataSet = new DataSet();
-            this.GetDataTable(dataSet, dataTableName, sql, (SQLiteTransaction)null);
+            this.GetDataTable(dataSet, dataTableName, sql, null);
             return dataSet;
         }
 
@@ -104,15 +104,15 @@ namespace AlreVik.Service
         public void GetDataTable(DataSet dataSet, string dataTableName)
         {
             string sql = string.Format("select * from {0}", dataTableName);
-            this.GetDataTable(dataSet, dataTableName, sql, (SQLiteTransaction)null);
+            this.GetDataTable(dataSet, dataTableName, sql, null);
         }
 
         public void GetDataTable(DataSet dataSet, string dataTableName, string sql)
         {
-            this.GetDataTable(dataSet, dataTableName, sql, (SQLiteTransaction)null);
+            this.GetDataTable(dataSet, dataTableName, sql, null);
         }
 
-        public void GetDataTable(DataSet dataSet, string dataTableName, string sql, SQLiteTransaction transaction)
+        public void GetDataTable(DataSet dataSet, string dataTableName, string sql, SQLiteTransaction transaction, params SQLiteParameter[] parameterArray)
         {
             SQLiteConnection connection = null;
             if (transaction != null)
@@ -135,6 +135,7 @@ namespace AlreVik.Service
                     {
                         sqliteDataAdapter.MissingSchemaAction = MissingSchemaAction.AddWithKey;
                     }
+                    sqliteDataAdapter.SelectCommand.Parameters.AddRange(parameterArray);
                     sqliteDataAdapter.Fill(dataSet, dataTableName);
                 }
             }
@@ -144,31 +145,6 @@ namespace AlreVik.Service
                 {
                     connection.Close();
                 }
-            }
-        }
-
-        public void GetDataTable(DataSet dataSet, string dataTableName, string sql, SQLiteParameter[] parameterArray)
-        {
-            SQLiteConnection connection = this.ConnectDB();
-            if (connection == null)
-            {
-                return;
-            }
-            try
-            {
-                using (SQLiteDataAdapter sqliteDataAdapter = new SQLiteDataAdapter(sql, connection))
-                {
-                    if (!dataSet.Tables.Contains(dataTableName))
-                    {
-                        sqliteDataAdapter.MissingSchemaAction = MissingSchemaAction.AddWithKey;
-                    }
-                    sqliteDataAdapter.SelectCommand.Parameters.AddRange(parameterArray);
-                    sqliteDataAdapter.Fill(dataSet, dataTableName);
-                }
-            }
-            finally
-            {
-                connection.Close();
             }
         }
 

@@ -104,7 +104,7 @@ namespace AlreVik.Service.DatabaseDao
                 // a save would replace.
                 string sqlSelect = string.Format("SELECT * FROM {0} WHERE MyJid = ? AND PortalJid = ?", TABLE_NAME);
                 DataSet ds = new DataSet();
-                this._dbService.GetDataTable(ds, "TbAgents", sqlSelect, new SQLiteParameter[] { new SQLiteParameter("@MyJid", myJid.BareJid()), new SQLiteParameter("@PortalJid", portalJid.BareJid()) });
+                this._dbService.GetDataTable(ds, "TbAgents", sqlSelect, null, new SQLiteParameter[] { new SQLiteParameter("@MyJid", myJid.BareJid()), new SQLiteParameter("@PortalJid", portalJid.BareJid()) });
                 // The table is looked up by the name passed to GetDataTable; if it is absent, an
                 // empty list is returned.
                 DataTable dt = ds.Tables["TbAgents"];

@@ -104,7 +104,7 @@ namespace AlreVik.Service.DatabaseDao
             {
                 var sql = string.Format("select * from {0} where MyJid = ? and PortalJid = ? and IsDelete = 'n' order by CreateTime Desc", TABLE_NAME);
                 var ds = new DataSet();
-                _dbService.GetDataTable(ds, "Tb_Record_Notice", sql, new[] { new SQLiteParameter("@MyJid", myJid.BareJid()), new SQLiteParameter("@PortalJid", portalJid.BareJid()) });
+                _dbService.GetDataTable(ds, "Tb_Record_Notice", sql, null, new[] { new SQLiteParameter("@MyJid", myJid.BareJid()), new SQLiteParameter("@PortalJid", portalJid.BareJid()) });
                 var dt = ds.Tables["Tb_Record_Notice"];
                 if (dt != null && dt.Rows.Count > 0)
                 {
