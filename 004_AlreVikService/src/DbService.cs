@@ -193,7 +193,7 @@ namespace AlreVik.Service
                 bool hasConnection = connection.State != System.Data.ConnectionState.Closed;
                 if (!hasConnection) connection.Open();
                 SQLiteCommand dbCommand = new SQLiteCommand(sql, connection);
-                objResult = dbCommand.ExecuteScalar() as object;
+                objResult = dbCommand.ExecuteScalar();
             }
             finally
             {

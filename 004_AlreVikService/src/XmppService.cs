@@ -234,7 +234,7 @@ namespace AlreVik.Service
             CCAccount.Instance.StaffNumber = this._staffNumber;
             CCAccount.Instance.Password = this._password;
             CCAccount.Instance.PortalJid=this._portalJid;
-            CCAccount.Instance.AcdJid = (CCJid)this._acdJid;
+            CCAccount.Instance.AcdJid = this._acdJid;
             if (CCAccount.Instance.SysSetting == null)
             {
                 CCAccount.Instance.SysSetting = UserSysSettingDao.Instance.GetUserSetting();
@@ -359,10 +359,9 @@ namespace AlreVik.Service
             // without raising OnSignInResult.
             if (sender is Boolean)
             {
-                bool b = (bool)sender;
                 if (OnSignInResult != null)
                 {
-                    OnSignInResult(this, (bool)b);
+                    OnSignInResult(this, (bool)sender);
                 }
             }
         }
@@ -375,10 +374,9 @@ namespace AlreVik.Service
         {
             if (sender is Boolean)
             {
-                bool b = (bool)sender;
                 if (OnSignOutResult != null)
                 {
-                    OnSignOutResult(this, (bool)b);
+                    OnSignOutResult(this, (bool)sender);
                 }
             }
         }
@@ -803,7 +801,6 @@ namespace AlreVik.Service
                 //1.上传的地址
                 string type = aNode.Attributes["type"].Value;
                 string href = aNode.Attributes["href"].Value;
-                href = aNode.Attributes["href"].Value;
                 // Only local paths are uploaded; anything starting with "http" (any case) is
                 // already on the server. A relative path that does not exist and is not already
                 // under BinDir is resolved against BinDir. For example, "img\a.png" becomes
