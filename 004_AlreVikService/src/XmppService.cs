@@ -63,7 +63,7 @@ namespace AlreVik.Service
         private CCJid _portalJid;
         private CCJid _acdJid;
         private string _password = string.Empty;
-        private Dictionary<string, CCOffer> dictionaryRoomJidAndCallId = new Dictionary<string, CCOffer>(0);
+        private Dictionary<string, CCOffer> dictionaryRoomJidAndOffer = new Dictionary<string, CCOffer>(0);
         private bool IsLoginedXmpp = false;
         private static XmppService instance = null;
         private string _roomJid = string.Empty;
@@ -672,13 +672,13 @@ namespace AlreVik.Service
                     Filed[] fields = offer.X.GetFileds();
                     if (fields != null && fields.Length > 0)
                     {
-                        string fisrt, last;
-                        fisrt = last = null;
+                        string first, last;
+                        first = last = null;
                         foreach (Filed item in fields)
                         {
                             if (item.Var == "first")
                             {
-                                fisrt = item.Value;
+                                first = item.Value;
                             }
                             else if (item.Var == "last")
                             {
@@ -688,9 +688,9 @@ namespace AlreVik.Service
                         // The first and last fields are joined with a space. A single part still
                         // gives a trailing or leading space, so first "Ann" with no last gives
                         // "Ann ".
-                        if (!string.IsNullOrEmpty(fisrt) || !string.IsNullOrEmpty(last))
+                        if (!string.IsNullOrEmpty(first) || !string.IsNullOrEmpty(last))
                         {
-                            company = string.Format("{0} {1}", fisrt, last);
+                            company = string.Format("{0} {1}", first, last);
                         }
                     }
                 }
@@ -711,13 +711,13 @@ namespace AlreVik.Service
                 }
                 // The offer is keyed by room JID so room messages can later be matched to their
                 // call id and client type. A new offer for the same room replaces the earlier one.
-                if (!dictionaryRoomJidAndCallId.ContainsKey(offer.RoomJid))
+                if (!dictionaryRoomJidAndOffer.ContainsKey(offer.RoomJid))
                 {
-                    dictionaryRoomJidAndCallId.Add(offer.RoomJid, ccoffer);
+                    dictionaryRoomJidAndOffer.Add(offer.RoomJid, ccoffer);
                 }
                 else
                 {
-                    dictionaryRoomJidAndCallId[offer.RoomJid] = ccoffer;
+                    dictionaryRoomJidAndOffer[offer.RoomJid] = ccoffer;
                 }
                 ccoffer.CompanyName = company;
                 if (OnRecvOffer != null)
@@ -748,20 +748,20 @@ namespace AlreVik.Service
         {
             if (departOffer != null)
             {
-                CCDepartOffer code = new CCDepartOffer();
-                code.CallId = departOffer.CallId;
+                CCDepartOffer ccDepartOffer = new CCDepartOffer();
+                ccDepartOffer.CallId = departOffer.CallId;
                 // Reason codes other than appoint and close leave ReasonType at its default.
                 if (departOffer.ReasonCode == DepartOfferReasonCode.appoint)
                 {
-                    code.ReasonType = CCDepartOfferReasonType.Free;
+                    ccDepartOffer.ReasonType = CCDepartOfferReasonType.Free;
                 }
                 else if (departOffer.ReasonCode == DepartOfferReasonCode.close)
                 {
-                    code.ReasonType = CCDepartOfferReasonType.Close;
+                    ccDepartOffer.ReasonType = CCDepartOfferReasonType.Close;
                 }
                 if (OnRecvDepartOfferEvent != null)
                 {
-                    this.OnRecvDepartOfferEvent(this, code);
+                    this.OnRecvDepartOfferEvent(this, ccDepartOffer);
                 }
             }
         }
@@ -814,11 +814,11 @@ namespace AlreVik.Service
                     FileInfo file = new FileInfo(href);
                     // A filename attribute, if present, is used as the upload name instead of the
                     // local file name.
-                    string uploadFileBase64Name = aNode.Attributes["filename"] != null ? aNode.Attributes["filename"].Value : file.Name;
+                    string uploadFileName = aNode.Attributes["filename"] != null ? aNode.Attributes["filename"].Value : file.Name;
                     // The target URL is fetched before uploading and becomes the new href. If the
                     // upload fails, href keeps the local path.
                     string responsePath = HttpService.Instance.GetUploadFileUrl();
-                    bool success = HttpService.Instance.UploadFile(file, responsePath, uploadFileBase64Name);
+                    bool success = HttpService.Instance.UploadFile(file, responsePath, uploadFileName);
                     if (success)
                     {
                         aNode.Attributes["href"].Value = responsePath;
@@ -1174,13 +1174,13 @@ namespace AlreVik.Service
                             // In a room with a recorded offer, the message is threaded by that
                             // offer's call id and flagged as consultation. The customer's bare JID
                             // is attached only for Normal clients.
-                            if (dictionaryRoomJidAndCallId.ContainsKey(msg.From.Bare))
+                            if (dictionaryRoomJidAndOffer.ContainsKey(msg.From.Bare))
                             {
-                                roomMessage.ThreadId = dictionaryRoomJidAndCallId[msg.From.Bare].CallId;
+                                roomMessage.ThreadId = dictionaryRoomJidAndOffer[msg.From.Bare].CallId;
                                 roomMessage.IsConsultation = true;
-                                if (dictionaryRoomJidAndCallId[msg.From.Bare].ClientType == CCClientType.Normal)
+                                if (dictionaryRoomJidAndOffer[msg.From.Bare].ClientType == CCClientType.Normal)
                                 {
-                                    roomMessage.ConsultationBareJid = dictionaryRoomJidAndCallId[msg.From.Bare].Jid.BareJid();
+                                    roomMessage.ConsultationBareJid = dictionaryRoomJidAndOffer[msg.From.Bare].Jid.BareJid();
                                 }
                             }
                             // The record is saved before subscribers are told, so a later copy of
@@ -1213,13 +1213,13 @@ namespace AlreVik.Service
             Jid from = presence.From;
             if (from != null)
             {
-                string to = from.Server;
+                string server = from.Server;
                 PresenceType presenceType = presence.Type;
                 // Only presence from a MUC service is examined. Presence marking this agent's own
                 // nickname as unavailable with role and affiliation "none" means the agent was
                 // removed from the room. The reason element is optional, and an empty string is
                 // passed when it is absent.
-                if (to.StartsWith("muc"))
+                if (server.StartsWith("muc"))
                 {
                     agsXMPP.Xml.Dom.Element elementX = presence.SelectSingleElement("x");
                     if (elementX != null && elementX.Namespace == "http://jabber.org/protocol/muc#user")
