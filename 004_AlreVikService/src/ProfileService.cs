@@ -10,7 +10,7 @@ namespace AlreVik.Service
     {
         private static ProfileService instance;
 
-        private string _dateDir;
+        private string _dataDir;
 
         private ProfileService()
         {
@@ -51,13 +51,13 @@ namespace AlreVik.Service
             {
                 // The path is computed once and reused, since the start-up folder stays the same
                 // for the whole run.
-                if (string.IsNullOrEmpty(_dateDir))
+                if (string.IsNullOrEmpty(_dataDir))
                 {
                     // With a start-up folder of C:\App this gives C:\App\Data. The folder is not
                     // created here.
-                    _dateDir = Path.Combine(BinDir,"Data");
+                    _dataDir = Path.Combine(BinDir,"Data");
                 }
-                return _dateDir;
+                return _dataDir;
             }
         }
     }
