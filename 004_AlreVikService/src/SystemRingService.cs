@@ -77,33 +77,33 @@ namespace AlreVik.Service
 
         public void ReloadRingSoundPlayer()
         {
-            string fileName_1 = GetSountFilePath(CCAccount.Instance.SysSetting.QyjrRing);//企业来电铃声路径
+            string companyComeinRingPath = GetSountFilePath(CCAccount.Instance.SysSetting.QyjrRing);//企业来电铃声路径
             // A missing file or empty setting leaves the field as it was, so a player from an
             // earlier load stays in use.
-            if (!string.IsNullOrEmpty(fileName_1))
+            if (!string.IsNullOrEmpty(companyComeinRingPath))
             {
-                companyComeinSoundPlayer = new System.Media.SoundPlayer(fileName_1);
+                companyComeinSoundPlayer = new System.Media.SoundPlayer(companyComeinRingPath);
                 // Load reads the file now, so an unreadable file raises here, not inside the try
                 // blocks of the play methods.
                 companyComeinSoundPlayer.Load(); //指定要加载的声音文件
             }
-            string fileName_2 = GetSountFilePath(CCAccount.Instance.SysSetting.QyxxRing);//企业消息铃声路径
-            if (!string.IsNullOrEmpty(fileName_2))
+            string companyMessageRingPath = GetSountFilePath(CCAccount.Instance.SysSetting.QyxxRing);//企业消息铃声路径
+            if (!string.IsNullOrEmpty(companyMessageRingPath))
             {
-                companyMessageSoundPlayer = new System.Media.SoundPlayer(fileName_2);
+                companyMessageSoundPlayer = new System.Media.SoundPlayer(companyMessageRingPath);
                 companyMessageSoundPlayer.Load(); //指定要加载的声音文件
             }
-            string fileName_3 = GetSountFilePath(CCAccount.Instance.SysSetting.XxRing);//新消息铃声路径
-            if (!string.IsNullOrEmpty(fileName_3))
+            string newMessageRingPath = GetSountFilePath(CCAccount.Instance.SysSetting.XxRing);//新消息铃声路径
+            if (!string.IsNullOrEmpty(newMessageRingPath))
             {
-                newMessageSoundPlayer = new System.Media.SoundPlayer(fileName_3);
+                newMessageSoundPlayer = new System.Media.SoundPlayer(newMessageRingPath);
                 newMessageSoundPlayer.Load(); //指定要加载的声音文件
             }
 
-            string fileName_4 = GetSountFilePath(CCAccount.Instance.SysSetting.ZlcswjRing);//企业未接来电铃声路径
-            if (!string.IsNullOrEmpty(fileName_4))
+            string unAcceptRingPath = GetSountFilePath(CCAccount.Instance.SysSetting.ZlcswjRing);//企业未接来电铃声路径
+            if (!string.IsNullOrEmpty(unAcceptRingPath))
             {
-                unAcceptSoundPlayer = new System.Media.SoundPlayer(fileName_4);
+                unAcceptSoundPlayer = new System.Media.SoundPlayer(unAcceptRingPath);
                 unAcceptSoundPlayer.Load(); //指定要加载的声音文件
             }
         }
