@@ -170,7 +170,7 @@ namespace AlreVik.Service.DatabaseDao
         /// </summary>
         public List<CCMessageThread> GetTheadIdAndThreadMsgNumStack(CCJid myJid, CCJid roomJid)
         {
-            List<CCMessageThread> resultDic = new List<CCMessageThread>();
+            List<CCMessageThread> threadList = new List<CCMessageThread>();
 
             try
             {
@@ -194,7 +194,7 @@ namespace AlreVik.Service.DatabaseDao
                             ThreadMessageNum = int.Parse(row["MsgCount"].ToString())
                         };
 
-                        resultDic.Add(messageThread);
+                        threadList.Add(messageThread);
                     }
                 }
             }
@@ -203,7 +203,7 @@ namespace AlreVik.Service.DatabaseDao
                 FileService.WriteError(new CCException("群会话", "读取消息记录！", ex));
             }
 
-            return resultDic;
+            return threadList;
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace AlreVik.Service.DatabaseDao
         /// <returns></returns>
         public List<CCMessageThread> SearchGivenDayThreadInfo(CCJid myJid, CCJid roomJid, DateTime dateDay)
         {
-            List<CCMessageThread> resultDic = new List<CCMessageThread>();
+            List<CCMessageThread> threadList = new List<CCMessageThread>();
 
             try
             {
@@ -243,7 +243,7 @@ namespace AlreVik.Service.DatabaseDao
                             ThreadMessageNum = int.Parse(row["MsgCount"].ToString())
                         };
 
-                        resultDic.Add(messageThread);
+                        threadList.Add(messageThread);
                     }
                 }
             }
@@ -252,7 +252,7 @@ namespace AlreVik.Service.DatabaseDao
                 FileService.WriteError(new CCException("群会话", "查询特定某天的消息记录！", ex));
             }
 
-            return resultDic;
+            return threadList;
         }
         #endregion
 
@@ -426,8 +426,8 @@ namespace AlreVik.Service.DatabaseDao
                 // both ends included. A message stamped exactly 23:59:59 therefore appears in the
                 // results for two consecutive days. This range differs from the midnight-based one
                 // in SearchGivenDayThreadInfo.
-                DateTime now = dateTimeDate.AddDays(-1);
-                DateTime startTime = new DateTime(now.Year, now.Month, now.Day, 23, 59, 59);
+                DateTime previousDay = dateTimeDate.AddDays(-1);
+                DateTime startTime = new DateTime(previousDay.Year, previousDay.Month, previousDay.Day, 23, 59, 59);
                 DateTime endTime = new DateTime(dateTimeDate.Year, dateTimeDate.Month, dateTimeDate.Day, 23, 59, 59);
                 // There is no InfoType or RoomJid filter here. Every row of this account with the
                 // given consultation flag in the window is returned.
