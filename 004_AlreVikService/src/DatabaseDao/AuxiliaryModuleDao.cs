@@ -73,16 +73,11 @@ namespace AlreVik.Service.DatabaseDao
                     DataTable dt = ds.Tables[TABLE_NAME];
                     if (dt.Rows.Count > 0)
                     {
-                        string moduleId;
-                        string moduleName;
                         foreach (DataRow dr in dt.Rows)
                         {
-                            moduleId = dr["ModuleId"].ToString();
-                            moduleName = dr["ModuleName"].ToString();
-
                             Data.CCAuxiliaryModule module = new Data.CCAuxiliaryModule();
-                            module.ModuleId = moduleId;
-                            module.ModuleName = moduleName;
+                            module.ModuleId = dr["ModuleId"].ToString();
+                            module.ModuleName = dr["ModuleName"].ToString();
                             result.Add(module);
                         }
                     }

@@ -132,7 +132,7 @@ namespace AlreVik.Service.DatabaseDao
         /// </summary>
         public string GetOneRecordContent(string pathId)
         {
-            string content = string.Empty; ;
+            string content = string.Empty;
             try
             {
                 string sqlSelect = "SELECT Content FROM " + TABLE_NAME + " WHERE MyJid = '{0}' AND PathId = '{1}' ";

@@ -130,8 +130,8 @@ namespace AlreVik.Service.DatabaseDao
                         notice.Author = dr["Author"].ToString();
                         notice.Creator = dr["Creator"].ToString();
                         // Only "y", in any case, reads as true. Any other value reads as false.
-                        notice.IsRead = dr["IsRead"].ToString().ToLower() == "y" ? true : false;
-                        notice.IsDelete = dr["IsDelete"].ToString().ToLower() == "y" ? true : false;
+                        notice.IsRead = dr["IsRead"].ToString().ToLower() == "y";
+                        notice.IsDelete = dr["IsDelete"].ToString().ToLower() == "y";
                         listNotice.Add(notice);
                     }
                 }
@@ -151,7 +151,7 @@ namespace AlreVik.Service.DatabaseDao
         /// <param name="portalJid"></param>
         public DateTime GetNoticeLastCreateTime(CCJid myJid, CCJid portalJid)
         {
-            var dt = DateTime.MinValue;
+            var lastCreateTime = DateTime.MinValue;
             try
             {
                 // Deleted rows are counted here too, so a soft delete never moves the sync point
@@ -160,9 +160,9 @@ namespace AlreVik.Service.DatabaseDao
                 var dbTime = _dbService.GetOneItemFromSql(sql, new[] { new SQLiteParameter("@MyJid", myJid.BareJid()), new SQLiteParameter("@PortalJid", portalJid.BareJid()) });
                 if (dbTime != null && dbTime != DBNull.Value)
                 {
-                    // If parsing fails, dt is set to DateTime.MinValue. MinValue therefore means
+                    // If parsing fails, lastCreateTime is set to DateTime.MinValue. MinValue therefore means
                     // there are no rows or the stored text is unreadable.
-                    DateTime.TryParseExact(dbTime.ToString(), "yyyy-MM-ddTHH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out dt);
+                    DateTime.TryParseExact(dbTime.ToString(), "yyyy-MM-ddTHH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out lastCreateTime);
                 }
                        
             }
@@ -170,7 +170,7 @@ namespace AlreVik.Service.DatabaseDao
             {
                 FileService.WriteError(new CCException("客服通知", "读取本地通知最后创建时间", ex));
             }
-            return dt;
+            return lastCreateTime;
         }
 
         /// <summary>
