@@ -283,7 +283,7 @@ namespace AlreVik.Service.DatabaseDao
             try
             {
                 // Hides the row rather than removing it. It also clears the preview, unpins the
-                // row by setting ZDTime to DBTime, and resets InfoType to Nomal, so a later
+                // row by setting ZDTime to DBTime, and resets InfoType to Chat, so a later
                 // UpdateLastPartMessage revives a clean, unpinned entry.
                 string sql = string.Format("UPDATE {0} SET PartMessage = '{1}', ZDTime = DBTime, InfoType = {2}, IsDelete = 'y' WHERE Id = {3}",
                     TABLE_NAME, string.Empty, MessageInfoTypeConvert.ConvertMessageInfoType2Int(CCMessageInfoType.Chat), dbId);

@@ -36,7 +36,7 @@
  *  GET /portal/uploadurl?token=               -> <url>http://.../files/{id}</url>   (a fresh upload address)
  *  POST {that url}?name={file name}           -> 200; the bytes are then served back by GET {that url}
  *  POST {data-file url}?name={file name}      -> <url>http://.../files/{id}</url>
- *      (UploadDataFile; the stand-in takes it at POST /media/uploadFiles.htm)
+ *      (UploadDataFile; callers pass CCSysConfig.FileStoreURL)
  *
  * Management platform (ClientManagePlatformService), base URL = CCSysConfig.RjgxUrl
  * (http:// is added when missing), same rules:
