@@ -585,24 +585,24 @@ namespace AlreVik.Service
         {
             // Any talk status not listed below asks for calls in every state. FREE is sent as the
             // server's free state.
-            CallStatus callstatus = CallStatus.all;
+            CallStatus serverCallStatus = CallStatus.all;
             if (callStatus == CCTalkStatus.WAITING)
             {
-                callstatus = CallStatus.waiting;
+                serverCallStatus = CallStatus.waiting;
             }
             else if (callStatus == CCTalkStatus.TALKING)
             {
-                callstatus = CallStatus.talking;
+                serverCallStatus = CallStatus.talking;
             }
             else if (callStatus == CCTalkStatus.FREE)
             {
-                callstatus = CallStatus.free;
+                serverCallStatus = CallStatus.free;
             }
             else if (callStatus == CCTalkStatus.END)
             {
-                callstatus = CallStatus.end;
+                serverCallStatus = CallStatus.end;
             }
-            _xmppConn.GetCalls(splitIds, callstatus);
+            _xmppConn.GetCalls(splitIds, serverCallStatus);
         }
 
         internal void AcceptOffer(String callid)
@@ -771,12 +771,12 @@ namespace AlreVik.Service
         {
             if (offerRevoke != null)
             {
-                CCOfferRevoke offer = new CCOfferRevoke();
-                offer.CallId = offerRevoke.CallId;
-                offer.Reason = offerRevoke.Reason;
+                CCOfferRevoke ccOfferRevoke = new CCOfferRevoke();
+                ccOfferRevoke.CallId = offerRevoke.CallId;
+                ccOfferRevoke.Reason = offerRevoke.Reason;
                 if (OnRecvOfferRevoke != null)
                 {
-                    OnRecvOfferRevoke(this, offer);
+                    OnRecvOfferRevoke(this, ccOfferRevoke);
                 }
             }
         }
