@@ -14,9 +14,9 @@ namespace AlreVik.BusinessLogic
         private static object syncRoot = new object();
         public delegate void ChatorLastMessageChangedHanddler(CCChator chator, bool needSelected);
 
-        private MessageBusinessLogic.ChatorLastMessageChangedHanddler chatorLastMessageChanged;
+        private ChatorLastMessageChangedHanddler chatorLastMessageChanged;
 
-        public event MessageBusinessLogic.ChatorLastMessageChangedHanddler OnChatorLastMessageChanged
+        public event ChatorLastMessageChangedHanddler OnChatorLastMessageChanged
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add

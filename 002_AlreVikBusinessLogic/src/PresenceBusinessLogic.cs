@@ -13,9 +13,9 @@ namespace AlreVik.BusinessLogic
 
         public delegate void RecvMyStatusHandler(object sender, CCStatus status);
 
-        private PresenceBusinessLogic.RecvMyStatusHandler recvMyStatus;
+        private RecvMyStatusHandler recvMyStatus;
 
-        public event PresenceBusinessLogic.RecvMyStatusHandler OnRecvMyStatus
+        public event RecvMyStatusHandler OnRecvMyStatus
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
