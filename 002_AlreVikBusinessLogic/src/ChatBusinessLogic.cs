@@ -335,8 +335,7 @@ namespace AlreVik.BusinessLogic
         {
             // Huddle history is always scoped to the logged-in staff JID, so it depends on
             // CCAccount having been filled at login.
-            List<CCMessageThread> listThreads = HuddleRecordDao.Instance.GetTheadIdAndThreadMsgNumStack(CCAccount.Instance.StaffJid, roomJid);
-            return listThreads;
+            return HuddleRecordDao.Instance.GetTheadIdAndThreadMsgNumStack(CCAccount.Instance.StaffJid, roomJid);
         }
 
         /// <summary>
@@ -347,8 +346,7 @@ namespace AlreVik.BusinessLogic
         /// <returns></returns>
         public List<CCMessageThread> SearchRoomMessageGivenDayThreads(CCJid roomJid, DateTime dateDay)
         {
-            List<CCMessageThread> listThreads = HuddleRecordDao.Instance.SearchGivenDayThreadInfo(CCAccount.Instance.StaffJid,roomJid,dateDay);
-            return listThreads;
+            return HuddleRecordDao.Instance.SearchGivenDayThreadInfo(CCAccount.Instance.StaffJid,roomJid,dateDay);
         }
         /// <summary>
         /// 获取指定访客和客服之间的聊天记录之ID与聊天信息栈
@@ -359,8 +357,7 @@ namespace AlreVik.BusinessLogic
         {
             // Chat history is scoped to the logged-in staff JID together with the other party's
             // JID.
-            List<CCMessageThread> listThreads = ChatMessageRecordDao.Instance.GetTheadIdAndThreadMsgNumStack(CCAccount.Instance.StaffJid, chatorJid);
-            return listThreads;
+            return ChatMessageRecordDao.Instance.GetTheadIdAndThreadMsgNumStack(CCAccount.Instance.StaffJid, chatorJid);
         }
 
         /// <summary>
@@ -371,8 +368,7 @@ namespace AlreVik.BusinessLogic
         /// <returns></returns>
         public List<CCMessageThread> SearchChatMessageGivenDayThreads(CCJid chatorJid, DateTime dateDay)
         {
-            List<CCMessageThread> listThreads = ChatMessageRecordDao.Instance.SearchGivenDayThreadInfo(CCAccount.Instance.StaffJid, chatorJid, dateDay);
-            return listThreads;
+            return ChatMessageRecordDao.Instance.SearchGivenDayThreadInfo(CCAccount.Instance.StaffJid, chatorJid, dateDay);
         }
         /// <summary>
         /// 获取与指定会话ID之间的会话历史记录
@@ -381,8 +377,7 @@ namespace AlreVik.BusinessLogic
         /// <returns></returns>
         public List<CCRoomMessage> GetRoomMessageRecord(CCJid roomJid, string threadId)
         {
-            List<CCRoomMessage> roomMsgList = HuddleRecordDao.Instance.GetRecordByThreadId(CCAccount.Instance.StaffJid, roomJid, threadId);
-            return roomMsgList;
+            return HuddleRecordDao.Instance.GetRecordByThreadId(CCAccount.Instance.StaffJid, roomJid, threadId);
         }
         /// <summary>
         /// 根据会话ID数组获取与该数组中ID相关联的会话记录
@@ -392,8 +387,7 @@ namespace AlreVik.BusinessLogic
         /// <returns></returns>
         public  Dictionary<string ,List<CCRoomMessage>>  GetRoomMessageRecordByTheadArray(CCJid roomJid, string[] threadArray)
         {
-            Dictionary<string, List<CCRoomMessage>> dictRoomMsgList = HuddleRecordDao.Instance.GetRecordByThreadIdArray(CCAccount.Instance.StaffJid, roomJid, threadArray);
-            return dictRoomMsgList;
+            return HuddleRecordDao.Instance.GetRecordByThreadIdArray(CCAccount.Instance.StaffJid, roomJid, threadArray);
         }
 
         /// <summary>
@@ -403,8 +397,7 @@ namespace AlreVik.BusinessLogic
         /// <returns></returns>
         public List<CCMessage> GetChatMessageRecord(CCJid chatorJid, string threadId)
         {
-            List<CCMessage> msgList = ChatMessageRecordDao.Instance.GetRecordByThreadId(CCAccount.Instance.StaffJid, chatorJid, threadId);
-            return msgList;
+            return ChatMessageRecordDao.Instance.GetRecordByThreadId(CCAccount.Instance.StaffJid, chatorJid, threadId);
         }
 
         /// <summary>
@@ -415,8 +408,7 @@ namespace AlreVik.BusinessLogic
         /// <returns></returns>
         public Dictionary<string, List<CCMessage>> GetChatMessageRecordByTheadArray(CCJid chatorJid, string[] threadArray)
         {
-            Dictionary<string, List<CCMessage>> dictChatMsgList = ChatMessageRecordDao.Instance.GetRecordByThreadIdArray(CCAccount.Instance.StaffJid, chatorJid, threadArray);
-            return dictChatMsgList;
+            return ChatMessageRecordDao.Instance.GetRecordByThreadIdArray(CCAccount.Instance.StaffJid, chatorJid, threadArray);
         }
 
         /// <summary>
