@@ -51,7 +51,7 @@ namespace AlreVik.BusinessLogic
             }
         }
 
-        private string FILE_UPLOAD_URL { get { return FileService.Myfileservice.CCSysConfig.FileStoreURL; } }
+        private string FileUploadUrl { get { return FileService.Myfileservice.CCSysConfig.FileStoreURL; } }
         /// <summary>
         /// Shared by all worker threads; empty means no login yet, so the next upload logs in first
         /// and later uploads reuse the id.
@@ -200,7 +200,7 @@ namespace AlreVik.BusinessLogic
                             // The reported size is the zipped byte count, not the total of the
                             // original files.
                             fileLength = upByte.Length;
-                            fileUrl = HttpService.Instance.UploadDataFile(FILE_UPLOAD_URL, logzipPath);
+                            fileUrl = HttpService.Instance.UploadDataFile(FileUploadUrl, logzipPath);
 
                             // Deleting the temporary zip is best effort; a failure is ignored so
                             // the report still goes out.
@@ -230,13 +230,12 @@ namespace AlreVik.BusinessLogic
                             foreach (string img in imgFileList)
                             {
                                 var fileInfo = new FileInfo(img);
-                                string tempFileUrl = HttpService.Instance.UploadDataFile(FILE_UPLOAD_URL, img);
+                                string tempFileUrl = HttpService.Instance.UploadDataFile(FileUploadUrl, img);
 
                                 // Each image is sent as "url:size", e.g. a 20480-byte file gives
                                 // "<url>:20480"; the url part is empty if that upload returned
                                 // nothing.
-                                System.Int64 length = fileInfo.Length;
-                                imgUrlList.Add(string.Format("{0}:{1}", tempFileUrl, length));
+                                imgUrlList.Add(string.Format("{0}:{1}", tempFileUrl, fileInfo.Length));
                             }
                         }
 
