@@ -57,8 +57,7 @@ namespace AlreVik.BusinessLogic
             // reported with the later type.
             _lastGetAgentListType = type;
             CCPackage package = new CCPackage(CCOptionType.ObtainAgentInfo);
-            CCObtainAgentInfo obtainAgentInfoInfo = new CCObtainAgentInfo();
-            package.Data = obtainAgentInfoInfo;
+            package.Data = new CCObtainAgentInfo();
             _packageBusinessLogic.PushOptionData(package);
         }
 
@@ -70,11 +69,11 @@ namespace AlreVik.BusinessLogic
             // This overload leaves _lastGetAgentListType unchanged, so its reply is reported with
             // whatever type the last GetAgentList(type) call stored.
             CCPackage package = new CCPackage(CCOptionType.ObtainAgentInfo);
-            CCObtainAgentInfo obtainAgentInfoInfo = new CCObtainAgentInfo();
-            obtainAgentInfoInfo.ListAgentJid = listAgentJid;
-            obtainAgentInfoInfo.ListJobno = listAgentJobno;
-            obtainAgentInfoInfo.ListSplitId = listSplitIds;
-            package.Data = obtainAgentInfoInfo;
+            CCObtainAgentInfo obtainAgentInfo = new CCObtainAgentInfo();
+            obtainAgentInfo.ListAgentJid = listAgentJid;
+            obtainAgentInfo.ListJobno = listAgentJobno;
+            obtainAgentInfo.ListSplitId = listSplitIds;
+            package.Data = obtainAgentInfo;
             _packageBusinessLogic.PushOptionData(package);
         }
 
