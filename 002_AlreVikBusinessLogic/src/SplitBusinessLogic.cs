@@ -68,7 +68,7 @@ namespace AlreVik.BusinessLogic
             }
         }
 
-        public List<CCSplit> GetPrototalSplits()
+        public List<CCSplit> GetTotalSplits()
         {
            // Returns the account's own list, not a copy, so changes made by the caller affect the
            // account.

@@ -348,7 +348,7 @@ namespace AlreVik.App
         {
             // Splits whose SignStatus is anything but OUT are signed in again at startup.
             // With no splits at all, nothing is requested and no handler is attached.
-            List<CCSplit> totalSplits = SplitBusinessLogic.Instance.GetPrototalSplits();
+            List<CCSplit> totalSplits = SplitBusinessLogic.Instance.GetTotalSplits();
             if (totalSplits != null && totalSplits.Count > 0)
             {
                 List<string> needcheckin = new List<string>();

@@ -31,7 +31,7 @@ namespace AlreVik.App
             textBlockTitle.Text = this.Title;
 
             CCSigninStatus listStatus = optionType == CCOptionType.SignoutSplit ? CCSigninStatus.IN : CCSigninStatus.OUT;
-            List<CCSplit> splits = SplitBusinessLogic.Instance.GetPrototalSplits();
+            List<CCSplit> splits = SplitBusinessLogic.Instance.GetTotalSplits();
             if (splits != null)
             {
                 foreach (CCSplit split in splits)

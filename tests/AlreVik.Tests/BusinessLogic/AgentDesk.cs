@@ -133,7 +133,7 @@ namespace AlreVik.Tests.BusinessLogic
         {
             EnsureLoggedIn();
             if (ready) return;
-            SplitBusinessLogic.Instance.SigninSplit(SplitBusinessLogic.Instance.GetPrototalSplits().Where(s => s.SignStatus != CCSigninStatus.OUT).Select(s => s.ID).ToList());
+            SplitBusinessLogic.Instance.SigninSplit(SplitBusinessLogic.Instance.GetTotalSplits().Where(s => s.SignStatus != CCSigninStatus.OUT).Select(s => s.ID).ToList());
             Assert.True(SignIns.Next(r => true));
             Free();
         }

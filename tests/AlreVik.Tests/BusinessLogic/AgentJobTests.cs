@@ -59,7 +59,7 @@ namespace AlreVik.Tests.BusinessLogic
             Assert.Equal(desk.Staff(AgentDesk.Me).BareJid(), CCAccount.Instance.StaffJid.BareJid());
             Assert.False(string.IsNullOrEmpty(CCAccount.Instance.Token));
             Assert.Equal(desk.Agent(AgentDesk.Me).Elements("split").Select(s => A(s, "id") + ":" + (A(s, "signin") == "true" ? CCSigninStatus.IN : CCSigninStatus.OUT)),
-                SplitBusinessLogic.Instance.GetPrototalSplits().Select(s => s.ID + ":" + s.SignStatus));
+                SplitBusinessLogic.Instance.GetTotalSplits().Select(s => s.ID + ":" + s.SignStatus));
         }
 
         [Fact]
