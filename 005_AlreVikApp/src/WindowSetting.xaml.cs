@@ -71,7 +71,7 @@ namespace AlreVik.App
             if (borderSetting.Child is ControlShortcutKeySetting == false)
             {
                 borderShortcutKey.BorderThickness = new Thickness(0, 0, 1, 0);
-                // Copy the highlight brush from the other entry before line 124 overwrites it with
+                // Copy the highlight brush from the other entry before it is overwritten with
                 // grey. Reversing these steps would leave both entries grey.
                 textBlockShortcutKey.Foreground = textBlockRingRemind.Foreground;
 
@@ -87,7 +87,7 @@ namespace AlreVik.App
             if (borderSetting.Child is ControlRingRemindSetting == false)
             {
                 borderRingRemind.BorderThickness = new Thickness(0, 0, 1, 0);
-                // This must run before line 138 replaces the shortcut-key brush. Otherwise the
+                // This must run before the shortcut-key brush is replaced. Otherwise the
                 // highlight colour is lost.
                 textBlockRingRemind.Foreground = textBlockShortcutKey.Foreground;
 
