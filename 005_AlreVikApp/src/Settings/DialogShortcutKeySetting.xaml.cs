@@ -172,17 +172,17 @@ namespace AlreVik.App.Settings
             #region 组合键存在冲突
             if (keyValue != "无")
             {
-                var cCUseSysrSetting = CCAccount.Instance.SysSetting;
+                var sysSetting = CCAccount.Instance.SysSetting;
                 // Every public property of CCUseSysrSetting is treated as a shortcut, except the
                 // one being edited, named by shortcutKeyName. A property with a null value would
                 // throw on ToString.
-                PropertyInfo[] gg = typeof(CCUseSysrSetting).GetProperties();
+                PropertyInfo[] properties = typeof(CCUseSysrSetting).GetProperties();
                 string currentKey;
-                foreach (PropertyInfo p in gg)
+                foreach (PropertyInfo p in properties)
                 {
                     if (p.Name != shortcutKeyName)
                     {
-                        currentKey = p.GetValue(cCUseSysrSetting, null).ToString();
+                        currentKey = p.GetValue(sysSetting, null).ToString();
                         if (keyValue.Equals(currentKey))
                         {
                             textBlockWarnInfo.Text = "该快捷键与软件其他快捷键冲突，请重新设置。";
