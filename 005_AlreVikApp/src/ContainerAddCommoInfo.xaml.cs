@@ -83,17 +83,17 @@ namespace AlreVik.App
         {
             get
             {
-                List<CCCommoInfoType> listCommoInfo = new List<CCCommoInfoType>();
+                List<CCCommoInfoType> listCommoInfoType = new List<CCCommoInfoType>();
                 ComboBoxItem cbxi = this.comboboxCommoInfoProject.SelectedItem as ComboBoxItem;
                 if (cbxi != null && cbxi.Tag != null)
                 {
                     string currentProjectId = cbxi.Tag.ToString();
                     if (dictionaryCommonInfoType.ContainsKey(currentProjectId))
                     {
-                        listCommoInfo = dictionaryCommonInfoType[currentProjectId];
+                        listCommoInfoType = dictionaryCommonInfoType[currentProjectId];
                     }
                 }
-                return listCommoInfo;
+                return listCommoInfoType;
 
             }
         }
@@ -261,12 +261,12 @@ namespace AlreVik.App
                 // up a number, so the numbering can have gaps.
                 for (int i = 1; i <= infoList.Count; i++)
                 {
-                    CCCommoInfo hcci = infoList[i - 1];
+                    CCCommoInfo commoInfo = infoList[i - 1];
                     // File and material entries without a URL are left out, because clicking them
                     // would send no link.
-                    if (!string.IsNullOrEmpty(hcci.Url) || !(type.EndsWith("file") || type.EndsWith("meterial")))
+                    if (!string.IsNullOrEmpty(commoInfo.Url) || !(type.EndsWith("file") || type.EndsWith("meterial")))
                     {
-                        if (!string.IsNullOrEmpty(hcci.Content))
+                        if (!string.IsNullOrEmpty(commoInfo.Content))
                         {
                             Grid gridContent = new Grid();
                             gridContent.MouseLeftButtonDown += gridHeader_MouseLeftButtonDown;
@@ -292,7 +292,7 @@ namespace AlreVik.App
                             tbContent.Padding = new Thickness(0, 3, 0, 3);
                             tbContent.FontFamily = new System.Windows.Media.FontFamily("Microsoft YaHei");
                             tbContent.Foreground = new SolidColorBrush(Colors.Black);
-                            tbContent.Text = hcci.Content;
+                            tbContent.Text = commoInfo.Content;
                             gridContent.Children.Add(tbContent);
 
 
@@ -304,7 +304,7 @@ namespace AlreVik.App
                             // this Tag as the URL.
                             if (type.EndsWith("file") || type.EndsWith("meterial"))
                             {
-                                tviCommoInfoValue.Tag = hcci.Url;
+                                tviCommoInfoValue.Tag = commoInfo.Url;
                             }
 
 
@@ -400,9 +400,9 @@ namespace AlreVik.App
                     // added together with, or after, the type list for the same project. Refresh
                     // also clears both.
                     List<CCCommoInfoType> listType = dictionaryCommonInfoType[currentProjectId];
-                    List<CCCommoInfoType> listProject = dictionaryProjectRootType[currentProjectId];
+                    List<CCCommoInfoType> rootTypes = dictionaryProjectRootType[currentProjectId];
 
-                    foreach (CCCommoInfoType rootType in listProject)
+                    foreach (CCCommoInfoType rootType in rootTypes)
                     {
                         TreeViewItem tviRoot = CreateRootNode(rootType.Type, rootType.TypeName);
                         List<CCCommoInfoType> subFolderList = listType.FindAll(t => t.Type == rootType.Type);
