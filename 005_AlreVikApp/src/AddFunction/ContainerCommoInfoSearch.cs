@@ -203,7 +203,7 @@ namespace AlreVik.App.AddFunction
                 {
                     if (null != w)
                     {
-                        listWords.Add(((PanGu.WordAttribute)w).Word);
+                        listWords.Add(w.Word);
                     }
                 }
             }
