@@ -32,9 +32,6 @@ namespace AlreVik.App
         private ControlAddFunction()
         {
             this.InitializeComponent();
-            System.Windows.Media.Color controlItemSelectedBorderColor =
-                (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(
-                "#3a84ff");
 
             System.Collections.Generic.List<AlreVik.Data.CCAuxiliaryModule> moduleList =
                 AlreVik.BusinessLogic.FileBusinessLogic.Instance.GetMySelectedAuxiliaryModule();
