@@ -74,8 +74,7 @@ namespace AlreVik.App
                 {
                     // Bucket 0 is never filled. Buckets 1-26 are A-Z and 27 collects every other
                     // name.
-                    int findResult = 27;
-                    findResult = this.GetStrIndex(theItem.NamePinYin);
+                    int findResult = this.GetStrIndex(theItem.NamePinYin);
 
                     if (userOrderResult[findResult] == null)
                     {
@@ -123,8 +122,7 @@ namespace AlreVik.App
                     {
                         // string.Compare uses the current culture, not ordinal order, and puts a
                         // null pinyin name first instead of throwing.
-                        int compareResult = string.Compare(item1.NamePinYin, item2.NamePinYin);
-                        return compareResult;
+                        return string.Compare(item1.NamePinYin, item2.NamePinYin);
                     });
                 }
             }
@@ -138,7 +136,7 @@ namespace AlreVik.App
         private int GetStrIndex(string namePinYin)
         {
             //if the user name is empty or null then return the last index
-            int compareResult = 27;
+            int groupIndex = 27;
             // Null or empty pinyin stays in bucket 27, as does a first character outside A-Z after
             // ToUpper, such as a digit.
             if (!string.IsNullOrEmpty(namePinYin))
@@ -149,11 +147,11 @@ namespace AlreVik.App
                 if (oneCharInt >= 65 && oneCharInt <= 90)
                 {
                     // Example: "Zhang" gives 'Z' = 90, so 90 - 65 + 1 = 26. "an" gives 1.
-                    compareResult = oneCharInt - 65 + 1;
+                    groupIndex = oneCharInt - 65 + 1;
                 }
             }
 
-            return compareResult;
+            return groupIndex;
         }
 
         /// <summary>
