@@ -50,8 +50,8 @@ namespace AlreVik.App
                 // than the hover grey so the two states stay distinct.
                 if (value && !_isSelected)
                 {
-                    Color mouseOverThemeColor = (Color)ColorConverter.ConvertFromString("#B5B5B5");
-                    gridBody.Background = new SolidColorBrush(mouseOverThemeColor);
+                    Color selectedThemeColor = (Color)ColorConverter.ConvertFromString("#B5B5B5");
+                    gridBody.Background = new SolidColorBrush(selectedThemeColor);
                 }
 
                 // Clearing selection drops straight to transparent even while the pointer is still
