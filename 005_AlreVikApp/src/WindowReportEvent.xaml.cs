@@ -50,10 +50,10 @@ namespace AlreVik.App
             // id.
             cEvent.MessageId = System.Guid.NewGuid().ToString().Replace("-", "");
             cEvent.EventType = _isUrgentEvent ? EventType.UrgentEvent : EventType.Event;
-            var strTotal = new System.Windows.Documents.TextRange(richTextBoxContent.Document.ContentStart, richTextBoxContent.Document.ContentEnd);
+            var contentRange = new System.Windows.Documents.TextRange(richTextBoxContent.Document.ContentStart, richTextBoxContent.Document.ContentEnd);
             // Line breaks are stripped, so paragraphs in the box arrive joined into one line of
             // text.
-            cEvent.Body = strTotal.Text.Replace("\r", "").Replace("\n", "");
+            cEvent.Body = contentRange.Text.Replace("\r", "").Replace("\n", "");
             EventBusinessLogic.Instance.ReportEvent(cEvent);
         }
 
