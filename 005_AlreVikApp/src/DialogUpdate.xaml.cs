@@ -215,9 +215,7 @@ namespace AlreVik.App
         {
             RestartQyd = false;
 
-            var listFileUrl = GetRjgxListFileUrl;
-
-            DownFileByFullUrl(listFileUrl, UpdateListFile);
+            DownFileByFullUrl(GetRjgxListFileUrl, UpdateListFile);
         }
 
         private string tempDirectory
@@ -369,7 +367,7 @@ namespace AlreVik.App
                 ExceptionMessage = "未能完成软件更新！";
             }
 
-            if (!string.IsNullOrEmpty(ExceptionMessage) && !string.IsNullOrEmpty(ExceptionMessage))
+            if (!string.IsNullOrEmpty(ExceptionMessage))
             {
                 SetProgressMessage(ExceptionMessage);
                 Thread.Sleep(500);
@@ -386,8 +384,7 @@ namespace AlreVik.App
         {
             csLoading.Start();
             this.Opacity = 1.0;
-            ThreadStart ts = new ThreadStart(StartQyd);
-            var thread = new Thread(ts);
+            var thread = new Thread(new ThreadStart(StartQyd));
             thread.IsBackground = true;
             thread.Start();
         }
