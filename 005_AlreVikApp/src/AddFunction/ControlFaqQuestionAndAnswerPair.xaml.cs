@@ -106,13 +106,13 @@ namespace AlreVik.App.AddFunction
             if (!hadLoaded &&!string.IsNullOrEmpty(_question))
             {
                 //显示问题
-                string strOri = _question.Replace("<em>", string.Empty).Replace("</em>", string.Empty);
+                string plainQuestion = _question.Replace("<em>", string.Empty).Replace("</em>", string.Empty);
 
-                Run r = new Run(_index.ToString() + ".");
-                textBlockQuestion.Inlines.Add(r);
+                Run indexRun = new Run(_index.ToString() + ".");
+                textBlockQuestion.Inlines.Add(indexRun);
 
-                Run r1 = new Run(strOri);
-                textBlockQuestion.Inlines.Add(r1);
+                Run questionRun = new Run(plainQuestion);
+                textBlockQuestion.Inlines.Add(questionRun);
 
                 hadLoaded = true;
             }
