@@ -107,8 +107,8 @@ namespace AlreVik.App.AddFunction
             }
 
             //搜一次知识库
-            string[] result = search.searchNumLog(searchContent,
-                  0x7fffffff,
+            return search.searchNumLog(searchContent,
+                  int.MaxValue,
                   true,
                   1,
                   true,
@@ -116,8 +116,6 @@ namespace AlreVik.App.AddFunction
                   true,
                   2,
                   true);
-
-            return result;
         }
     }
 }
