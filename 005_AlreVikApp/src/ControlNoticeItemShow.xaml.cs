@@ -96,11 +96,10 @@ namespace AlreVik.App
             // 50.
             if (textBlockAuthor.Visibility == Visibility.Visible)
             {
-                double right = 50;
                 // The content is centred with a 30-pixel side margin, so its right edge sits half
                 // the spare width plus 30 from the grid edge; for a 600 grid and 400 content the
                 // author margin is 130.
-                right = (gridBody.ActualWidth - textBlockContent.ActualWidth) / 2+30;
+                double right = (gridBody.ActualWidth - textBlockContent.ActualWidth) / 2+30;
                 textBlockAuthor.Margin = new Thickness(0, 10, right, 10);
             }
         }
