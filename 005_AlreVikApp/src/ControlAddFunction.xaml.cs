@@ -47,20 +47,20 @@ namespace AlreVik.App
                 {
                     foreach (var item in contextMenu.Items)
                     {
-                        System.Windows.Controls.MenuItem menuItemChecked = item as System.Windows.Controls.MenuItem;
-                        if (menuItemChecked != null && menuItemChecked.Tag != null)
+                        System.Windows.Controls.MenuItem menuItem = item as System.Windows.Controls.MenuItem;
+                        if (menuItem != null && menuItem.Tag != null)
                         {
-                            string moduleId = menuItemChecked.Tag.ToString();
+                            string moduleId = menuItem.Tag.ToString();
                             // Equals is ordinal and case-sensitive, so a saved ModuleId must match
                             // the Tag exactly or its item comes up unticked.
                             CCAuxiliaryModule currentModule = moduleList.Find(m => moduleId.Equals(m.ModuleId));
                             if (currentModule != null)
                             {
-                                menuItemChecked.IsChecked = true;
+                                menuItem.IsChecked = true;
                             }
                             else
                             {
-                                menuItemChecked.IsChecked = false;
+                                menuItem.IsChecked = false;
                             }
                         }
                     }
@@ -241,11 +241,11 @@ namespace AlreVik.App
 
                 foreach (var item in contextMenu.Items)
                 {
-                    System.Windows.Controls.MenuItem menuItemChecked = item as System.Windows.Controls.MenuItem;
-                    if (menuItemChecked != null && menuItemChecked.IsChecked && menuItemChecked.Tag != null)
+                    System.Windows.Controls.MenuItem menuItem = item as System.Windows.Controls.MenuItem;
+                    if (menuItem != null && menuItem.IsChecked && menuItem.Tag != null)
                     {
                         var moduleHeader = new ControlAuxiliaryModuleHeader();
-                        moduleHeader.ModuleId = menuItemChecked.Tag.ToString();
+                        moduleHeader.ModuleId = menuItem.Tag.ToString();
                         if (moduleHeader.ModuleId == "CYY")
                         {
                             moduleHeader.ToolTip = String.Format("快捷键({0})",
@@ -256,7 +256,7 @@ namespace AlreVik.App
                             moduleHeader.ToolTip = String.Format("快捷键({0})",
                             CCAccount.Instance.SysSetting.ZnfzShotcutKey);
                         }
-                        moduleHeader.ModuleName = menuItemChecked.Header.ToString();
+                        moduleHeader.ModuleName = menuItem.Header.ToString();
                         // The new headers are subscribed here. The old ones dropped by Clear still
                         // hold the handler but are no longer in the tree.
                         moduleHeader.OnAuxiliaryMoudleSelected += new EventHandler(ctlAMH_OnAuxiliaryMoudleSelected);
@@ -293,8 +293,8 @@ namespace AlreVik.App
             {
                 foreach (var item in contextMenu.Items)
                 {
-                    System.Windows.Controls.MenuItem menuItemChecked = item as System.Windows.Controls.MenuItem;
-                    if (menuItemChecked != null && menuItemChecked.IsChecked && menuItemChecked.Tag != null)
+                    System.Windows.Controls.MenuItem menuItem = item as System.Windows.Controls.MenuItem;
+                    if (menuItem != null && menuItem.IsChecked && menuItem.Tag != null)
                     {
                         ++selectedModuleCount;
                     }
@@ -446,10 +446,10 @@ namespace AlreVik.App
 
         private void menuItemCYY_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.MenuItem menuItemChecked = sender as System.Windows.Controls.MenuItem;
-            if (menuItemChecked != null)
+            System.Windows.Controls.MenuItem menuItem = sender as System.Windows.Controls.MenuItem;
+            if (menuItem != null)
             {
-                if (menuItemChecked.IsChecked == true)
+                if (menuItem.IsChecked == true)
                 {
                     int enabledModulesCount = this.GetEnabledModulesCount();
                     // IsCheckable has already flipped the item before Click runs, so the count
@@ -458,7 +458,7 @@ namespace AlreVik.App
                     // header row stay in step.
                     if (enabledModulesCount > 4)
                     {
-                        menuItemChecked.IsChecked = false;
+                        menuItem.IsChecked = false;
                         //全局闪现
                         this.GetCSFlashPrompt.FlashShow("最多只能选中四项！");
                     }
@@ -476,10 +476,10 @@ namespace AlreVik.App
 
         private void menuItemZNFZ_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.MenuItem menuItemChecked = sender as System.Windows.Controls.MenuItem;
-            if (menuItemChecked != null)
+            System.Windows.Controls.MenuItem menuItem = sender as System.Windows.Controls.MenuItem;
+            if (menuItem != null)
             {
-                if (menuItemChecked.IsChecked == true)
+                if (menuItem.IsChecked == true)
                 {
                     int enabledModulesCount = this.GetEnabledModulesCount();
                     // The count already includes the item just ticked, because IsCheckable flips
@@ -487,7 +487,7 @@ namespace AlreVik.App
                     // allowed.
                     if (enabledModulesCount > 4)
                     {
-                        menuItemChecked.IsChecked = false;
+                        menuItem.IsChecked = false;
                         //全局闪现
                         this.GetCSFlashPrompt.FlashShow("最多只能选中四项！");
                     }
@@ -505,17 +505,17 @@ namespace AlreVik.App
 
         private void menuItemQZKH_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.MenuItem menuItemChecked = sender as System.Windows.Controls.MenuItem;
-            if (menuItemChecked != null)
+            System.Windows.Controls.MenuItem menuItem = sender as System.Windows.Controls.MenuItem;
+            if (menuItem != null)
             {
-                if (menuItemChecked.IsChecked == true)
+                if (menuItem.IsChecked == true)
                 {
                     int enabledModulesCount = this.GetEnabledModulesCount();
                     // The count already includes the item just ticked, so "> 4" turns away a fifth
                     // item and leaves at most four headers in the upper row.
                     if (enabledModulesCount > 4)
                     {
-                        menuItemChecked.IsChecked = false;
+                        menuItem.IsChecked = false;
                         //全局闪现
                         this.GetCSFlashPrompt.FlashShow("最多只能选中四项！");
                     }
@@ -533,17 +533,17 @@ namespace AlreVik.App
 
         private void menuItemLYCX_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.MenuItem menuItemChecked = sender as System.Windows.Controls.MenuItem;
-            if (menuItemChecked != null)
+            System.Windows.Controls.MenuItem menuItem = sender as System.Windows.Controls.MenuItem;
+            if (menuItem != null)
             {
-                if (menuItemChecked.IsChecked == true)
+                if (menuItem.IsChecked == true)
                 {
                     int enabledModulesCount = this.GetEnabledModulesCount();
                     // The count already includes this item, because IsCheckable flips it before
                     // Click; only a fifth ticked item is rejected.
                     if (enabledModulesCount > 4)
                     {
-                        menuItemChecked.IsChecked = false;
+                        menuItem.IsChecked = false;
                         //全局闪现
                         this.GetCSFlashPrompt.FlashShow("最多只能选中四项！");
                     }
@@ -561,17 +561,17 @@ namespace AlreVik.App
 
         private void MenuItemCXYDTZ_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.MenuItem menuItemChecked = sender as System.Windows.Controls.MenuItem;
-            if (menuItemChecked != null)
+            System.Windows.Controls.MenuItem menuItem = sender as System.Windows.Controls.MenuItem;
+            if (menuItem != null)
             {
-                if (menuItemChecked.IsChecked == true)
+                if (menuItem.IsChecked == true)
                 {
                     int enabledModulesCount = this.GetEnabledModulesCount();
                     // The count already includes this item, so four may be ticked and the fifth is
                     // unticked again.
                     if (enabledModulesCount > 4)
                     {
-                        menuItemChecked.IsChecked = false;
+                        menuItem.IsChecked = false;
                         //全局闪现
                         this.GetCSFlashPrompt.FlashShow("最多只能选中四项！");
                     }
@@ -589,17 +589,17 @@ namespace AlreVik.App
 
         private void menuItemLSXXCX_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.MenuItem menuItemChecked = sender as System.Windows.Controls.MenuItem;
-            if (menuItemChecked != null)
+            System.Windows.Controls.MenuItem menuItem = sender as System.Windows.Controls.MenuItem;
+            if (menuItem != null)
             {
-                if (menuItemChecked.IsChecked == true)
+                if (menuItem.IsChecked == true)
                 {
                     int enabledModulesCount = this.GetEnabledModulesCount();
                     // The count already includes this item, so the limit of four holds across all
                     // six menu entries.
                     if (enabledModulesCount > 4)
                     {
-                        menuItemChecked.IsChecked = false;
+                        menuItem.IsChecked = false;
                         //全局闪现
                         this.GetCSFlashPrompt.FlashShow("最多只能选中四项！");
                     }
