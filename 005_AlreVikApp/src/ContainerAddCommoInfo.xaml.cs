@@ -475,8 +475,8 @@ namespace AlreVik.App
         {
             if (this.textBoxSearch.IsInSearching)
             {
-                string msg = this.textBoxSearch.Text.Trim();
-                if (string.IsNullOrEmpty(msg))
+                string searchText = this.textBoxSearch.Text.Trim();
+                if (string.IsNullOrEmpty(searchText))
                 {
                     this.treeViewCommonInfo.Visibility = System.Windows.Visibility.Visible;
                     this.containerCommoInfoSearch.Visibility = System.Windows.Visibility.Hidden;
@@ -488,7 +488,7 @@ namespace AlreVik.App
                 // is currently selected.
                 this.containerCommoInfoSearch.SetListCommonInfoType = GetListCommonInfoType;
                 this.containerCommoInfoSearch.SetDictionaryCommonInfo = GetDictionaryCommonInfo;
-                this.containerCommoInfoSearch.Search(msg);
+                this.containerCommoInfoSearch.Search(searchText);
             }
             else
             {
