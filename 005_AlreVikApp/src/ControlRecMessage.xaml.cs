@@ -28,7 +28,7 @@ namespace AlreVik.App
         CCMessage _message;
         private ClientRecvTextMsg clientRecvTextMsg;
         private ClientRecvImageMsg clientRecvImageMsg;
-        private string Path;
+        private string imagePath;
 
         private ClientRecvFileMsg clientRecvFileMsg;
 
@@ -300,7 +300,7 @@ namespace AlreVik.App
             //根据图片的尺寸来调节气泡显示的大小
             if (imageWidth > 200)
             {
-                imageHeight = (int)(imageHeight * ((float)200 / (float)imageWidth));
+                imageHeight = (int)(imageHeight * (200f / imageWidth));
                 imageWidth = 200;
             }
             imageHeight = imageHeight > 500 ? 500 : imageHeight;
@@ -320,15 +320,15 @@ namespace AlreVik.App
             this.clientRecvImageMsg.Tag = srcUrl;
             this.clientRecvImageMsg.Uid = href;
             BitmapImage imgBit = ImageConvertor.GetBitmapImage(thumbnailPath, UriKind.RelativeOrAbsolute, imageHeight, imageWidth);
-            this.clientRecvImageMsg.MouseLeftButtonDown += new MouseButtonEventHandler(ClientSendImageMsg_MouseLeftButtonDown);
+            this.clientRecvImageMsg.MouseLeftButtonDown += new MouseButtonEventHandler(ClientRecvImageMsg_MouseLeftButtonDown);
             this.clientRecvImageMsg.SetLeftColor = rectColor;
             this.clientRecvImageMsg.BackGroundImage = imgBit;
-            Path = thumbnailPath;
+            imagePath = thumbnailPath;
         }
 
-        private void ClientSendImageMsg_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void ClientRecvImageMsg_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            WindowOpenPicture wpicture = new WindowOpenPicture(Path);
+            WindowOpenPicture wpicture = new WindowOpenPicture(imagePath);
             wpicture.Owner = CommonUtils.FindParent<Window>(this);
             wpicture.Show();
         }
@@ -357,8 +357,7 @@ namespace AlreVik.App
             {
                 sizeF = CommonUtils.MeasureString(textBody, font);
             }
-            double richTextBoxMaxWidth = Math.Ceiling(sizeF.Width) * 0.75;
-            return richTextBoxMaxWidth;
+            return Math.Ceiling(sizeF.Width) * 0.75;
         }
 
         /// <summary>
@@ -383,10 +382,10 @@ namespace AlreVik.App
 
             if (aNode.Attributes["bytes"] != null)
             {
-                long fzsize;
-                if (long.TryParse(aNode.Attributes["bytes"].Value, out fzsize))
+                long fileSize;
+                if (long.TryParse(aNode.Attributes["bytes"].Value, out fileSize))
                 {
-                    ctrl.FileSize = fzsize;
+                    ctrl.FileSize = fileSize;
                 }
                 else
                 {
