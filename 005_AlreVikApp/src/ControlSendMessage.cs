@@ -31,8 +31,8 @@ namespace AlreVik.App
         private CCMessage _message;
         private CSLoading _csLoading;
         private Client.Controls.ClientSendImageMsg clientSendImageMsg;
-        private Client.Controls.ClientSendTextMsg ClientSendTextMsg;
-        private string Path;
+        private Client.Controls.ClientSendTextMsg clientSendTextMsg;
+        private string imagePath;
         private Client.Controls.ClientSendFileMsg clientSendFileMsg;
 
         public ControlSendMessage(CCMessage roomMsg)
@@ -50,7 +50,7 @@ namespace AlreVik.App
             // WhenReceiveSendResult removes it later.
             if (_message.Status == CCMessageStatus.SENDING)
             {
-                ShowSendingmated();
+                ShowSendingAnimation();
             }
         }
 
@@ -93,7 +93,7 @@ namespace AlreVik.App
             }
         }
 
-        private void ShowSendingmated()
+        private void ShowSendingAnimation()
         {
             _csLoading = new CSLoading();
             _csLoading.VerticalAlignment = VerticalAlignment.Center;
@@ -247,14 +247,14 @@ namespace AlreVik.App
             clientSendImageMsg.MouseLeftButtonDown += new MouseButtonEventHandler(ClientSendImageMsg_MouseLeftButtonDown);
             clientSendImageMsg.SetRightColor = color;
             clientSendImageMsg.BackGroundImage = bi;
-            Path = thumbnailPath; 
+            imagePath = thumbnailPath; 
         }
 
         void ClientSendImageMsg_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Path is set only after the thumbnail has been shown, so the viewer always opens the
-            // cached local file.
-            WindowOpenPicture wop = new WindowOpenPicture(Path);
+            // imagePath is set only after the thumbnail has been shown, so the viewer always opens
+            // the cached local file.
+            WindowOpenPicture wop = new WindowOpenPicture(imagePath);
  
             wop.Show();
         }
@@ -296,12 +296,12 @@ namespace AlreVik.App
 
         private void LoadMsgText(CCMessage msg)
         {
-            if (null != ClientSendTextMsg)
+            if (null != clientSendTextMsg)
             {
-                stackPanelContent.Children.Remove(ClientSendTextMsg);
+                stackPanelContent.Children.Remove(clientSendTextMsg);
             }
-            ClientSendTextMsg = new ClientSendTextMsg();
-            stackPanelContent.Children.Add(ClientSendTextMsg);
+            clientSendTextMsg = new ClientSendTextMsg();
+            stackPanelContent.Children.Add(clientSendTextMsg);
 
             // 设置聊天气泡中的文本内容
             RichTextBox richTextBox = new RichTextBox();
@@ -324,8 +324,8 @@ namespace AlreVik.App
             // the width reflects the text as sent, capped by MaxWidth 400.
             richTextBox.Width = this.CalculateTextContentMaxWidth(richTextBox, (new string(body.ToCharArray())));
 
-            string partt = @"\[[^\]]+\]";
-            MatchCollection matches = Regex.Matches(body, partt);
+            string pattern = @"\[[^\]]+\]";
+            MatchCollection matches = Regex.Matches(body, pattern);
             if (matches.Count > 0)
             {
                 List<string> keys = new List<string>();
@@ -367,11 +367,11 @@ namespace AlreVik.App
                                 image.Width = 25;
                                 image.Height = 25;
 
-                                FlowDocument flwPartFoot = richTextBox.Document;
+                                FlowDocument document = richTextBox.Document;
                                 // The image is put in the last paragraph so it stays on the same
                                 // line as the text before it; a new paragraph is made only when
                                 // there is none.
-                                Paragraph para = flwPartFoot.Blocks.LastBlock as Paragraph;
+                                Paragraph para = document.Blocks.LastBlock as Paragraph;
                                 if (null != para)
                                 {
                                     para.Inlines.Add(image);
@@ -380,7 +380,7 @@ namespace AlreVik.App
                                 {
                                     para = new Paragraph();
                                     para.Inlines.Add(image);
-                                    flwPartFoot.Blocks.Add(para);
+                                    document.Blocks.Add(para);
                                 }
                             }
                             else
@@ -398,16 +398,16 @@ namespace AlreVik.App
                 richTextBox.AppendText(body);
             }
 
-            ClientSendTextMsg.Visibility = this.Visibility;
-            ClientSendTextMsg.Child = richTextBox;
+            clientSendTextMsg.Visibility = this.Visibility;
+            clientSendTextMsg.Child = richTextBox;
         }
 
         private double CalculateTextContentMaxWidth(RichTextBox richTextBox, string textBody)
         {
             // 如果出现表情则使用[表]字符进行计算
 
-            string partt = @"\[[^\]]+\]";
-            MatchCollection matches = Regex.Matches(textBody, partt);
+            string pattern = @"\[[^\]]+\]";
+            MatchCollection matches = Regex.Matches(textBody, pattern);
             if (matches.Count > 0)
             {
                 foreach (Group group in matches)
@@ -428,8 +428,7 @@ namespace AlreVik.App
             }
             // The measured width is multiplied by 0.75 to turn points into WPF units (72/96). For
             // example, 200 measured gives 150.
-            double width = Math.Ceiling((double)sizeF.Width) * 0.75;
-            return width;
+            return Math.Ceiling(sizeF.Width) * 0.75;
         }
     }
 }
