@@ -79,7 +79,7 @@ namespace AlreVik.App
             chatBusinessLogic.OnAcceptOfferResult += new ChatBusinessLogic.OfferOptionEventHandler(chatBusinessLogic_OnAcceptOfferResult);
             chatBusinessLogic.OnRejectOfferResult += new ChatBusinessLogic.OfferOptionEventHandler(chatBusinessLogic_OnRejectOfferResult);
             chatBusinessLogic.OnSwitchCallResult += new ChatBusinessLogic.SwitchCallEventHandler(chatBusinessLogic_OnSwitchCallResult);
-            chatBusinessLogic.OnChangeHandsCallResult += new ChatBusinessLogic.ChangeHandsCallEventHandler(chatBusinessLogic_OnTransferOfferResult);
+            chatBusinessLogic.OnChangeHandsCallResult += new ChatBusinessLogic.ChangeHandsCallEventHandler(chatBusinessLogic_OnChangeHandsCallResult);
             chatBusinessLogic.OnInviteAgentJoinCallResult += new ChatBusinessLogic.InviteAgentJoinCallEventHandler(chatBusinessLogic_OnInviteAgentJoinCallResult);
             chatBusinessLogic.OnRecvDepartOfferEvent += new ChatBusinessLogic.DepartOfferCallEventHandler(chatBusinessLogic_OnRecvDepartOfferResult);
             agentBusinessLogic.OnObtainAgentInfoResult += new AgentBusinessLogic.ObtainAgentInfoEventHandler(agentBusinessLogic_OnObtainAgentInfoResult);
@@ -122,7 +122,7 @@ namespace AlreVik.App
             // every pending offer down by one second.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
             {
-                Boolean isNoAnswer = false;
+                Boolean hasAnsweredOrTimedOut = false;
                 foreach (Control item in stackPanelContent.Children)
                 {
                     ControlCallOfferItem ct = item as ControlCallOfferItem;
@@ -150,11 +150,11 @@ namespace AlreVik.App
                         {
                             // Set for any offer item that is connected or already timed out, so a
                             // heartbeat goes out only while at least one such item exists.
-                            isNoAnswer = true;
+                            hasAnsweredOrTimedOut = true;
                         }
                     }
                 }
-                if (isNoAnswer)
+                if (hasAnsweredOrTimedOut)
                 {
                     if (needSendHeardBeat)
                     {
@@ -213,14 +213,14 @@ namespace AlreVik.App
             // visited; notice and chator items are kept.
             for(int i=stackPanelContent.Children.Count-1;i>=0;i--)
             {
-                Control je = stackPanelContent.Children[i] as Control;
-                if (je is ControlCallOfferItem)
+                Control control = stackPanelContent.Children[i] as Control;
+                if (control is ControlCallOfferItem)
                 {
-                    ControlCallOfferItem item = (ControlCallOfferItem)je;
+                    ControlCallOfferItem item = (ControlCallOfferItem)control;
                     // The unread count is zeroed before removal so the item stops adding to the
                     // totals.
                     item.NotReadMsgNum = 0;
-                    stackPanelContent.Children.Remove(je);
+                    stackPanelContent.Children.Remove(control);
                 }
             }
             this.ChatDic.Clear();
@@ -768,7 +768,7 @@ namespace AlreVik.App
             }));
         }
 
-        private void chatBusinessLogic_OnTransferOfferResult(object sender, CCChangeHandsCall data)
+        private void chatBusinessLogic_OnChangeHandsCallResult(object sender, CCChangeHandsCall data)
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
             {
@@ -1121,7 +1121,7 @@ namespace AlreVik.App
             }
         }
         #endregion
-        #region Self Une Bine
+        #region Chators
 
         private void LoadChators()
         {
