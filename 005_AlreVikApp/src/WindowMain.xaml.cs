@@ -315,26 +315,22 @@ namespace AlreVik.App
         private void stackPanelWarn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Clicking the warning text puts the agent back to FREE.
-            CCStatus status = CCStatus.FREE;
-            this.presenceBusinessLogic.ChangeMyStatus(status);
+            this.presenceBusinessLogic.ChangeMyStatus(CCStatus.FREE);
         }
 
         private void menuItemACW_Click(object sender, RoutedEventArgs e)
         {
-            CCStatus status = CCStatus.ACW;
-            this.presenceBusinessLogic.ChangeMyStatus(status);
+            this.presenceBusinessLogic.ChangeMyStatus(CCStatus.ACW);
         }
 
         private void menuItemAUX_Click(object sender, RoutedEventArgs e)
         {
-            CCStatus status = CCStatus.AUX;
-            this.presenceBusinessLogic.ChangeMyStatus(status);
+            this.presenceBusinessLogic.ChangeMyStatus(CCStatus.AUX);
         }
 
         private void menuItemFREE_Click(object sender, RoutedEventArgs e)
         {
-            CCStatus status = CCStatus.FREE;
-            this.presenceBusinessLogic.ChangeMyStatus(status);
+            this.presenceBusinessLogic.ChangeMyStatus(CCStatus.FREE);
         }
 
         #endregion
@@ -388,14 +384,14 @@ namespace AlreVik.App
 
         private void menuItemResiger_Click(object sender, RoutedEventArgs e)
         {
-            var po = new WindowsSplites(CCOptionType.SigninSplit) { Owner = this };
-            po.ShowDialog();
+            var window = new WindowsSplites(CCOptionType.SigninSplit) { Owner = this };
+            window.ShowDialog();
         }
 
         private void menuItemOut_Click(object sender, RoutedEventArgs e)
         {
-            var po = new WindowsSplites(CCOptionType.SignoutSplit) { Owner = this };
-            po.ShowDialog();
+            var window = new WindowsSplites(CCOptionType.SignoutSplit) { Owner = this };
+            window.ShowDialog();
         }
 
         private void splitBusinessLogic_OnSignOutResult(object sender, bool result)
@@ -445,11 +441,9 @@ namespace AlreVik.App
         private void menuItemClose_Click(object sender, RoutedEventArgs e)
         {
             //全局只有在这退出登出
-            LoginBusinessLogic loginBusiness = null;
-            loginBusiness = LoginBusinessLogic.Instance;
             // Environment.Exit ends the process without raising Window_Closing, so logout happens
             // here first, and RestoreSelectedModules does not run on this path.
-            loginBusiness.LoginOut();
+            LoginBusinessLogic.Instance.LoginOut();
 
             Environment.Exit(0);
         }
@@ -482,11 +476,9 @@ namespace AlreVik.App
         {
             //退出签到
             //全局只有在这退出登出
-            LoginBusinessLogic loginBusiness = null;
-            loginBusiness = LoginBusinessLogic.Instance;
             // Every close of the window logs out, including the close in
             // LoginBusinessLogic_OnOffsiteLogin that comes before the client restarts itself.
-            loginBusiness.LoginOut();
+            LoginBusinessLogic.Instance.LoginOut();
 
             //恢复模块选择
             ControlAddFunction.Instance.RestoreSelectedModules();
