@@ -171,7 +171,7 @@ namespace AlreVik.App
                         BitmapImage preImageSource = ImageConvertor.GetBitmapImage(fileTmp, UriKind.RelativeOrAbsolute, (int)img.Height, (int)img.Width);
                         img.Stretch = Stretch.UniformToFill;
                         img.Source = preImageSource;
-                        // A non-empty Tag makes Button_Click send this image as a remote image
+                        // A non-empty Tag makes ButtonSend_Click send this image as a remote image
                         // (MsgUrlImage) rather than as a local upload.
                         img.Tag = url;
                         // Name takes only identifier text, so it gets "False" like any image that is
@@ -211,8 +211,8 @@ namespace AlreVik.App
                     StackPanel panelFile = new StackPanel();
                     panelFile.Margin = new Thickness(0);
                     panelFile.Background = Brushes.White;
-                    // A Tag beginning with "http" is how Button_Click tells a remote file from a
-                    // local path.
+                    // A Tag beginning with "http" is how ButtonSend_Click tells a remote file from
+                    // a local path.
                     panelFile.Tag = url;//保存文件地址
                     panelFile.Children.Add(imageIcon);
                     TextBlock txt = new TextBlock();
@@ -260,7 +260,7 @@ namespace AlreVik.App
         /// paragraph's children are turned into an ordered list of text, image and file messages.
         /// The box is then cleared, including when nothing was sent.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ButtonSend_Click(object sender, RoutedEventArgs e)
         {
             //获取FloOutput的xml文档并去除不需要的命名空间
             FlowDocument document = richTextBoxSend.Document;
@@ -326,10 +326,10 @@ namespace AlreVik.App
                             {
                                 if (listWillSend.Count > 0)
                                 {
-                                    MsgText tempa = listWillSend[listWillSend.Count - 1] as MsgText;
-                                    if (tempa != null)
+                                    MsgText lastText = listWillSend[listWillSend.Count - 1] as MsgText;
+                                    if (lastText != null)
                                     {
-                                        tempa.DownNewLineNum++;
+                                        lastText.DownNewLineNum++;
                                     }
                                     else
                                     {
@@ -691,7 +691,7 @@ namespace AlreVik.App
 
         /// <summary>
         /// Inserts a local file as an icon-plus-name chip at the caret. The Tag holds the full
-        /// path, which Button_Click later reads back to send the file. A null file is ignored.
+        /// path, which ButtonSend_Click later reads back to send the file. A null file is ignored.
         /// </summary>
         public void InsertFile(FileInfo file)
         {
@@ -758,7 +758,7 @@ namespace AlreVik.App
                 BitmapImage preImageSource = ImageConvertor.GetBitmapImage(originalFilePath, UriKind.RelativeOrAbsolute, (int)img.Height, (int)img.Width);
                 img.Source = preImageSource;
                 img.Stretch = Stretch.UniformToFill;
-                // Button_Click compares this against Boolean.TrueString to restore the flag.
+                // ButtonSend_Click compares this against Boolean.TrueString to restore the flag.
                 img.Name = isScreenShot.ToString();
 
                 Inline imgLine = new InlineUIContainer(img, richTextBoxSend.CaretPosition);
@@ -793,29 +793,29 @@ namespace AlreVik.App
         private void buttonScreenShot_Click(object sender, RoutedEventArgs e)
         {
             //新建截图对象
-            Client.Controls.ScreenCapture.CaptureImageTool cit = new Client.Controls.ScreenCapture.CaptureImageTool();
+            Client.Controls.ScreenCapture.CaptureImageTool captureTool = new Client.Controls.ScreenCapture.CaptureImageTool();
             //ShowDialog需要Ok后才会有截图，如果直接关闭不会产生截图
-            if (cit.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (captureTool.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string filePath = System.IO.Path.Combine(AlreVik.Service.FileService.Myfileservice.CurrentScreenCutFilesDir,
                     string.Format("Send_{0}_original_Client截图.png", DateTime.Now.ToString("yyyyMMddHHmmss")));
-                cit.Image.Save(filePath);
+                captureTool.Image.Save(filePath);
                 InsertImage(filePath, true);
             }
             // The tool is disposed whether or not a capture was taken.
-            cit.Dispose();
+            captureTool.Dispose();
         }
 
         /// <summary>
-        /// The method copies path2 into the receive-files folder under the given name, overwriting
-        /// any existing file there.
+        /// The method copies sourcePath into the receive-files folder under the given name,
+        /// overwriting any existing file there.
         /// </summary>
-        private void CopyFiles(string name, string path2)
+        private void CopyFiles(string name, string sourcePath)
         {
-            string path1 = System.IO.Path.Combine(
+            string targetPath = System.IO.Path.Combine(
                 AlreVik.Service.FileService.Myfileservice.CurrentReceiveFilesDir,
                 name);
-            System.IO.File.Copy(path2, path1, true);
+            System.IO.File.Copy(sourcePath, targetPath, true);
         }
 
         /// <summary>
@@ -873,8 +873,8 @@ namespace AlreVik.App
             {
                 OnSendMessage(msgWillSend);
             }
-            // The input box is cleared here as well as at the end of Button_Click, so this happens
-            // while the send loop is still running over the already extracted list.
+            // The input box is cleared here as well as at the end of ButtonSend_Click, so this
+            // happens while the send loop is still running over the already extracted list.
             richTextBoxSend.Document.Blocks.Clear();
         }
 
@@ -982,14 +982,14 @@ namespace AlreVik.App
                     }
                     else
                     {
-                        Button_Click(this, new RoutedEventArgs());
+                        ButtonSend_Click(this, new RoutedEventArgs());
                     }
                 }
                 else
                 {
                     if ("Enter".Equals(CCAccount.Instance.SysSetting.SendShortcutKey))
                     {
-                        Button_Click(this, new RoutedEventArgs());
+                        ButtonSend_Click(this, new RoutedEventArgs());
                     }
                     else
                     {
