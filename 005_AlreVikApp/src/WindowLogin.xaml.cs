@@ -42,9 +42,9 @@ namespace AlreVik.App
                 checkBoxRemeberPassword.IsChecked = true;
             }
 
-            BitmapImage bi3 = ImageConvertor.GetBitmapImage("pack://application:,,,/AlreVik.Win.App;component/img/WindowLogin_Logining.gif", UriKind.RelativeOrAbsolute);
+            BitmapImage loadingImage = ImageConvertor.GetBitmapImage("pack://application:,,,/AlreVik.Win.App;component/img/WindowLogin_Logining.gif", UriKind.RelativeOrAbsolute);
             _animateImage = new ConvertAnimateImage();
-            _animateImage.AnimatedImageControl(bi3);
+            _animateImage.AnimatedImageControl(loadingImage);
             this._animateImage.Stretch = Stretch.UniformToFill;
             borderLogining.Child = this._animateImage;
         }
@@ -183,14 +183,14 @@ namespace AlreVik.App
             string portalUserDomain = CCSysConfig.GetXmppAddressDomain(fileBusinessLogic.SysConfig.XmppAdress);
             // The staff JID carries the "seat" resource, and the portal JID has none. Both share
             // the configured domain.
-            CCJid stafJid = new CCJid(staffUsername, portalUserDomain, "seat");
+            CCJid staffJid = new CCJid(staffUsername, portalUserDomain, "seat");
             CCJid portalJid = new CCJid(portalUsername, portalUserDomain, string.Empty);
             // The progress panel replaces the input panel until the success, failure or cancel
             // handler switches it back.
             _animateImage.StartAnimate();
             stackpanelLoginInput.Visibility = Visibility.Collapsed;
             stackpanelLogining.Visibility = Visibility.Visible;
-            loginBusinessLogic.Login(stafJid, password, portalJid);
+            loginBusinessLogic.Login(staffJid, password, portalJid);
         }
 
         private void SaveUser()
