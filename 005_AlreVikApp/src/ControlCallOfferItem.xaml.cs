@@ -39,7 +39,7 @@ namespace AlreVik.App
 
         private bool timeoutNoAnswer;
 
-        public bool IstimeOut;
+        private bool isTimeOut;
 
         DateTime lastMessageTimestamp;
 
@@ -228,11 +228,11 @@ namespace AlreVik.App
         {
             get
             {
-                return IstimeOut;
+                return isTimeOut;
             }
             set
             {
-                this.IstimeOut = value;
+                this.isTimeOut = value;
             }
         }
         int notReadMsgNum;
