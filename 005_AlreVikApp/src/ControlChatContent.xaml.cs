@@ -226,18 +226,18 @@ namespace AlreVik.App
                 {
                     msgThreads = ChatBusinessLogic.Instance.SearchRoomMessageGivenDayThreads(_chatorJid, DateTime.Now);
                 }
-                List<string> multicastHistoryThreadsHaveRecord = new List<string>();
+                List<string> threadIds = new List<string>();
                 // Only Friend and Huddle assign msgThreads; the loop reads it for
                 // every chat type.
                 foreach (CCMessageThread thread in msgThreads)
                 {
-                    multicastHistoryThreadsHaveRecord.Add(thread.ThreadId);
+                    threadIds.Add(thread.ThreadId);
                 }
-                if (multicastHistoryThreadsHaveRecord.Count > 0)
+                if (threadIds.Count > 0)
                 {
                     if (_chatorType == CCContactType.Huddle)
                     {
-                        Dictionary<string, List<CCRoomMessage>> receiveThread = ChatBusinessLogic.Instance.GetRoomMessageRecordByTheadArray(_chatorJid, multicastHistoryThreadsHaveRecord.ToArray());
+                        Dictionary<string, List<CCRoomMessage>> receiveThread = ChatBusinessLogic.Instance.GetRoomMessageRecordByTheadArray(_chatorJid, threadIds.ToArray());
                         // Messages appear in the order the dictionary enumerates its thread keys,
                         // then in each list's own order. No timestamp sort is applied here.
                         foreach (string key in receiveThread.Keys)
@@ -264,7 +264,7 @@ namespace AlreVik.App
                     }
                     else if (_chatorType == CCContactType.Friend)
                     {
-                        Dictionary<string, List<CCMessage>> receiveThread = ChatBusinessLogic.Instance.GetChatMessageRecordByTheadArray(_chatorJid, multicastHistoryThreadsHaveRecord.ToArray());
+                        Dictionary<string, List<CCMessage>> receiveThread = ChatBusinessLogic.Instance.GetChatMessageRecordByTheadArray(_chatorJid, threadIds.ToArray());
                         foreach (string key in receiveThread.Keys)
                         {
                             List<CCMessage> messages = receiveThread[key];
