@@ -237,7 +237,7 @@ namespace AlreVik.App
             {
                 if (OnChatorItemSelected != null)
                 {
-                    OnChatorItemSelected(this, new EventArgs()); ;
+                    OnChatorItemSelected(this, new EventArgs());
                 }
             }
         }
@@ -268,7 +268,7 @@ namespace AlreVik.App
             {
                 if (OnChatorItemSelected != null)
                 {
-                    OnChatorItemSelected(this, new EventArgs()); ; 
+                    OnChatorItemSelected(this, new EventArgs());
                 }
             }
         }
