@@ -237,9 +237,9 @@ namespace AlreVik.App
             // choosing chat clears it.
             if (btn != ImageButtonChat)
             {
-                int impNotifyNum, notityNum;
-                this.containerCalls.GetUnReadMsgNum(out impNotifyNum, out notityNum);
-                this.csMsgFlagPrompt.SetNotifyMsgNum(impNotifyNum, notityNum);
+                int forbidNotifyNum, allowNotifyNum;
+                this.containerCalls.GetUnReadMsgNum(out forbidNotifyNum, out allowNotifyNum);
+                this.csMsgFlagPrompt.SetNotifyMsgNum(forbidNotifyNum, allowNotifyNum);
             }
             else
             {
@@ -461,9 +461,9 @@ namespace AlreVik.App
         {
             if (!ImageButtonChat.IsSelected)
             {
-                int impNotifyNum, notityNum;
-                this.containerCalls.GetUnReadMsgNum(out impNotifyNum, out notityNum);
-                this.csMsgFlagPrompt.SetNotifyMsgNum(impNotifyNum, notityNum);
+                int forbidNotifyNum, allowNotifyNum;
+                this.containerCalls.GetUnReadMsgNum(out forbidNotifyNum, out allowNotifyNum);
+                this.csMsgFlagPrompt.SetNotifyMsgNum(forbidNotifyNum, allowNotifyNum);
             }
         }
 
@@ -597,8 +597,8 @@ namespace AlreVik.App
                 source.AddHook(WndProc);
         }
 
-        private const int agWidth = 3;//设置上下左右边缘鼠标拉伸区域为3个象素
-        private const int bThickness = 2;//设置单方向,鼠标拉伸区域为2个象素
+        private const int cornerGripWidth = 3;//设置上下左右边缘鼠标拉伸区域为3个象素
+        private const int edgeGripWidth = 2;//设置单方向,鼠标拉伸区域为2个象素
         private System.Windows.Point mousePoint;
         /// <summary>
         /// 窗口消息响应
@@ -615,8 +615,8 @@ namespace AlreVik.App
             switch (msg)
             {
                 case WM_NCHITTEST:
-                    double bottomHeight = this.ActualHeight - agWidth * 2;
-                    double rightWidth = this.ActualWidth - agWidth * 2;
+                    double bottomHeight = this.ActualHeight - cornerGripWidth * 2;
+                    double rightWidth = this.ActualWidth - cornerGripWidth * 2;
                     // The 3 matches the Margin of gridTemplate, so the resize bands are measured
                     // from the visible border and not from the transparent edge of the window.
                     double left = this.Left + 3;
@@ -635,36 +635,36 @@ namespace AlreVik.App
                     // diagonally.
                     handled = true;
                     //____________________判断____左上角_______________________________
-                    if (mousePoint.Y - top <= agWidth
-                        && mousePoint.X - left <= agWidth)
+                    if (mousePoint.Y - top <= cornerGripWidth
+                        && mousePoint.X - left <= cornerGripWidth)
                         return new IntPtr(13); //上左
                     //____________________判断____左下角_______________________________
-                    if ((int)(bottomHeight + top - mousePoint.Y) <= agWidth
+                    if ((int)(bottomHeight + top - mousePoint.Y) <= cornerGripWidth
                         &&
-                        mousePoint.X - (left) <= agWidth)
+                        mousePoint.X - (left) <= cornerGripWidth)
                         return new IntPtr(16); //下左
                     //____________________判断____右上角_______________________________
-                    if ((int)(mousePoint.Y - top) <= agWidth
+                    if ((int)(mousePoint.Y - top) <= cornerGripWidth
                         &&
-                        (int)(rightWidth + left - mousePoint.X) <= agWidth)
+                        (int)(rightWidth + left - mousePoint.X) <= cornerGripWidth)
                         return new IntPtr(14); //上右
                     //____________________判断____右下角_______________________________
-                    if ((int)(rightWidth + left - mousePoint.X) <= agWidth
+                    if ((int)(rightWidth + left - mousePoint.X) <= cornerGripWidth
                         &&
-                        (int)(bottomHeight + top - mousePoint.Y) <= agWidth)
+                        (int)(bottomHeight + top - mousePoint.Y) <= cornerGripWidth)
                         return new IntPtr(17);//下右
 
                     //左
-                    if ((int)(mousePoint.X - left) <= bThickness)
+                    if ((int)(mousePoint.X - left) <= edgeGripWidth)
                         return new IntPtr(10);
                     //右
-                    if ((int)(left + rightWidth - mousePoint.X) <= bThickness)
+                    if ((int)(left + rightWidth - mousePoint.X) <= edgeGripWidth)
                         return new IntPtr(11);
                     //上
-                    if ((int)(mousePoint.Y - top) <= bThickness)
+                    if ((int)(mousePoint.Y - top) <= edgeGripWidth)
                         return new IntPtr(12);
                     //下
-                    if ((int)(top + bottomHeight - mousePoint.Y) <= bThickness)
+                    if ((int)(top + bottomHeight - mousePoint.Y) <= edgeGripWidth)
                         return new IntPtr(15);
 
                     // Outside every band the message goes to the default handling, and the value
@@ -825,15 +825,15 @@ namespace AlreVik.App
                 string offlineStr = string.Format("{0}:{1}", CCAccount.Instance.WorkState.Offlinetime / 60,
                                                CCAccount.Instance.WorkState.Offlinetime % 60);
 
-                string txt1 = string.Format("公司名：示例公司，服务号：电子申报，工号：{0}，姓名：{1}，状态：",
+                string headText = string.Format("公司名：示例公司，服务号：电子申报，工号：{0}，姓名：{1}，状态：",
                     CCAccount.Instance.BaseInfo.Jobno, CCAccount.Instance.BaseInfo.Name);
-                this.textBlockWorkState.Inlines.Add(txt1);
+                this.textBlockWorkState.Inlines.Add(headText);
 
                 // The status text goes in its own Run so that it alone is red.
                 Run runStateValue = new Run(CCAgent.GetStatusDescribe(CCAccount.Instance.WorkState.CurrState));
                 runStateValue.Foreground = System.Windows.Media.Brushes.Red;
                 this.textBlockWorkState.Inlines.Add(runStateValue);
-                string txt2 = string.Format(
+                string countsText = string.Format(
                     "，通话数：{0}，消息数：{1}，总时：{2}，隐身：{3}，离线：{4}，超时：{5}，未接：{6}，重入数：{7}，接听数：{8}",
                     CCAccount.Instance.WorkState.CurrCalls, CCAccount.Instance.WorkState.Msgs,
                     currentStr,
@@ -841,7 +841,7 @@ namespace AlreVik.App
                     CCAccount.Instance.WorkState.MissedCalls,
                     CCAccount.Instance.WorkState.ReconnectCount, CCAccount.Instance.WorkState.Calls
                     );
-                this.textBlockWorkState.Inlines.Add(txt2);
+                this.textBlockWorkState.Inlines.Add(countsText);
             }
             else
             {
