@@ -237,12 +237,12 @@ namespace AlreVik.App
                 {
                     if (_chatorType == CCContactType.Huddle)
                     {
-                        Dictionary<string, List<CCRoomMessage>> receiveThread = ChatBusinessLogic.Instance.GetRoomMessageRecordByTheadArray(_chatorJid, threadIds.ToArray());
+                        Dictionary<string, List<CCRoomMessage>> messagesByThread = ChatBusinessLogic.Instance.GetRoomMessageRecordByTheadArray(_chatorJid, threadIds.ToArray());
                         // Messages appear in the order the dictionary enumerates its thread keys,
                         // then in each list's own order. No timestamp sort is applied here.
-                        foreach (string key in receiveThread.Keys)
+                        foreach (string key in messagesByThread.Keys)
                         {
-                            List<CCRoomMessage> messages = receiveThread[key];
+                            List<CCRoomMessage> messages = messagesByThread[key];
                             if (messages != null && messages.Count > 0)
                             {
                                 foreach (CCRoomMessage message in messages)
@@ -264,10 +264,10 @@ namespace AlreVik.App
                     }
                     else if (_chatorType == CCContactType.Friend)
                     {
-                        Dictionary<string, List<CCMessage>> receiveThread = ChatBusinessLogic.Instance.GetChatMessageRecordByTheadArray(_chatorJid, threadIds.ToArray());
-                        foreach (string key in receiveThread.Keys)
+                        Dictionary<string, List<CCMessage>> messagesByThread = ChatBusinessLogic.Instance.GetChatMessageRecordByTheadArray(_chatorJid, threadIds.ToArray());
+                        foreach (string key in messagesByThread.Keys)
                         {
-                            List<CCMessage> messages = receiveThread[key];
+                            List<CCMessage> messages = messagesByThread[key];
                             if (messages != null && messages.Count > 0)
                             {
                                 foreach (CCMessage message in messages)
