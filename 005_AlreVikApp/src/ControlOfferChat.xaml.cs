@@ -656,18 +656,18 @@ namespace AlreVik.App
 
         private void buttonFile_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog fileDialogUploadImage = new OpenFileDialog();
+            OpenFileDialog fileDialog = new OpenFileDialog();
             // An empty filter shows all files.
-            fileDialogUploadImage.Filter = string.Empty;
-            fileDialogUploadImage.FilterIndex = 0;
-            fileDialogUploadImage.RestoreDirectory = true;
-            fileDialogUploadImage.Multiselect = true;
-            bool? dialogResult = fileDialogUploadImage.ShowDialog();
+            fileDialog.Filter = string.Empty;
+            fileDialog.FilterIndex = 0;
+            fileDialog.RestoreDirectory = true;
+            fileDialog.Multiselect = true;
+            bool? dialogResult = fileDialog.ShowDialog();
             // Each selected file is routed by extension: image extensions become inline previews,
             // anything else becomes a file chip.
             if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
             {
-                string[] filePaths = fileDialogUploadImage.FileNames;
+                string[] filePaths = fileDialog.FileNames;
                 if (filePaths != null && filePaths.Length > 0)
                 {
                     foreach (string strFilePath in filePaths)
