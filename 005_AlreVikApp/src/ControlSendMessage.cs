@@ -342,12 +342,12 @@ namespace AlreVik.App
                     keys.Add(group.Value);
                 }
 
-                string[] tmpStrs = body.Split(new string[] { "[]" }, StringSplitOptions.None);
-                if (null != tmpStrs)
+                string[] segments = body.Split(new string[] { "[]" }, StringSplitOptions.None);
+                if (null != segments)
                 {
-                    for (int i = 0; i < tmpStrs.Length; i++)
+                    for (int i = 0; i < segments.Length; i++)
                     {
-                        string str = tmpStrs[i];
+                        string str = segments[i];
                         // Segments that are only a line break between emoticons are dropped so
                         // they do not add blank lines.
                         if (!string.IsNullOrEmpty(str) && !"\r\n".Equals(str))
