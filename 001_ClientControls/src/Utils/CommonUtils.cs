@@ -44,7 +44,7 @@ namespace Client.Controls.Utils
             T retchild = null;
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
             {
-                var child = (DependencyObject)VisualTreeHelper.GetChild(root, i);
+                var child = VisualTreeHelper.GetChild(root, i);
                 T tchild = child as T;
                 if (tchild == null)
                 {
@@ -148,14 +148,14 @@ namespace Client.Controls.Utils
             {
                 // This only works for images created from a stream. An image loaded from a Uri has
                 // no StreamSource and yields null.
-                Stream smarty = bmp.StreamSource;
-                if (smarty != null && smarty.Length > 0)
+                Stream stream = bmp.StreamSource;
+                if (stream != null && stream.Length > 0)
                 {
                     //Position设置为0;否则从数据流中读入Byte数组时会出错   
-                    smarty.Position = 0;
+                    stream.Position = 0;
                     // The reader leaves the image's source stream open, so the image can be read again.
-                    using (BinaryReader br = new BinaryReader(smarty, System.Text.Encoding.UTF8, true))
-                        byteArray = br.ReadBytes((int)smarty.Length);
+                    using (BinaryReader br = new BinaryReader(stream, System.Text.Encoding.UTF8, true))
+                        byteArray = br.ReadBytes((int)stream.Length);
                 }
             }
             catch 
@@ -181,10 +181,10 @@ namespace Client.Controls.Utils
                 format.FormatFlags = StringFormatFlags.MeasureTrailingSpaces;
                 // A layout width of 10000 lets text wrap only past 10000 pixels. Shorter text is
                 // measured as a single line.
-                SizeF ssize = GraphicsMeasureString.MeasureString(content, font
+                SizeF size = GraphicsMeasureString.MeasureString(content, font
                     , 10000, format);
                 format.Dispose();
-                return ssize;
+                return size;
             }
         }
         /// <summary>
