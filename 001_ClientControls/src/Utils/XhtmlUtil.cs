@@ -79,13 +79,12 @@ namespace Client.Controls.Utils
             // {messageId}_thumbnail.png beside it. Existing files with those names are
             // overwritten.
             System.IO.FileInfo f = new System.IO.FileInfo(originalFilePath);
-            string urlAddress = string.Empty;
-            string Url2Address = string.Empty;
+            string originalAddress = string.Empty;
+            string thumbnailAddress = string.Empty;
             string xml = string.Empty;
 
-            string temp = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-            urlAddress = System.IO.Path.Combine(FileService.Myfileservice.CurrentReceiveFilesDir, string.Format("{0}_original.png", messageId));
-            System.IO.File.Copy(originalFilePath, urlAddress, true);
+            originalAddress = System.IO.Path.Combine(FileService.Myfileservice.CurrentReceiveFilesDir, string.Format("{0}_original.png", messageId));
+            System.IO.File.Copy(originalFilePath, originalAddress, true);
 
             // Dimensions come from the source file. The image is disposed at once so its file lock
             // is released before the file may be deleted below.
@@ -94,7 +93,7 @@ namespace Client.Controls.Utils
             int height = img.Height;
             img.Dispose();
 
-            Url2Address = System.IO.Path.Combine(FileService.Myfileservice.CurrentReceiveFilesDir, string.Format("{0}_thumbnail.png", messageId));
+            thumbnailAddress = System.IO.Path.Combine(FileService.Myfileservice.CurrentReceiveFilesDir, string.Format("{0}_thumbnail.png", messageId));
 
             // Files of up to 92160 bytes (90 KB) are copied unchanged as their own thumbnail.
             if (f.Length > UnthumbnailImageLength)
@@ -116,7 +115,7 @@ namespace Client.Controls.Utils
                         newWidth = (int)(width * 0.24f);
                         newHeight = (int)(height * 0.24f);
                     }
-                    ImageConvertor.MakeThumbnail(urlAddress, Url2Address, newWidth, newHeight, ThumbnailMode.HW);
+                    ImageConvertor.MakeThumbnail(originalAddress, thumbnailAddress, newWidth, newHeight, ThumbnailMode.HW);
                 }
                 else
                 {
@@ -130,19 +129,19 @@ namespace Client.Controls.Utils
                         newHeight = (int)(height * 0.24f);
                         newWidth = (int)(width * 0.24f);
                     }
-                    ImageConvertor.MakeThumbnail(urlAddress, Url2Address, newWidth, newHeight, ThumbnailMode.HW);
+                    ImageConvertor.MakeThumbnail(originalAddress, thumbnailAddress, newWidth, newHeight, ThumbnailMode.HW);
                 }
             }
             else
             {
-                System.IO.File.Copy(originalFilePath, Url2Address, true);
+                System.IO.File.Copy(originalFilePath, thumbnailAddress, true);
             }
 
-            System.Windows.Media.Imaging.BitmapImage bi = ImageConvertor.GetBitmapImage(Url2Address, UriKind.Absolute);
+            System.Windows.Media.Imaging.BitmapImage bi = ImageConvertor.GetBitmapImage(thumbnailAddress, UriKind.Absolute);
             // The thumbnail's pixel size and byte length are read back from the written file. The
             // link carries the source file's dimensions and size.
-            xml = string.Format("<a href=\"{0}\" filename = \"{1}\" type=\"image/png\" width=\"{2}\" height=\"{3}\" bytes=\"{4}\"><img src=\"{5}\" type=\"image/png\" width=\"{6}\" height=\"{7}\" bytes=\"{8}\" /></a>", urlAddress, UtilsLib.EscapingXmlSpecialChar(f.Name), width, height, f.Length, Url2Address,
-                bi.PixelWidth, bi.PixelHeight, new System.IO.FileInfo(Url2Address).Length);
+            xml = string.Format("<a href=\"{0}\" filename = \"{1}\" type=\"image/png\" width=\"{2}\" height=\"{3}\" bytes=\"{4}\"><img src=\"{5}\" type=\"image/png\" width=\"{6}\" height=\"{7}\" bytes=\"{8}\" /></a>", originalAddress, UtilsLib.EscapingXmlSpecialChar(f.Name), width, height, f.Length, thumbnailAddress,
+                bi.PixelWidth, bi.PixelHeight, new System.IO.FileInfo(thumbnailAddress).Length);
             // Only screenshots are deleted, and only after both copies exist. A failed delete is
             // ignored.
             if (isScreenShot)
@@ -173,8 +172,6 @@ namespace Client.Controls.Utils
                 fileUrl = fileUrl.Substring(0, fileUrl.IndexOf("?"));
             }
             System.IO.FileInfo f = new System.IO.FileInfo(fileName);
-            string urlAddress = string.Empty;
-            string Url2Address = string.Empty;
             string xml = string.Empty;
 
             // Size is read from the local file before it is deleted. Link and thumbnail both point
