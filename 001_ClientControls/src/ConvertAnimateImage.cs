@@ -34,16 +34,16 @@ namespace Client.Controls
 
             int width = decoder.Frames[0].PixelWidth;
             int height = decoder.Frames[0].PixelHeight;
-            BitmapMetadata sheet = null;
+            BitmapMetadata globalMeta = null;
             try
             {
-                sheet = decoder.Metadata as BitmapMetadata;
+                globalMeta = decoder.Metadata as BitmapMetadata;
             }
             catch (NotSupportedException)
             {
             }
-            width = Math.Max(width, Convert.ToInt32(GetQuery(sheet, "/logscrdesc/Width", width)));
-            height = Math.Max(height, Convert.ToInt32(GetQuery(sheet, "/logscrdesc/Height", height)));
+            width = Math.Max(width, Convert.ToInt32(GetQuery(globalMeta, "/logscrdesc/Width", width)));
+            height = Math.Max(height, Convert.ToInt32(GetQuery(globalMeta, "/logscrdesc/Height", height)));
             Rect full = new Rect(0, 0, width, height);
 
             _animation = new ObjectAnimationUsingKeyFrames { RepeatBehavior = RepeatBehavior.Forever };
