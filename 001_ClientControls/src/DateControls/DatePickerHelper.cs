@@ -16,9 +16,9 @@ namespace Client.Controls.DateControls
         {
             bool result = false;
             Visual current = node;
-            while ((current != null))
+            while (current != null)
             {
-                if ((current == reference))
+                if (current == reference)
                 {
                     result = true;
                     break;
@@ -27,11 +27,11 @@ namespace Client.Controls.DateControls
                 // their owner.
                 FrameworkElement fe = current as FrameworkElement;
                 Visual parent = null;
-                if ((fe != null))
+                if (fe != null)
                 {
-                    parent = (fe.Parent as Visual);
+                    parent = fe.Parent as Visual;
                 }
-                if ((parent != null))
+                if (parent != null)
                 {
                     current = parent;
                 }
@@ -39,7 +39,7 @@ namespace Client.Controls.DateControls
                 {
                     // Non-FrameworkElement visuals or roots without a logical parent continue
                     // through the visual tree; the loop ends at null.
-                    current = (VisualTreeHelper.GetParent(current) as Visual);
+                    current = VisualTreeHelper.GetParent(current) as Visual;
                 }
             }
             return result;
