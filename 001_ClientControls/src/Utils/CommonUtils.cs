@@ -88,7 +88,7 @@ namespace Client.Controls.Utils
         /// <returns>item</returns>
         public static byte[] GetPictureData(string imagepath)
         {
-            byte[] Data = null;
+            byte[] data = null;
             try
             {
                 // FileShare.ReadWrite lets the image be read while another process has it open for
@@ -96,15 +96,15 @@ namespace Client.Controls.Utils
                 FileStream fs = new FileStream(imagepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 // The whole file is read in one call, so the file must fit in a single array. On
                 // any error, null is returned.
-                Data = new byte[fs.Length];
-                fs.Read(Data, 0, Data.Length);
+                data = new byte[fs.Length];
+                fs.Read(data, 0, data.Length);
                 fs.Close();
             }
             catch (Exception) 
             {
             }
 
-            return Data;
+            return data;
         }
         /// <summary>
         /// 字节数组转换成BitmapImage
