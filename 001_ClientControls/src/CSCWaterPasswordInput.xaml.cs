@@ -10,7 +10,7 @@ namespace Client.Controls
     public partial class CSCWaterPasswordInput : UserControl
     {
         /// <summary>
-        /// WaterInfo defaults to null, and no code shown reads it.
+        /// WaterInfo defaults to null, and nothing reads it.
         /// </summary>
         public static readonly DependencyProperty WaterInfoProperty = DependencyProperty.Register("WaterInfo", typeof(string), typeof(CSCWaterPasswordInput), new UIPropertyMetadata(null));
         public static readonly DependencyProperty ImageIconProperty = DependencyProperty.Register("ImageIcon", typeof(ImageSource), typeof(CSCWaterPasswordInput), new UIPropertyMetadata(null));
